@@ -1,0 +1,215 @@
+using OBSCURAS.Calibration;
+using OBSCURAS.ImageProcessing;
+using OBSCURAS.Log;
+using OpenCvSharp;
+using OpenCvSharp.Extensions;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Threading.Tasks;
+using static OBSCURAS.Utilities.DoubleUtility;
+
+namespace OBSCURAS.Mark
+{
+    /// <summary>
+    /// Detects the chip mark by rotated template matching, then measures position and angle from
+    /// the contour in the matched area.
+    /// </summary>
+    internal class DetectMarkChip : DetectMark
+    {
+        /// <summary>
+        /// Chip mark template.
+        /// </summary>
+        public Mat Template { get; } = BitmapConverter.ToMat(Properties.Resources.MarkChip_10mm_300);
+
+        /// <summary>
+        /// Construct Calibration area for template.
+        /// </summary>
+        public DetectMarkChip()
+        {
+            // Scales the embedded template to the current pixel size so it matches mark size in
+            // camera images.
+            Template = ResizeTemplate(Template, PixelData.GetInstance().Diameter10_um);
+        }
+
+        public override PhotographicResult.DetectResultDto BaseMarkTemplateMatching(Mat source, Mat template, TemplateMatchModes templateMatchModes, double templateMatchingThreshold, int areaMinThreshold, int areaMaxThreshold, bool fromCommand = true)
+        {
+            // Default threshold reported when the manual detection range is used, since only the
+            // automatic conversion outputs one.
+            double roundBitRange = 128;
+            bool isAutoAdjustmentDetectionArea = true;
+            int autoAdjustmentDetectionArea = 0;
+            var simpleAdjustmentCondition = Json.SimpleAdjustmentConditionJson._SimpleAdjustmentCondition;
+            // Without a loaded condition the automatic detection area is used.
+            if (simpleAdjustmentCondition != null)
+            {
+                isAutoAdjustmentDetectionArea = simpleAdjustmentCondition.AutoAdjustmentDetectionArea;
+                autoAdjustmentDetectionArea = simpleAdjustmentCondition.DetectionRange;
+            }
+            //Convert image type for pattern matching.
+            Mat temp;
+
+            if (isAutoAdjustmentDetectionArea)
+            {
+                temp = TemplateMatching.ConvertImageForTemplateMatching(source, out roundBitRange);
+            }
+            else
+            {
+                temp = TemplateMatching.ConvertImageForTemplateMatching(source, autoAdjustmentDetectionArea);
+            }
+            //Pattern matching and get rectangle and stated result code.
+            var templateMatchingResult = RepeatTemplateMatching(temp, template, templateMatchModes, templateMatchingThreshold, out var angle, fromCommand);
+
+            if (templateMatchingResult.ResultCode != PhotographicResult.ResultCode.Success)
+            {
+                Loggg.Error($"r1 = {(int)templateMatchingResult.ResultCode}({templateMatchingResult.ResultCode}), before 4bite = {0}, after 4bite ={0}");
+                // On a failed match all values are zero and contours null; only the code and
+                // threshold carry information.
+                return CreateResult(templateMatchingResult.ResultCode, 0, 0, 0, 0, null, roundBitRange);
+            }
+
+            Scalar frameColor = new Scalar(0, 0, 0);
+            var contourScenario = OBSCURAS.ImageProcessing.Contour.ContourScenario(temp, templateMatchingResult.Rect, Properties.Settings.Default.BinaryThreshold, areaMinThreshold, areaMaxThreshold, source, frameColor);
+            Point[] contourPoints = OBSCURAS.ImageProcessing.Contour.GetMacContourPoints(contourScenario.Item3);
+            var boundingArea = OBSCURAS.ImageProcessing.Contour.BoundingRectangle(contourScenario.Item3, areaMinThreshold, areaMaxThreshold, false);
+            //Calculate detected bounding rect central coordinate
+            Point2d relativeCoordinate = Coordinate.MeasureCentralCoordinate(boundingArea.Item2);
+            // Centre of the bounding rectangle, taken relative to the image centre with Y upward,
+            // then scaled to micrometres.
+            Point absoluteCoordinate = Coordinate.ConvertCoordinateToMicroMeter(Coordinate.CalculateCoordinate(source, relativeCoordinate));
+            //Calculate angle
+            var angle2 = KeyAngle.CalculateAngleMinAreaRect(contourPoints);
+            //Percentage
+            double matchingRate = 100 * System.Math.Round(templateMatchingResult.TemplateMathingRate, 2);
+
+            Loggg.Info($"rData:(x = {absoluteCoordinate.X}, y = {absoluteCoordinate.Y}), Angle = {angle2} Pattern Matching Rate = {matchingRate}%");
+
+            // The contour angle is stored so a later call with AngleFlag false matches with the
+            // template rotated to it.
+            BeforeAngle = angle2;
+            return CreateResult(contourScenario.Item1, absoluteCoordinate.X, absoluteCoordinate.Y, angle2, matchingRate, contourScenario.Item3, roundBitRange);
+        }
+
+        /// <summary>
+        /// Same flow as BaseMarkTemplateMatching, but the image is converted through the HSV path
+        /// before matching.
+        /// </summary>
+        public override PhotographicResult.DetectResultDto BaseColorTemplateMatching(Mat source, Mat template, TemplateMatchModes templateMatchModes, double templateMatchingThreshold, int areaMinThreshold, int areaMaxThreshold, bool fromCommand = true)
+        {
+            double roundBitRange = 128;
+            bool isAutoAdjustmentDetectionArea = true;
+            int autoAdjustmentDetectionArea = 0;
+            var simpleAdjustmentCondition = Json.SimpleAdjustmentConditionJson._SimpleAdjustmentCondition;
+            if (simpleAdjustmentCondition != null)
+            {
+                isAutoAdjustmentDetectionArea = simpleAdjustmentCondition.AutoAdjustmentDetectionArea;
+                autoAdjustmentDetectionArea = simpleAdjustmentCondition.DetectionRange;
+            }
+            //Convert image type for pattern matching.
+            Mat temp;
+
+            if (isAutoAdjustmentDetectionArea)
+            {
+                temp = TemplateMatching.ConvertImageForTemplateMatchingForHsv(source, out roundBitRange);
+            }
+            else
+            {
+                temp = TemplateMatching.ConvertImageForTemplateMatchingForHsv(source, autoAdjustmentDetectionArea);
+            }
+            //Pattern matching and get rectangle and stated result code.
+            var templateMatchingResult = RepeatTemplateMatching(temp, template, templateMatchModes, templateMatchingThreshold, out var angle, fromCommand);
+
+            if (templateMatchingResult.ResultCode != PhotographicResult.ResultCode.Success)
+            {
+                Loggg.Error($"r1 = {(int)templateMatchingResult.ResultCode}({templateMatchingResult.ResultCode}), before 4bite = {0}, after 4bite ={0}");
+                return CreateResult(templateMatchingResult.ResultCode, 0, 0, 0, 0, null, roundBitRange);
+            }
+
+            Scalar frameColor = new Scalar(0, 0, 0);
+            var contourScenario = OBSCURAS.ImageProcessing.Contour.ContourScenario(temp, templateMatchingResult.Rect, Properties.Settings.Default.BinaryThreshold, areaMinThreshold, areaMaxThreshold, source, frameColor);
+            Point[] contourPoints = OBSCURAS.ImageProcessing.Contour.GetMacContourPoints(contourScenario.Item3);
+            var boundingArea = OBSCURAS.ImageProcessing.Contour.BoundingRectangle(contourScenario.Item3, areaMinThreshold, areaMaxThreshold, false);
+            //Calculate detected bounding rect central coordinate
+            Point2d relativeCoordinate = Coordinate.MeasureCentralCoordinate(boundingArea.Item2);
+            Point absoluteCoordinate = Coordinate.ConvertCoordinateToMicroMeter(Coordinate.CalculateCoordinate(source, relativeCoordinate));
+            //Calculate angle
+            var angle2 = KeyAngle.CalculateAngleMinAreaRect(contourPoints);
+            //Percentage
+            double matchingRate = 100 * System.Math.Round(templateMatchingResult.TemplateMathingRate, 2);
+
+            Loggg.Info($"rData:(x = {absoluteCoordinate.X}, y = {absoluteCoordinate.Y}), Angle = {angle2} Pattern Matching Rate = {matchingRate}%");
+
+            BeforeAngle = angle2;
+            return CreateResult(contourScenario.Item1, absoluteCoordinate.X, absoluteCoordinate.Y, angle2, matchingRate, contourScenario.Item3, roundBitRange);
+        }
+
+        /// <summary>
+        /// Tries the template at 0, then plus and minus multiples of KeyRotateAngle, and returns
+        /// the result with the highest match rate.
+        /// </summary>
+        private TemplateMatching.TemplateMathingDto RepeatTemplateMatching(Mat source, Mat template, TemplateMatchModes templateMatchModes, double threshold, out double angle, bool fromCommand)
+        {
+            //Initialize return class.
+            TemplateMatching.TemplateMathingDto result = new TemplateMatching.TemplateMathingDto();
+            ConcurrentBag<TemplateMatching.TemplateMathingDto> results = new ConcurrentBag<TemplateMatching.TemplateMathingDto>();
+            ConcurrentDictionary<int, TemplateMatching.TemplateMathingDto> angleDictionary = new ConcurrentDictionary<int, TemplateMatching.TemplateMathingDto>();
+            // Command calls try 16 steps, giving 31 angles; step 0 is run once.
+            int repeatCount = fromCommand ? 16 : Properties.Settings.Default.SimpleAdjustmentTemplateMatchCount;
+          
+            if (AngleFlag)
+            {
+                int detectCount = 0;
+                Mat rotatedTemplate = new Mat();
+                ParallelOptions options = new ParallelOptions();
+                options.MaxDegreeOfParallelism = 2;
+                Parallel.For(0, repeatCount, options, (i) =>
+                {
+                    // Iterations stop starting new work after two successful matches, but with two
+                    // threads running a few more may finish.
+                    if(detectCount < 2)
+                    {
+                        int detectAngle = i * Properties.Settings.Default.KeyRotateAngle;
+                        rotatedTemplate = RotateTemplate(template, detectAngle);
+                        result = TemplateMatching.TemplateMatchingScenario(source, rotatedTemplate, templateMatchModes, threshold, false);
+
+                        results.Add(result);
+                        angleDictionary[detectAngle] = result;
+                        if(result.ResultCode == PhotographicResult.ResultCode.Success)
+                        {
+                            detectCount++;
+                        }
+
+                        if (detectAngle != 0)
+                        {
+                            rotatedTemplate = RotateTemplate(template, -detectAngle);
+                            result = TemplateMatching.TemplateMatchingScenario(source, rotatedTemplate, templateMatchModes, threshold, false);
+
+                            results.Add(result);
+                            angleDictionary[-detectAngle] = result;
+                            if(result.ResultCode == PhotographicResult.ResultCode.Success)
+                            {
+                                detectCount++;
+                            }
+                        }
+                    }
+                });
+
+                // angle receives the rotation of the best result; it is zero when nothing was
+                // tried.
+                var sega = angleDictionary.OrderByDescending(x => x.Value.TemplateMathingRate).FirstOrDefault();
+                
+                angle = sega.Key;
+
+                var aaa = results.OrderByDescending(x => x.TemplateMathingRate).FirstOrDefault();
+                return aaa;
+            }
+
+            // Without a search, the angle from the previous detection is used for a single match.
+            angle = BeforeAngle;
+            using (Mat temp = RotateTemplate(template, angle))
+            {
+                result = TemplateMatching.TemplateMatchingScenario(source, temp, templateMatchModes, threshold, false);
+                return result;
+            }
+        }
+    }
+}

@@ -1,0 +1,33 @@
+#pragma warning disable
+
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>
+    /// This attribute is used to represent the nullability
+    /// of reference types in method signatures.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Event | AttributeTargets.Parameter | AttributeTargets.ReturnValue | AttributeTargets.GenericParameter, AllowMultiple = false, Inherited = false)]
+    internal sealed partial class NullableAttribute : Attribute
+    {
+        /// <summary>
+        /// nullable type constructor
+        /// </summary>
+        /// <param name="a"></param>
+        public NullableAttribute(byte a)
+        {
+            // A single byte is wrapped in a one-element array so that NullableFlags always has the
+            // same shape for both constructors.
+            NullableFlags = new[] { a };
+        }
+        /// <summary>
+        /// nullable type constructor
+        /// </summary>
+        /// <param name="a"></param>
+        public NullableAttribute(byte[] a)
+        {
+            // The array is stored as given, not copied, so later changes by the caller show
+            // through.
+            NullableFlags = a;
+        }
+    }
+}

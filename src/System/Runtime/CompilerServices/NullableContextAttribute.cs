@@ -1,0 +1,20 @@
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>
+    /// This attribute is used to represent the implicit nullability of
+    /// reference types in method signatures.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Method | AttributeTargets.Interface | AttributeTargets.Delegate, AllowMultiple = false, Inherited = false)]
+    internal sealed partial class NullableContextAttribute : Attribute
+    {
+        /// <summary>
+        /// nullable flag
+        /// </summary>
+        /// <param name="a"></param>
+        public NullableContextAttribute(byte a)
+        {
+            // A single flag covers the whole annotated type or member.
+            Flag = a;
+        }
+    }
+}
