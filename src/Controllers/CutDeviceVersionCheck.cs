@@ -3,7 +3,7 @@ using OBSCURAS.Properties;
 using System;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using static OBSCURAS.Controllers.PhotographicResult;
+using PhotographicResult;
 
 namespace OBSCURAS.Controllers
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using static OBSCURAS.Controllers.PhotographicResult;
+using PhotographicResult;
 
 namespace OBSCURAS.Controllers
 {

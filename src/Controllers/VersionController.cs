@@ -2,7 +2,7 @@ using System.Reflection;
 using System.IO;
 using System.Windows.Forms;
 using OBSCURAS.Properties;
-using static OBSCURAS.Controllers.PhotographicResult;
+using PhotographicResult;
 
 namespace OBSCURAS.Controllers
 {

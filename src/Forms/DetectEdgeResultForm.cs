@@ -773,7 +773,7 @@ namespace OBSCURAS.Forms
                 Loggg.Debug($"mouse({_mouseOriginPosition.X},{_mouseOriginPosition.Y})" +
                     $",campus center({CX},{CY})" +
                     $",({backX},{backY}),Angle:{_mountAngle}");
-                string fileDirectory = "C:\\ProgramData\\GALTENEX_OBSCURAS\\Images";
+                string fileDirectory = System.IO.Path.Combine(OBSCURAS.ExternalComm.Commons.CommonValue.ALLUSER_PROFILE_FOLDER, OBSCURAS.ExternalComm.Commons.CommonValue.IMAGE_SAVE_FOLDER);
                 if (System.IO.Directory.Exists(fileDirectory))
                 {
                     var dt = DateTime.Now;

@@ -2,7 +2,7 @@ using OBSCURAS.Calibration;
 using OBSCURAS.Camera;
 using OBSCURAS.Common;
 using OBSCURAS.Json;
-using OBSCURAS.Json.ApiConditionJson;
+using static OBSCURAS.Json.ApiConditionJson;
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
@@ -11,7 +11,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using OBSCURAS.Common.MarkParam;
 using OpenCvSharp;
 using OpenCvSharp.Extensions;
 using Loggg = OBSCURAS.Log.Loggg;
@@ -839,7 +838,7 @@ namespace OBSCURAS.Forms
                         $"campus center({baseXpixcel},{baseYpixcel})" +
                         $",({xum},{yum}),Angle:{_mountAngle}");
 
-                    string path = @"C:\ProgramData\GALTENEX_OBSCURAS\Images";
+                    string path = System.IO.Path.Combine(OBSCURAS.ExternalComm.Commons.CommonValue.ALLUSER_PROFILE_FOLDER, OBSCURAS.ExternalComm.Commons.CommonValue.IMAGE_SAVE_FOLDER);
 
                     if (Directory.Exists(path))
                     {
@@ -897,7 +896,7 @@ namespace OBSCURAS.Forms
                 if (Json.AppSettingJson.GetAppSettingRoot().AppSetting.IsSaved)
                 {
                     Loggg.Debug("Next button.");
-                    string path = @"C:\ProgramData\GALTENEX_OBSCURAS\Images";
+                    string path = System.IO.Path.Combine(OBSCURAS.ExternalComm.Commons.CommonValue.ALLUSER_PROFILE_FOLDER, OBSCURAS.ExternalComm.Commons.CommonValue.IMAGE_SAVE_FOLDER);
 
                     if (Directory.Exists(path))
                     {

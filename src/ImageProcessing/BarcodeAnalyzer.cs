@@ -1,7 +1,6 @@
 using log4net;
 using OBSCURAS.Common;
-using OBSCURAS.Cut;
-using OBSCURAS.ExternalComm.Data.InternalHoldingData;
+using static OBSCURAS.ExternalComm.Data.InternalHoldingData;
 using OBSCURAS.Json;
 using OBSCURAS.Log;
 using OBSCURAS.Mark;
@@ -65,7 +64,7 @@ namespace OBSCURAS.ImageProcessing
         /// <summary>
         /// 出力画像保存のpath
         /// </summary>
-        private readonly string IMAGE_PATH = @"C:\ProgramData\GALTENEX_OBSCURAS\Images";
+        private readonly string IMAGE_PATH = System.IO.Path.Combine(OBSCURAS.ExternalComm.Commons.CommonValue.ALLUSER_PROFILE_FOLDER, OBSCURAS.ExternalComm.Commons.CommonValue.IMAGE_SAVE_FOLDER);
 
         /// <summary>
         /// スタートライン、ID線までの移動量[μm]
@@ -1259,7 +1258,7 @@ namespace OBSCURAS.ImageProcessing
                 string savePath = Path.Combine(IMAGE_PATH, name + ".bmp");
                 if (Directory.Exists(IMAGE_PATH))
                 {
-                    src.SaveImage(savePath, null);
+                    src.SaveImage(savePath);
                 }
             }
         }

@@ -27,7 +27,7 @@ namespace OBSCURAS.ImageProcessing
 			{
 				// This Mat wraps the array without copying, so bytes must hold height*width*3 BGR
 				// bytes. The clone detaches the result from the array.
-				mat = new Mat(height, width, MatType.CV_8UC3, bytes, 0L);
+				mat = Mat.FromPixelData(height, width, MatType.CV_8UC3, bytes);
 				return mat.Clone();
 			}
 			catch (Exception ex)
@@ -48,7 +48,7 @@ namespace OBSCURAS.ImageProcessing
 			{
 				// Same layout rule as the width/height overload, with the size taken from the
 				// camera image.
-				mat = new Mat((int)stIMage.ImageHeight, (int)stIMage.ImageWidth, MatType.CV_8UC3, bytes, 0L);
+				mat = Mat.FromPixelData((int)stIMage.ImageHeight, (int)stIMage.ImageWidth, MatType.CV_8UC3, bytes);
 				return mat.Clone();
 			}
 			catch (Exception ex)

@@ -1,4 +1,3 @@
-using OBSCURAS.Extentions;
 using OBSCURAS.Log;
 using OpenCvSharp;
 using System;
@@ -34,7 +33,7 @@ namespace OBSCURAS.ImageProcessing
         /// return Rect detectRect	検出した矩形の情報<br/>
         /// return int result		エラー情報<br/>
         /// </summary>
-        public static (PhotographicResult.ResultCode, Rect, Point[][]) ContourScenario(Mat source, Rect rect, int threshold, int areaMin, int areaMax, Mat baseSource, Scalar scalar)
+        public static (PhotographicResult.ResultCode resultCode, Rect rect, Point[][] points) ContourScenario(Mat source, Rect rect, int threshold, int areaMin, int areaMax, Mat baseSource, Scalar scalar)
         {
             // The initial 128 is overwritten by the out parameter of the Otsu conversion. The
             // threshold argument of this method is not used in the shown code.

@@ -8,7 +8,7 @@ namespace OBSCURAS.Json
         /// Fixed path. A file that is missing or cannot be read leaves the root null, and
         /// IsUseCameraConfig then returns false.
         /// </summary>
-        private static string FilePath { get; set; } = @"C:\ProgramData\GALTENEX_OBSCURAS\AppSetting.json";
+        private static string FilePath { get; set; } = System.IO.Path.Combine(OBSCURAS.ExternalComm.Commons.CommonValue.ALLUSER_PROFILE_FOLDER, OBSCURAS.ExternalComm.Commons.CommonValue.SETTINGFILE_NAME);
 
         /// <summary>コンテンツ格納クラス</summary>
         internal class AppSettingRoot

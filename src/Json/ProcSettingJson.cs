@@ -14,7 +14,7 @@ namespace OBSCURAS.Json
         #region field
 
         private static string FilePath { get; set; } =
-            Path.Combine(@"C:\ProgramData\GALTENEX_OBSCURAS", "ProcSetting.json");
+            Path.Combine(OBSCURAS.ExternalComm.Commons.CommonValue.ALLUSER_PROFILE_FOLDER, "ProcSetting.json");
 
         private static readonly object objLock = new object();
 

@@ -1,6 +1,5 @@
 using OBSCURAS.Calibration;
 using OBSCURAS.Log;
-using OBSCURAS.Utility;
 using OpenCvSharp;
 using System;
 

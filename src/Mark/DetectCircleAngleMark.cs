@@ -324,6 +324,8 @@ namespace OBSCURAS.Mark
                 {
                     OpenCvSharp.RotatedRect rotatedRect = Cv2.MinAreaRect(element);
                     angle = rotatedRect.Angle;
+                    // OpenCV 4.13 reports [-90, 0); move it to (0, 90].
+                    if (angle <= 0) angle += 90;
 
                     // The counter only numbers the log lines. It does not affect the angle.
                     Loggg.Debug($"CalculateAngleMinAreaRect angle count ={counter++} ");

@@ -1,6 +1,6 @@
 using OBSCURAS.ExternalComm.Commons;
 using OBSCURAS.ImageProcessing;
-using OBSCURAS.Json.SimpleAdjustmentConditionJson;
+using OBSCURAS.Json;
 using OBSCURAS.Log;
 using OpenCvSharp;
 using PhotographicResult;

@@ -133,7 +133,7 @@ namespace OBSCURAS.Mark
             var nowDateString = DateTime.Now.ToString("yyyyMMddHHmmssfff");
             if (IsSaveDebugImage())
             {
-                string debugImageFolderPath = "C:\\ProgramData\\GALTENEX_OBSCURAS\\Images";
+                string debugImageFolderPath = System.IO.Path.Combine(OBSCURAS.ExternalComm.Commons.CommonValue.ALLUSER_PROFILE_FOLDER, OBSCURAS.ExternalComm.Commons.CommonValue.IMAGE_SAVE_FOLDER);
                 // Images are written only when the setting is on and the folder already exists; it
                 // is never created here.
                 if (Directory.Exists(debugImageFolderPath))

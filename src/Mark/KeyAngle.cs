@@ -243,11 +243,12 @@ namespace OBSCURAS.Mark {
         {
             var measureRect = Cv2.MinAreaRect(points);
             var angle = measureRect.Angle;
+            // OpenCV 4.13 reports [-90, 0); move it to (0, 90] so an unrotated box gives 90.
+            if (angle <= 0) angle += 90;
             if (System.Math.Abs(angle) >= 0.1)
             {
                 // Angles of 45 or more map to 90 minus the angle, and smaller angles to 360 minus
-                // the angle, both in tenths of a degree. For example, 60 gives 300, 30 gives 3300,
-                // and -10 gives 3700.
+                // the angle, both in tenths of a degree. For example, 60 gives 300 and 30 gives 3300.
                 if (angle >= 45)
                 {
                     angle = (90-angle) * 10;

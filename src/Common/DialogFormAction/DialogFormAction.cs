@@ -1,7 +1,7 @@
 using log4net.Appender;
 using OBSCURAS.Controllers;
 using OBSCURAS.Json;
-using OBSCURAS.Json.CameraSettingJson;
+using static OBSCURAS.Json.CameraSettingJson;
 using OBSCURAS.Json.Config;
 using OBSCURAS.Log;
 using OBSCURAS.SetteingFactory;

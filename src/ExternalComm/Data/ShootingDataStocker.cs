@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using OBSCURAS.Common;
-using OBSCURAS.Common.Logger;
 
 namespace OBSCURAS.ExternalComm.Data
 {

@@ -417,7 +417,7 @@ namespace OBSCURAS.ExternalComm.Data.Logic
                 // folder is never created here.
                 if (AppSettingJson.GetAppSettingRoot().AppSetting.IsSaved)
                 {
-                    string imgSaveDir = @"C:\ProgramData\GALTENEX_OBSCURAS\Images";
+                    string imgSaveDir = System.IO.Path.Combine(OBSCURAS.ExternalComm.Commons.CommonValue.ALLUSER_PROFILE_FOLDER, OBSCURAS.ExternalComm.Commons.CommonValue.IMAGE_SAVE_FOLDER);
                     if (System.IO.Directory.Exists(imgSaveDir))
                     {
                         string imgSavePath = System.IO.Path.Combine(imgSaveDir, imgTimeStr + ".bmp");

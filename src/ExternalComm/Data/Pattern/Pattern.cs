@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using OBSCURAS.ExternalComm.Commons.CommonValue;
+using OBSCURAS.ExternalComm.Commons;
 
 namespace OBSCURAS.ExternalComm.Data.Pattern
 {
@@ -83,122 +83,122 @@ namespace OBSCURAS.ExternalComm.Data.Pattern
         /// <param name="patternID">パターンID</param>
         /// <param name="data">パターンデータ</param>
         /// <returns>パターンオブジェクト</returns>
-        public static PatternBase GetPattern(PatternID patternID, List<int> data = null)
+        public static PatternBase GetPattern(CommonValue.PatternID patternID, List<int> data = null)
         {
             // This instance is always replaced in the switch below.
             PatternBase pattern = new PatternBase();
             switch (patternID)
             {
-                case PatternID.Still:
+                case CommonValue.PatternID.Still:
                     pattern = new StillPattern();
                     break;
 
-                case PatternID.OutLowLeft:
+                case CommonValue.PatternID.OutLowLeft:
                     pattern = new OutLowLeftPattern(data);
                     break;
 
-                case PatternID.OutLowRight:
+                case CommonValue.PatternID.OutLowRight:
                     pattern = new OutLowRightPattern(data);
                     break;
 
-                case PatternID.OutUpLeft:
+                case CommonValue.PatternID.OutUpLeft:
                     pattern = new OutUpLeftPattern(data);
                     break;
 
-                case PatternID.OutUpRight:
+                case CommonValue.PatternID.OutUpRight:
                     pattern = new OutUpRightPattern(data);
                     break;
 
-                case PatternID.InLowLeft:
+                case CommonValue.PatternID.InLowLeft:
                     pattern = new InLowLeftPattern(data);
                     break;
 
-                case PatternID.InLowRight:
+                case CommonValue.PatternID.InLowRight:
                     pattern = new InLowRightPattern(data);
                     break;
 
-                case PatternID.InUpLeft:
+                case CommonValue.PatternID.InUpLeft:
                     pattern = new InUpLeftPattern(data);
                     break;
 
-                case PatternID.InUpRight:
+                case CommonValue.PatternID.InUpRight:
                     pattern = new InUpRightPattern(data);
                     break;
 
-                case PatternID.OutMiddle:
+                case CommonValue.PatternID.OutMiddle:
                     pattern = new OutMiddlePattern(data);
                     break;
 
-                case PatternID.InMiddle:
+                case CommonValue.PatternID.InMiddle:
                     pattern = new InMiddlePattern(data);
                     break;
 
-                case PatternID.CircleTrimMarkBase:
+                case CommonValue.PatternID.CircleTrimMarkBase:
                     pattern = new CircleTrimMarkBasePattern(data);
                     break;
 
                 // All circle sizes share one class, so the ID is passed on for it to record which
                 // size was asked for.
-                case PatternID.CircleTrimMark:
-                case PatternID.CircleTrimMark_Size3mm:
-                case PatternID.CircleTrimMark_Size4mm:
-                case PatternID.CircleTrimMark_Size5mm:
-                case PatternID.CircleTrimMark_Size6mm:
-                case PatternID.CircleTrimMark_Size7mm:
-                case PatternID.CircleTrimMark_Size8mm:
-                case PatternID.CircleTrimMark_Size9mm:
-                case PatternID.CircleTrimMark_Size11mm:
-                case PatternID.CircleTrimMark_Size12mm:
+                case CommonValue.PatternID.CircleTrimMark:
+                case CommonValue.PatternID.CircleTrimMark_Size3mm:
+                case CommonValue.PatternID.CircleTrimMark_Size4mm:
+                case CommonValue.PatternID.CircleTrimMark_Size5mm:
+                case CommonValue.PatternID.CircleTrimMark_Size6mm:
+                case CommonValue.PatternID.CircleTrimMark_Size7mm:
+                case CommonValue.PatternID.CircleTrimMark_Size8mm:
+                case CommonValue.PatternID.CircleTrimMark_Size9mm:
+                case CommonValue.PatternID.CircleTrimMark_Size11mm:
+                case CommonValue.PatternID.CircleTrimMark_Size12mm:
                     pattern = new CircleTrimMarkPattern(data, patternID);
                     break;
-                case PatternID.SquareTrimMarkBase:
+                case CommonValue.PatternID.SquareTrimMarkBase:
                     pattern = new SquareTrimMarkBasePattern(data);
                     break;
 
-                case PatternID.SquareTrimMark:
+                case CommonValue.PatternID.SquareTrimMark:
                     pattern = new SquareTrimMarkPattern(data);
                     break;
 
-                case PatternID.MarkChipBase:
+                case CommonValue.PatternID.MarkChipBase:
                     pattern = new MarkChipBasePattern(data);
                     break;
 
-                case PatternID.MarkChip:
+                case CommonValue.PatternID.MarkChip:
                     pattern = new MarkChipPattern(data);
                     break;
 
-                case PatternID.EdgeLowLeft:
+                case CommonValue.PatternID.EdgeLowLeft:
                     pattern = new EdgeLowLeftPattern(data);
                     break;
                 
-                case PatternID.EdgeLowRight:
+                case CommonValue.PatternID.EdgeLowRight:
                     pattern = new EdgeLowRightPattern(data);
                     break;
 
-                case PatternID.EdgeUpLeft:
+                case CommonValue.PatternID.EdgeUpLeft:
                     pattern = new EdgeUpLeftPattern(data);
                     break;
 
-                case PatternID.EdgeUpRight:
+                case CommonValue.PatternID.EdgeUpRight:
                     pattern = new EdgeUpRightPattern(data);
                     break;
 
-                case PatternID.XEdge:
+                case CommonValue.PatternID.XEdge:
                     pattern = new EdgeXPattern(data);
                     break;
 
-                case PatternID.YEdge:
+                case CommonValue.PatternID.YEdge:
                     pattern = new EdgeYPattern(data);
                     break;
 
-                case PatternID.IDCode:
+                case CommonValue.PatternID.IDCode:
                     pattern = new IDCodePattern(data);
                     break;
 
-                case PatternID.QRCode:
+                case CommonValue.PatternID.QRCode:
                     pattern = new QRCodePattern(data);
                     break;
-                case PatternID.CalibrationPattern:
+                case CommonValue.PatternID.CalibrationPattern:
                     pattern = new CalibrationPattern(data);
                     break;
                 // An unknown ID yields a still pattern with no payload instead of throwing.

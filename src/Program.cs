@@ -1,0 +1,12 @@
+using System;
+
+namespace OBSCURAS
+{
+    internal static class Program
+    {
+        [STAThread]
+        static void Main()
+        {
+        }
+    }
+}
