@@ -14,8 +14,8 @@ namespace OBSCURAS.SetteingFactory
         private static readonly object objLock = new object();
 
         /// <summary>
-        /// Returns null when no device is configured, its port is not a number or the configured
-        /// machine is not among the connected devices.
+        /// Returns null when no device is configured or the configured machine is not among the
+        /// connected devices.
         /// </summary>
         public static CutDevice GetCutDevice()
         {
@@ -52,11 +52,6 @@ namespace OBSCURAS.SetteingFactory
             _cudDevice.DeviceName = _readCutDevice.DeviceName;
             _cudDevice.Model = _readCutDevice.Model;
             _cudDevice.Port = _readCutDevice.Port;
-            if (!int.TryParse(_cudDevice.Port, out _))
-            {
-                Loggg.Error("Please check device settings.(port)");
-                return null;
-            }
 
             //カット機のIP設定する
             _cudDevice.IPAddress = SearcIpAddress(_readCutDevice);

@@ -50,7 +50,6 @@ namespace OBSCURAS.Tests
         [InlineData("CUTTER", "CUTTER-1", "5000", "127.0.0.2")]
         [InlineData("OTHER", "CUTTER-1", "5000", null)]
         [InlineData("CUTTER", "OTHER", "5000", null)]
-        [InlineData("CUTTER", "CUTTER-1", "50x", null)]
         public void CutDeviceAddressFromHostList(string model, string name, string port, string expected)
         {
             var root = new CutDeviceRoot();
