@@ -221,7 +221,7 @@ namespace OBSCURAS.ExternalComm
 
                 resultCode = 33;
             }
-            else if (1 > reqData.Param.process || reqData.Param.process > 5) //工程情報チェック
+            else if (1 > reqData.Param.process || reqData.Param.process > 9) //工程情報チェック（F26: 1～7、O26: 1～9）
             {
                 Loggg.Error(string.Format("param invalid. 'process error.{0}'", reqData.Param.process));
 

@@ -1,0 +1,9 @@
+namespace OBSCURAS.ExternalComm
+{
+    /// <summary>
+    /// MessageStocker のキューの要素（メッセージの保持のみ）
+    /// </summary>
+    public class ConsoleMessage
+    {
+    }
+}
