@@ -76,8 +76,8 @@ namespace OBSCURAS.Calibration
             }
 
             // 差分座標が調整範囲から外れている場合
-            if (differenceCordinatePx.X < Properties.Settings.Default.OutOfRangeThreshold
-                && Properties.Settings.Default.OutOfRangeThreshold < differenceCordinatePx.Y)
+            if (Math.Abs(differenceCordinatePx.X) > Properties.Settings.Default.OutOfRangeThreshold
+                || Math.Abs(differenceCordinatePx.Y) > Properties.Settings.Default.OutOfRangeThreshold)
             {
                 // The range test compares pixel values against the configured threshold, not the
                 // μm values.

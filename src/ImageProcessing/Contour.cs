@@ -651,15 +651,12 @@ namespace OBSCURAS.ImageProcessing
         /// <returns></returns>
         public static Point MinXMinYInLeftMidPoint(List<Point> contourPoints, Rect rect)
         {
-            // midX is computed from the horizontal centre, but the filter below compares each
-            // point's Y against it. The kept set therefore depends on the Y values, not on a left
-            // half.
             var midX = rect.X + rect.Width / 2;
             var aboveMinusPoints = new List<Point>();
 
             foreach (var item in contourPoints)
             {
-                if (item.Y < midX)
+                if (item.X < midX)
                 {
                     aboveMinusPoints.Add(item);
                 }
@@ -1121,15 +1118,14 @@ namespace OBSCURAS.ImageProcessing
         }
 
         /// <summary>
-        /// Treats two coordinates as equal when they match exactly or differ by exactly 2; a
-        /// difference of 1 does not count as equal. For example 10 matches 8, 10 and 12 but not 9
-        /// or 11, so a tie group can skip neighbouring pixel rows or columns.
+        /// Treats two coordinates as equal when they differ by at most 2. For example 10 matches 8
+        /// to 12.
         /// </summary>
         private static bool EquasPointAxixs(int first, int second)
         {
             // The check is symmetric, so swapping the arguments, as some callers do, gives the
             // same result.
-            if (first == second || first == second + 2 || first == (second - 2)) { return true; }
+            if (Math.Abs(first - second) <= 2) { return true; }
             return false;
         }
         /// <summary>
