@@ -1031,9 +1031,6 @@ namespace OBSCURAS.ImageProcessing
                 // 開始位置からSEARCH_AREA_ENDの位置まで探索する
                 for (int first = column; first < column + distanceSearchWideMask; first++)
                 {
-                    // In the Left and Right branch the offset recorded is the absolute column
-                    // first, not a distance from column. The backward index startRowIdNum - second
-                    // also steps back over the row start instead of back from column.
                     int idx = startRowIdNum + first;
 
                     if (IsDetectLineColor(bySrc, idx, ALL_SIZE, ref isOutOfRange))
@@ -1042,16 +1039,16 @@ namespace OBSCURAS.ImageProcessing
 
                         if (marskPositionGapCompensationValueByPx == int.MinValue)
                         {
-                            marskPositionGapCompensationValueByPx = first;
+                            marskPositionGapCompensationValueByPx = first - column;
                         }
                     }
                 }
 
                 blackPointCountByFirst = blackPointCount;
 
-                for (int second = column + 1; second <= column + distanceSearchPastMask; second++)
+                for (int second = 1; second <= distanceSearchPastMask; second++)
                 {
-                    int idx = startRowIdNum - second;
+                    int idx = startRowIdNum + column - second;
 
                     if (IsDetectLineColor(bySrc, idx, ALL_SIZE, ref isOutOfRange))
                     {

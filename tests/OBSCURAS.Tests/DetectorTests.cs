@@ -174,24 +174,29 @@ namespace OBSCURAS.Tests
             Assert.Equal(1000, r.After4Byte);
         }
 
-        [Fact]
-        public void IDBar_ReadsBitsOverTwoShots()
+        /// <summary>
+        /// Two shots 200 µm apart, the second against the travel (down, or left along X). The start line lies
+        /// 125 px from the base point, the ID lines follow it every 57.5 px; shot 1 (down) or shot 0 (left)
+        /// lies 5 px further on in the mosaic and covers the other.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void IDBar_ReadsBitsOverTwoShots(bool alongX)
         {
             // The analyzer reads IsSaved from the data folder's AppSetting.json.
             Directory.CreateDirectory(CommonValue.ALLUSER_PROFILE_FOLDER);
             File.WriteAllText(Path.Combine(CommonValue.ALLUSER_PROFILE_FOLDER, CommonValue.SETTINGFILE_NAME), "{\"AppSetting\":{\"IsSaved\":false}}");
-            // Shots move down 200 µm: the lines run upward from the start line at mosaic row 1580, one per 57.5 px.
-            int[] bits = { 0, 1, 3, 4, 7, 12 };
+            int[] bits = { 0, 1, 3, 4, 7, 12, 25 };
             var shots = new Dictionary<int, InternalHoldingData.BarcodeShootingData>();
             for (int i = 0; i < 2; i++)
             {
-                var img = Canvas(Scalar.White, 640, 3200);
+                var img = alongX ? Canvas(Scalar.White, 3200, 640) : Canvas(Scalar.White, 640, 3200);
                 foreach (int n in bits)
                 {
-                    // Shot 1 lies 5 px lower in the mosaic and covers shot 0.
-                    img[new Rect(0, 1572 + (int)(-57.5 * n) - 5 * i, 640, 16)].SetTo(Scalar.Black);
+                    img[alongX ? new Rect(1622 + (int)(57.5 * n) - 5 * (1 - i), 0, 16, 640) : new Rect(0, 1572 + (int)(-57.5 * n) - 5 * i, 640, 16)].SetTo(Scalar.Black);
                 }
-                shots[i] = new InternalHoldingData.BarcodeShootingData { Image = img, CenterXCoordinate = 0, CenterYCoordinate = -10 - 2 * i, Angle = 0 };
+                shots[i] = new InternalHoldingData.BarcodeShootingData { Image = img, CenterXCoordinate = alongX ? -10 - 2 * i : 0, CenterYCoordinate = alongX ? 0 : -10 - 2 * i };
             }
             var r = new BarcodeAnalyzer().Analyze(shots);
             Assert.Equal(ResultCode.Success, r.ResultCode);
