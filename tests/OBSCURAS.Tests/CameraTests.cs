@@ -1,0 +1,108 @@
+using OBSCURAS.Camera;
+using OBSCURAS.Common;
+using OBSCURAS.Controllers;
+using OBSCURAS.ExternalComm.Commons;
+using OBSCURAS.Json;
+using OpenCvSharp;
+using System;
+using System.IO;
+using Xunit;
+using static OBSCURAS.Common.CameraCommon;
+
+namespace OBSCURAS.Tests
+{
+    public class CameraTests : IDisposable
+    {
+        private readonly string _images = Path.Combine(Path.GetTempPath(), "obscuras-camera-" + Guid.NewGuid().ToString("N"));
+        private readonly CameraCommand _camera = CameraCommand.Getinstance();
+
+        public CameraTests()
+        {
+            Directory.CreateDirectory(_images);
+            using (var frame = new Mat(24, 32, MatType.CV_8UC3, new Scalar(10, 20, 30)))
+            {
+                frame.SaveImage(Path.Combine(_images, "a.png"));
+            }
+            Environment.SetEnvironmentVariable("OBSCURAS_CAMERA_IMAGES", _images);
+            Environment.SetEnvironmentVariable("OBSCURAS_CAMERA_ID", null);
+            Environment.SetEnvironmentVariable("OBSCURAS_CAMERA_IP", null);
+        }
+
+        public void Dispose()
+        {
+            _camera.CloseCamera();
+            Directory.Delete(_images, true);
+        }
+
+        /// <summary>Opens the camera at the address CameraDevice.json gives (UseCameraConfig).</summary>
+        private void Open(string ipAddress)
+        {
+            _camera.CloseCamera();
+            Directory.CreateDirectory(CommonValue.ALLUSER_PROFILE_FOLDER);
+            File.WriteAllText(Path.Combine(CommonValue.ALLUSER_PROFILE_FOLDER, CommonValue.SETTINGFILE_NAME), "{\"AppSetting\":{\"UseCameraConfig\":true}}");
+            AppSettingJson.GetAppSettingRoot().AppSetting.UseCameraConfig = true;
+            Utility.WriteJson(new CameraDeviceRoot { CameraDevice = { IPAddress = ipAddress } }, new Const().FILE_NAME_CAMERA_DEVICE);
+            CameraDeviceJson.RenewJson();
+            _camera.OpenCamera(null);
+        }
+
+        [Fact]
+        public void OpenCameraAndTakeImage()
+        {
+            Open("127.0.0.1");
+            Assert.True(CameraCommand.IsOpend);
+            Assert.Equal("00:11:22:33:44:55", _camera.ConnectCameraId);
+            using var image = _camera.TakeImage(false);
+            Assert.Equal(new Size(32, 24), image.Size());
+            Assert.Equal(new Vec3b(10, 20, 30), image.At<Vec3b>(5, 5));
+        }
+
+        [Fact]
+        public void GrabTaskRunsUntilItsLastUserStops()
+        {
+            Open("127.0.0.1");
+            _camera.StartGrabTask(GrabStatus.AppUsing, 0);
+            _camera.StartGrabTask(GrabStatus.MDLUsing, 0);
+            Assert.NotNull(_camera.TakeImageReturnNull(true));
+            _camera.StopGrabTask(GrabStatus.AppUsing, 100);
+            Assert.True(CameraCommand.IsRunning);
+            Assert.NotNull(_camera.TakeImageReturnNull(true));
+            _camera.StopGrabTask(GrabStatus.MDLUsing, 100);
+            Assert.False(CameraCommand.IsRunning);
+        }
+
+        [Fact]
+        public void FailedGrabReturnsNullAndSetsGrabError()
+        {
+            Open("127.0.0.1");
+            File.Delete(Path.Combine(_images, "a.png"));
+            _camera.StartGrabTask(GrabStatus.AppUsing, 0);
+            Assert.False(FlagContainer.IsGrabError);
+            Assert.Null(_camera.TakeImageReturnNull(true));
+            Assert.True(FlagContainer.IsGrabError);
+            Assert.True(CameraCommand.IsError);
+        }
+
+        [Fact]
+        public void ParametersReadBackAndUserSetsRestoreThem()
+        {
+            Open("127.0.0.1");
+            _camera.SetEnumParameter("ExposureAuto", 2);
+            Assert.Equal(2, _camera.GetEnumValue("ExposureAuto"));
+            _camera.SaveCameraParam(false);
+            _camera.SetEnumParameter("ExposureAuto", 1);
+            _camera.SetDefaultGaltenexParameter();
+            Assert.Equal(2, _camera.GetEnumValue("ExposureAuto"));
+            _camera.SetDefaultCameraParameter();
+            Assert.Equal(0, _camera.GetEnumValue("ExposureAuto"));
+        }
+
+        [Fact]
+        public void NoCameraAtTheAddressLeavesItClosed()
+        {
+            Open("127.0.0.2");
+            Assert.False(CameraCommand.IsOpend);
+            Assert.Null(_camera.ConnectCameraId);
+        }
+    }
+}
