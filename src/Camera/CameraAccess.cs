@@ -1,7 +1,6 @@
 using OBSCURAS.ExternalComm;
 using OBSCURAS.ExternalComm.Data.Logic;
 using OBSCURAS.Json;
-using OBSCURAS.Json.Config;
 using OBSCURAS.Log;
 using OBSCURAS.SetteingFactory;
 using System;

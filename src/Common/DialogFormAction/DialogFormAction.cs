@@ -2,7 +2,6 @@ using log4net.Appender;
 using OBSCURAS.Controllers;
 using OBSCURAS.Json;
 using static OBSCURAS.Json.CameraSettingJson;
-using OBSCURAS.Json.Config;
 using OBSCURAS.Log;
 using OBSCURAS.SetteingFactory;
 using System;
