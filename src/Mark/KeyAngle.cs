@@ -106,13 +106,14 @@ namespace OBSCURAS.Mark {
         internal static double CalculateAngle(int patternId, AngleSign keyAngle, Point m2, Point m3, Rect rect) {
 
             // The grouping of pattern ids must stay the same as in JudgeKeyAngleSign, so that the
-            // sign and the angle formula refer to the same mark layout.
+            // sign and the angle formula refer to the same mark layout. 7/2 and 5/4 are mirror
+            // images of 8/1 and 3/6, so their angle is negated to keep counter-clockwise positive.
             if (patternId == 7 || patternId == 2) {
-                return ConvertRadToDeg(CalculateAngleOfInUpleftOutLowRight(keyAngle, m2, m3, rect));
+                return ConvertRadToDeg(-CalculateAngleOfInUpleftOutLowRight(keyAngle, m2, m3, rect));
             } else if (patternId == 8 || patternId == 1) {
                 return ConvertRadToDeg(CalculateAngleOfInUpRightOutLowLeft(keyAngle, m2, m3, rect));
             } else if (patternId == 5 || patternId == 4) {
-                return ConvertRadToDeg(CalculateAngelOfInLowLeftOutUpRight(keyAngle, m2, m3, rect));
+                return ConvertRadToDeg(-CalculateAngelOfInLowLeftOutUpRight(keyAngle, m2, m3, rect));
             } else {
                 return ConvertRadToDeg(CalculateAngleOfInLowRightOutUpLeft(keyAngle, m2, m3, rect));
             }

@@ -83,16 +83,15 @@ namespace OBSCURAS.Mark
                 {
                     var maxYInMaxXCoordinates = Contour.MinYInMaxXCoordinates(contourList);
                     var minxInMaxYCoordinates = Contour.MaxXInMinYCoordinates(contourList);
-                    // Two candidate corners are compared. If their X values are within 10 pixels,
-                    // they are treated as the same corner and the first one is kept; otherwise the
-                    // other one is used.
+                    // Two candidate corners are compared, but the first one (the top-right corner)
+                    // is kept either way: once the key is turned, the other one is M3 itself.
                     if (Math.Abs(maxYInMaxXCoordinates.X - minxInMaxYCoordinates.X) <= 10)
                     {
                         return maxYInMaxXCoordinates;
                     }
                     else
                     {
-                        return minxInMaxYCoordinates;
+                        return maxYInMaxXCoordinates;
                     }
                 }
                 else if (keyAngle == AngleSign.Negative)
@@ -103,7 +102,7 @@ namespace OBSCURAS.Mark
                     }
                     else
                     {
-                        return Contour.MinYInMinXCoordinates(contourList);
+                        return Contour.MaxXInMinYCoordinates(contourList);
                     }
                 }
             }
@@ -122,21 +121,21 @@ namespace OBSCURAS.Mark
             {
                 if (keyAngle == AngleSign.Positive)
                 {
-                    return Contour.MinXInMaxYCoordinates(contourList);
+                    return Contour.MaxXInMaxYCoordinates(contourList);
                 }
                 else if (keyAngle == AngleSign.Negative)
                 {
                     var maxYInMaxXCoordinates = Contour.MaxYInMaxXCoordinates(contourList);
                     var minxInMaxYCoordinates = Contour.MinXInMaxYCoordinates(contourList);
-                    // Same 10-pixel tolerance as above, but here the candidates are compared on Y
-                    // instead of X.
+                    // As above, the first candidate (the bottom-right corner) is kept either way;
+                    // the other one is M3 itself once the key is turned.
                     if (Math.Abs(maxYInMaxXCoordinates.Y - minxInMaxYCoordinates.Y) <= 10)
                     {
                         return maxYInMaxXCoordinates;
                     }
                     else
                     {
-                        return minxInMaxYCoordinates;
+                        return maxYInMaxXCoordinates;
                     }
                 }
             }
@@ -206,15 +205,15 @@ namespace OBSCURAS.Mark
                 {
                     var minxInMaxYCoordinates = Contour.MinXInMaxYCoordinates(contourList);
                     var maxYInMinXCoordinates = Contour.MaxYInMinXCoordinates(contourList);
-                    // If the two corner candidates are within 10 pixels in X, the first one is
-                    // chosen.
+                    // The first candidate (the bottom-left corner) is chosen either way; the other
+                    // one lies next to M3.
                     if (Math.Abs(minxInMaxYCoordinates.X - maxYInMinXCoordinates.X) <= 10)
                     {
                         return minxInMaxYCoordinates;
                     }
                     else
                     {
-                        return maxYInMinXCoordinates;
+                        return minxInMaxYCoordinates;
                     }
                 }
             }

@@ -142,7 +142,7 @@ namespace OBSCURAS.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        [global::System.Configuration.DefaultSettingValueAttribute("50")]
         public double CoefficientE {
             get {
                 return ((double)(this["CoefficientE"]));
