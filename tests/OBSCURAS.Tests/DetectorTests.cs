@@ -261,8 +261,8 @@ namespace OBSCURAS.Tests
         [Fact]
         public void QuarticEquation_GivesRealPartsOfRoots()
         {
-            // Default coefficients: x⁴ + x³ + x² + x = 4 has the roots 1, -1.6506 and -0.1747 ± 1.5469i.
-            var roots = new Equation.QuarticEquation(4).SolveQuarticEquation().OrderBy(x => x).ToArray();
+            // Default coefficients (E = 50): x⁴ + x³ + x² + x + 50 = 54 has the roots 1, -1.6506 and -0.1747 ± 1.5469i.
+            var roots = new Equation.QuarticEquation(54).SolveQuarticEquation().OrderBy(x => x).ToArray();
             Assert.Equal(new[] { -1.6506, -0.1747, -0.1747, 1.0 }, roots.Select(x => Math.Round(x, 4)));
         }
 
