@@ -131,7 +131,11 @@ namespace OBSCURAS.Forms
             // Removes "Close" from the system menu, so the title-bar X cannot close the screen.
             // With the Alt+F4 block in WndProc, the operator can only leave through OK, Manual or
             // Cancel, or through a lost connection.
-            RemoveMenu(GetSystemMenu(this.Handle, 0), SC_CLOSE, MF_BYCOMMAND);
+            // USER32 only exists on Windows.
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                RemoveMenu(GetSystemMenu(this.Handle, 0), SC_CLOSE, MF_BYCOMMAND);
+            }
             // isManual starts true, so this detaches the mouse handlers the designer wired up.
             // They stay off until RegisterEvent runs from the Manual button. This must come after
             // InitializeComponent, because pbxCaputure is null before it.

@@ -102,9 +102,12 @@ namespace OBSCURAS.Forms
         {
             InitializeComponent();
 
-            // [閉じる]無効
-            System.IntPtr menuHwnd = GetSystemMenu(this.Handle, 0);
-            RemoveMenu(menuHwnd, SC_CLOSE, MF_BYCOMMAND);
+            // [閉じる]無効 (USER32 only exists on Windows)
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                System.IntPtr menuHwnd = GetSystemMenu(this.Handle, 0);
+                RemoveMenu(menuHwnd, SC_CLOSE, MF_BYCOMMAND);
+            }
         }
 
         private Const _Const = new Const();

@@ -26,6 +26,7 @@ namespace OBSCURAS.Install
                 // Any exception that escapes folder creation is shown to the user rather than
                 // thrown, so it does not fail the commit step.
                 this.CreateGaltenexFolder();
+                this.MoveJsonFile();
             }
             catch (Exception ex)
             {

@@ -1,0 +1,129 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using OBSCURAS.ExternalComm.Commons;
+using OBSCURAS.Forms;
+using OBSCURAS.Json;
+using Res = OBSCURAS.Properties.Resources;
+using Xunit;
+
+namespace OBSCURAS.Tests
+{
+    [Collection("WinForms")]
+    public class TrayTests
+    {
+        private static void WriteAppSetting(bool debug, bool useCameraConfig, int mode)
+        {
+            Directory.CreateDirectory(CommonValue.ALLUSER_PROFILE_FOLDER);
+            File.WriteAllText(Path.Combine(CommonValue.ALLUSER_PROFILE_FOLDER, CommonValue.SETTINGFILE_NAME),
+                $"{{\"AppSetting\":{{\"Debug\":{debug.ToString().ToLower()},\"UseCameraConfig\":{useCameraConfig.ToString().ToLower()},\"CameraAdjustmentFunctionMode\":{mode}}}}}");
+            // The setting is read once and cached; a new file needs a fresh read.
+            typeof(AppSettingJson).GetProperty("_AppSettingRoot", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
+
+        private static string[] MenuOf(TaskBar taskBar)
+        {
+            var menu = (ContextMenuStrip)typeof(TaskBar).GetField("contextMS", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            return menu.Items.Cast<ToolStripItem>().Select(i => i.Text).Distinct().ToArray();
+        }
+
+        // Pumps the UI thread until done() holds; message boxes raised meanwhile are closed (done() is
+        // also asked while one is up).
+        private static void Pump(Func<bool> done, int milliseconds)
+        {
+            using (var closer = new System.Windows.Forms.Timer { Interval = 200 })
+            {
+                closer.Tick += (s, e) => { done(); foreach (var f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray()) f.Close(); };
+                closer.Start();
+                var until = DateTime.Now.AddMilliseconds(milliseconds);
+                while (!done() && DateTime.Now < until)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(10);
+                }
+            }
+        }
+
+        [Fact]
+        public void MenuFollowsAppSetting()
+        {
+            WriteAppSetting(true, false, 1);
+            var taskBar = new TaskBar();
+            var menu = MenuOf(taskBar);
+            TaskBar.CloseIcon();
+            Assert.Contains(Res.IconMenuDisplayImage, menu);
+            Assert.DoesNotContain(Res.IconMenuCamera, menu);
+            Assert.Contains(Res.IconSimpleAdjustment, menu);
+
+            WriteAppSetting(false, true, 2);
+            taskBar = new TaskBar();
+            menu = MenuOf(taskBar);
+            TaskBar.CloseIcon();
+            Assert.DoesNotContain(Res.IconMenuDisplayImage, menu);
+            Assert.Contains(Res.IconMenuCamera, menu);
+            Assert.DoesNotContain(Res.IconSimpleAdjustment, menu);
+            Assert.Equal(Res.IconMenuExit, menu.Last());
+        }
+
+        [Fact]
+        public void TeachingNoticeOpensTeachingMarkForm()
+        {
+            WriteAppSetting(false, false, 0);
+            var taskBar = new TaskBar();
+            try
+            {
+                Controllers.OvserverTeachingData.GetOvserverTeachingDataInstance().SendNotice(
+                    new PhotographicResult.TeachingData { ShootingID = 7, DetectionNum = 1, DetectionTotalNum = 3, DataNum = 1, TotalNum = 2 });
+                // Without a cutting machine the screen reports it and closes itself, so what it shows
+                // is read as soon as it is open.
+                string counterMax = null;
+                System.Drawing.Size nextSize = default;
+                Pump(() =>
+                {
+                    var form = Application.OpenForms.OfType<TeachingMarkForm>().FirstOrDefault();
+                    if (form != null && counterMax == null)
+                    {
+                        counterMax = form.Controls.Find("lblMarkCounterMax", true).Single().Text;
+                        nextSize = form.Controls.Find("btnNext", true).Single().Size;
+                    }
+                    return counterMax != null;
+                }, 10000);
+
+                Assert.Equal("3", counterMax);
+                Assert.Equal(new System.Drawing.Size(180, 44), nextSize);
+            }
+            finally
+            {
+                TeachingMarkForm.ReleaseFormInstance();
+                Pump(() => false, 500);
+                TaskBar.CloseIcon();
+            }
+        }
+
+        [Fact]
+        public void SurveillanceShowsFirstUnmetCondition()
+        {
+            Controllers.SystemConditionContainer.ExistDeviceSetting = false;
+            var form = SurveillanceForm.GetSurveillanceFormInstance();
+            form.Show();
+            try
+            {
+                Assert.Equal(Res.LabelStatusCutDeviceUnSettings, form.Controls.Find("lblCondition", true).Single().Text);
+
+                // With the device set, the next check (the cutting machine, not reachable here) is shown.
+                Controllers.SystemConditionContainer.ExistDeviceSetting = true;
+                Pump(() => form.Controls.Find("lblCondition", true).Single().Text != Res.LabelStatusCutDeviceUnSettings, 3000);
+                Assert.Equal(Res.LabelStatusCutDeviceNotFound, form.Controls.Find("lblCondition", true).Single().Text);
+                Assert.Equal(Res.LabelStatusAdviceCutDeviceNotFound, form.Controls.Find("lblAdvice", true).Single().Text);
+            }
+            finally
+            {
+                form.Close();
+                Controllers.SystemConditionContainer.ExistDeviceSetting = false;
+            }
+        }
+    }
+}
