@@ -16,7 +16,7 @@ namespace OBSCURAS.ExternalComm.Commons
         public const string IMAGE_SAVE_FOLDER = "Images";
 
         /// <summary>Folder of the program.</summary>
-        public static readonly string PROGRAM_FILE_FOLDER = AppDomain.CurrentDomain.BaseDirectory;
+        public static readonly string PROGRAM_FILE_FOLDER = Path.GetDirectoryName(typeof(CommonValue).Assembly.Location);
 
         /// <summary>Application setting file name.</summary>
         public const string SETTINGFILE_NAME = "AppSetting.json";
