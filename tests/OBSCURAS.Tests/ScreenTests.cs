@@ -1,0 +1,82 @@
+using OBSCURAS.Common;
+using OBSCURAS.Forms;
+using OBSCURAS.Json;
+using OBSCURAS.Log;
+using System;
+using System.IO;
+using System.Windows.Forms;
+using Xunit;
+
+namespace OBSCURAS.Tests
+{
+    public class ScreenTests
+    {
+        // Mono's WinForms loads GTK 2 for the desktop colours unless the session is KDE; OpenCV's GTK 3 cannot share the process with it.
+        static ScreenTests() => Environment.SetEnvironmentVariable("DESKTOP_SESSION", "KDE");
+
+        private static T Find<T>(Form form, string name) where T : Control => (T)form.Controls.Find(name, true)[0];
+
+        [Fact]
+        public void CuttingDeviceRegistersListedDevice()
+        {
+            var cnst = new Const();
+            File.WriteAllText(cnst.FILE_NAME_MODEL_LIST, "{\"Model\":[{\"ModelID\":1,\"ModelName\":\"M1\",\"MountAngle\":0}]}");
+            File.Delete(cnst.FILE_NAME_CUT_DEVICE);
+            var form = CuttingDeviceForm.GetCutDeviceFormInstance;
+            form.Show();
+            Find<Button>(form, "btnRegist").PerformClick();
+            var device = Json.Utility.ReadJson<CutDeviceRoot>(cnst.FILE_NAME_CUT_DEVICE).CutDevice[0];
+            Assert.Equal(("1", "M1", "CFX-01", "5000", "127.0.0.1"), (device.No, device.Model, device.DeviceName, device.Port, device.IPAddress));
+            Assert.Equal(1, Find<DataGridView>(form, "dgvCutDevice").Rows.Count);
+            form.Close();
+        }
+
+        [Fact]
+        public void CameraDeviceSavesEnteredValues()
+        {
+            var form = CameraDeviceForm.GetCameraDeviceFormInstance;
+            form.Show();
+            Find<TextBox>(form, "txtInputName").Text = "CAM";
+            Find<TextBox>(form, "txtDeviceID").Text = "00:11:22:33:44:55";
+            Find<TextBox>(form, "txtIPAddress").Text = "127.0.0.1";
+            Find<Button>(form, "btnSave").PerformClick();
+            var device = CameraDeviceJson.GetInstance().CameraDeviceRootItem.CameraDevice;
+            Assert.Equal(("CAM", "00:11:22:33:44:55", "127.0.0.1"), (device.InputName, device.DeviceID, device.IPAddress));
+            Assert.True(form.IsDisposed);
+        }
+
+        [Fact]
+        public void SettingSavesEnteredValues()
+        {
+            var form = SettingForm.GetSettingFormInstance();
+            form.Show();
+            Find<TextBox>(form, "txtIpAddress").Text = "127.0.0.1";
+            Find<NumericUpDown>(form, "nudMaxSizeRollBackups").Value = 7;
+            Find<Button>(form, "btnSave").PerformClick();
+            var setting = Json.Utility.ReadJson<ProcSettingJson.ProcSettingRoot>(
+                Path.Combine(ExternalComm.Commons.CommonValue.ALLUSER_PROFILE_FOLDER, "ProcSetting.json")).ProcSetting;
+            Assert.Equal(("127.0.0.1", 7), (setting.IpAddress, setting.MaxSizeRollBackups));
+        }
+
+        [Fact]
+        public void VersionListsProgramVersion()
+        {
+            var form = VersionForm.GetVersionFormInstance();
+            form.Show();
+            var row = Find<DataGridView>(form, "dgvVersion").Rows[0];
+            Assert.Equal(Properties.Settings.Default.AppVersion, row.Cells[1].Value);
+            form.Close();
+        }
+
+        [Fact]
+        public void LogShowsLastLine()
+        {
+            string line = "screen test " + Guid.NewGuid();
+            Loggg.Info(line);
+            var form = DisplayLogForm.GetDisplayLogFormInstance();
+            form.Show();
+            Assert.Contains(line, Find<TextBox>(form, "txtLog").Text);
+            form.Close();
+        }
+    }
+}
