@@ -235,6 +235,16 @@ namespace OBSCURAS.Camera
       GetNodeMap().GetNode<IEnum>(name).SetIntValue(value, true);
     }
 
+    public void SetFloatParameter(string name, double value)
+    {
+      GetNodeMap().GetNode<FloatNode>(name).Value = value;
+    }
+
+    public void SetIntegerParameter(string name, long value)
+    {
+      GetNodeMap().GetNode<IntegerNode>(name).Value = value;
+    }
+
     /// <summary>
     /// セレクタを設定して値を取得する
     /// </summary>
