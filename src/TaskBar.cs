@@ -398,12 +398,14 @@ namespace OBSCURAS
                     new System.Windows.Forms.MethodInvoker(() =>
                     {
                         var form = Forms.DetectEdgeResultForm.GetDetectEdgeResultFormInstance();
+                        // The data comes first: the Shown handler draws it, and Mono raises Shown
+                        // inside Show().
+                        form.ReceiveDetctionData(args.Data);
                         form.Show();
                         // This restores the form if it was minimized, so the edge result screen
                         // becomes visible on each notification.
                         form.WindowState = FormWindowState.Normal;
                         form.Activate();
-                        form.ReceiveDetctionData(args.Data);
                     }));
             }
             catch (Exception ex)

@@ -104,6 +104,37 @@ namespace OBSCURAS.Tests
         }
 
         [Fact]
+        public void EdgeResultNoticeOpensFormShowingTheShot()
+        {
+            WriteAppSetting(false, false, 0);
+            var taskBar = new TaskBar();
+            try
+            {
+                Controllers.ObserverDetectEdgeResultData.GetObserverDetectResultInstance().SendNotice(new PhotographicResult.DetectEdgeResultSource
+                {
+                    patternID = CommonValue.PatternID.EdgeLowLeft,
+                    shootingId = 8,
+                    source = new OpenCvSharp.Mat(600, 800, OpenCvSharp.MatType.CV_8UC3, OpenCvSharp.Scalar.White),
+                    resultDto = new PhotographicResult.DetectResultDto { ResultCode = PhotographicResult.ResultCode.NoProblem },
+                });
+                System.Drawing.Image shown = null;
+                Pump(() =>
+                {
+                    var form = Application.OpenForms.OfType<DetectEdgeResultForm>().FirstOrDefault();
+                    shown ??= ((PictureBox)form?.Controls.Find("pbxCaputure", true).Single())?.Image;
+                    return shown != null;
+                }, 10000);
+                Assert.Equal(new System.Drawing.Size(800, 600), shown?.Size);
+            }
+            finally
+            {
+                DetectEdgeResultForm.ReleaseFormInstance();
+                Pump(() => false, 500);
+                TaskBar.CloseIcon();
+            }
+        }
+
+        [Fact]
         public void SurveillanceShowsFirstUnmetCondition()
         {
             SetCutDevices();
