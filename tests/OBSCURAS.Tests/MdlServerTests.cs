@@ -107,27 +107,43 @@ namespace OBSCURAS.Tests
         [Fact]
         public void CalibrationShot_GivesWaitTimeThenCalibrationResult()
         {
-            SimulationImage(img => Cv2.Circle(img, new Point(400, 300), 100, Scalar.Black, -1));
+            // The calibration target (ring and cross), 25 px right of and 25 px above the centre.
+            SimulationImage(img =>
+            {
+                Cv2.Circle(img, new Point(425, 275), 114, Scalar.Black, 12);
+                Cv2.Line(img, new Point(311, 275), new Point(539, 275), Scalar.Black, 12);
+                Cv2.Line(img, new Point(425, 161), new Point(425, 389), Scalar.Black, 12);
+            });
             byte[] reply = Send(Frame("F26", 2, Data(0, 100, 102)));
             Assert.Equal(Data(Settings.Default.DetectWaitTimeForCaribration), Payload(reply));
 
             byte[] result = PollResult(102, 2);
-            Assert.NotEqual(1, BitConverter.ToUInt16(result, 2));
-            Assert.Equal(100, BitConverter.ToUInt16(result, 4));
+            Assert.Equal(Data(102, (int)ResultCode.OutOfPosition, 100, 8, 1000L, 1000L), result);
         }
 
         [Fact]
         public void TwoBarcodeShots_ThenI26GivesID()
         {
-            SimulationImage(img => { });
-            Assert.Empty(Payload(Send(Frame("F26", 5, Data(0, 103, 1, 2, 0L, 0L, 0)))));
+            // The analyzer reads IsSaved from the data folder's AppSetting.json.
+            File.WriteAllText(Path.Combine(ExternalComm.Commons.CommonValue.ALLUSER_PROFILE_FOLDER, ExternalComm.Commons.CommonValue.SETTINGFILE_NAME), "{\"AppSetting\":{\"IsSaved\":false}}");
+            // ID lines every 57.5 px from the start line, as the analyzer reads them; both shots see the same frame.
+            int[] bits = { 0, 1, 3, 4 };
+            SimulationImage(img =>
+            {
+                img.Create(3200, 640, MatType.CV_8UC3);
+                img.SetTo(Scalar.White);
+                foreach (int n in bits)
+                {
+                    img[new Rect(0, 1572 + (int)(-57.5 * n), 640, 16)].SetTo(Scalar.Black);
+                }
+            });
+            Assert.Empty(Payload(Send(Frame("F26", 5, Data(0, 103, 1, 2, 0L, -10L, 0)))));
             byte[] during = PollResult(103, 5);
-            Send(Frame("F26", 5, Data(0, 103, 2, 2, 0L, 1000L, 0)));
+            Send(Frame("F26", 5, Data(0, 103, 2, 2, 0L, -12L, 0)));
             byte[] result = PollResult(103, 5);
 
             Assert.Equal(Data(103, 1, 30, 8, (long)AnalysisStatus.During, 0L), during);
-            Assert.NotEqual(1, BitConverter.ToUInt16(result, 2));
-            Assert.Equal(Data(30, 8), result.Skip(4).Take(4).ToArray());
+            Assert.Equal(Data(103, 0, 30, 8, (long)AnalysisStatus.Success, (long)bits.Sum(n => 1 << n)), result);
         }
 
         private class TeachingObserver : IObserver<TeachingData>
