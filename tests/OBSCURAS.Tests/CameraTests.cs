@@ -112,6 +112,20 @@ namespace OBSCURAS.Tests
             Assert.Null(_camera.ConnectCameraId);
         }
 
+        /// <summary>An exposure entered on the camera setting screen reaches the camera.</summary>
+        [Fact]
+        public void CameraSettingScreenWritesExposureToCamera()
+        {
+            Open("127.0.0.1");
+            var form = Forms.CameraSettingForm.GetCameraSettingFormInstance;
+            form.Show();
+            var exposure = (System.Windows.Forms.NumericUpDown)typeof(Forms.CameraSettingForm)
+                .GetField("nudExposureTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form);
+            exposure.Value = 20000;
+            form.Dispose();
+            Assert.Equal(20000, _camera.GetFloatValue<Sentech.GenApiDotNET.FloatNode>("ExposureTime"));
+        }
+
         /// <summary>
         /// The configured cutting device is found in the host's list, answers IST with the camera's
         /// ID, and the camera at that ID's address opens; a device port that is not a number opens nothing.
