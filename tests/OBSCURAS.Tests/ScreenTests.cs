@@ -49,6 +49,28 @@ namespace OBSCURAS.Tests
         }
 
         [Fact]
+        public void DisplayImageShowsCalibrationResultOfOpenedImage()
+        {
+            Calibration.PixelData.GetInstance().OnePixelSize_um = 40;
+            string file = Path.Combine(Path.GetTempPath(), "display-image-" + Guid.NewGuid().ToString("N") + ".bmp");
+            using (var img = new OpenCvSharp.Mat(600, 800, OpenCvSharp.MatType.CV_8UC3, OpenCvSharp.Scalar.White))
+            {
+                // The calibration target, 25 px right of and 25 px above the centre.
+                OpenCvSharp.Cv2.Circle(img, new OpenCvSharp.Point(425, 275), 114, OpenCvSharp.Scalar.Black, 12);
+                OpenCvSharp.Cv2.Line(img, new OpenCvSharp.Point(311, 275), new OpenCvSharp.Point(539, 275), OpenCvSharp.Scalar.Black, 12);
+                OpenCvSharp.Cv2.Line(img, new OpenCvSharp.Point(425, 161), new OpenCvSharp.Point(425, 389), OpenCvSharp.Scalar.Black, 12);
+                img.SaveImage(file);
+            }
+            var form = DisplayImageForm.GetSDisplayImageFormInstance;
+            form.Show();
+            typeof(DisplayImageForm).GetMethod("ShowImage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(form, new object[] { file });
+            Assert.EndsWith("OutOfPosition (1000, 1000)", Find<Label>(form, "lblCalibrationSize").Text);
+            Assert.NotNull(Find<PictureBox>(form, "picImage").Image);
+            form.Close();
+            File.Delete(file);
+        }
+
+        [Fact]
         public void CameraDeviceSavesEnteredValues()
         {
             var form = CameraDeviceForm.GetCameraDeviceFormInstance;
