@@ -124,7 +124,8 @@ namespace OBSCURAS.Tests
                     shown ??= ((PictureBox)form?.Controls.Find("pbxCaputure", true).Single())?.Image;
                     return shown != null;
                 }, 10000);
-                Assert.Equal(new System.Drawing.Size(800, 600), shown?.Size);
+                // Turned by the model's mount angle, if any.
+                Assert.Equal(800 * 600, shown.Width * shown.Height);
             }
             finally
             {
