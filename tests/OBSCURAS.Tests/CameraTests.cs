@@ -136,6 +136,7 @@ namespace OBSCURAS.Tests
         public void OpenCameraThroughCuttingDevice(bool numericPort)
         {
             _camera.CloseCamera();
+            Directory.CreateDirectory(CommonValue.ALLUSER_PROFILE_FOLDER);
             File.WriteAllText(Path.Combine(CommonValue.ALLUSER_PROFILE_FOLDER, CommonValue.SETTINGFILE_NAME), "{\"AppSetting\":{\"UseCameraConfig\":false}}");
             AppSettingJson.GetAppSettingRoot().AppSetting.UseCameraConfig = false;
             var host = new TcpListener(IPAddress.Loopback, 0);

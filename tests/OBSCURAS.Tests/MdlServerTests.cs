@@ -125,6 +125,7 @@ namespace OBSCURAS.Tests
         public void TwoBarcodeShots_ThenI26GivesID()
         {
             // The analyzer reads IsSaved from the data folder's AppSetting.json.
+            Directory.CreateDirectory(ExternalComm.Commons.CommonValue.ALLUSER_PROFILE_FOLDER);
             File.WriteAllText(Path.Combine(ExternalComm.Commons.CommonValue.ALLUSER_PROFILE_FOLDER, ExternalComm.Commons.CommonValue.SETTINGFILE_NAME), "{\"AppSetting\":{\"IsSaved\":false}}");
             // ID lines every 57.5 px from the start line, as the analyzer reads them; both shots see the same frame.
             int[] bits = { 0, 1, 3, 4 };

@@ -17,6 +17,9 @@ namespace OBSCURAS.Tests
 {
     public class ScreenTests
     {
+        // The program's start creates the data folder.
+        public ScreenTests() => Directory.CreateDirectory(ExternalComm.Commons.CommonValue.ALLUSER_PROFILE_FOLDER);
+
         private static T Find<T>(Form form, string name) where T : Control => (T)form.Controls.Find(name, true)[0];
 
         [Fact]

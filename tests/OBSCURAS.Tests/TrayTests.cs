@@ -72,6 +72,7 @@ namespace OBSCURAS.Tests
         public void TeachingNoticeOpensTeachingMarkForm()
         {
             WriteAppSetting(false, false, 0);
+            SetCutDevices();
             var taskBar = new TaskBar();
             try
             {
@@ -107,6 +108,7 @@ namespace OBSCURAS.Tests
         public void EdgeResultNoticeOpensFormShowingTheShot()
         {
             WriteAppSetting(false, false, 0);
+            SetCutDevices();
             var taskBar = new TaskBar();
             try
             {
@@ -124,8 +126,7 @@ namespace OBSCURAS.Tests
                     shown ??= ((PictureBox)form?.Controls.Find("pbxCaputure", true).Single())?.Image;
                     return shown != null;
                 }, 10000);
-                // Turned by the model's mount angle, if any.
-                Assert.Equal(800 * 600, shown.Width * shown.Height);
+                Assert.Equal(new System.Drawing.Size(800, 600), shown?.Size);
             }
             finally
             {
