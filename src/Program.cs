@@ -62,16 +62,7 @@ namespace OBSCURAS
             var procSetting = ProcSettingJson.GetProcSettingRoot().ProcSetting;
 
             // カット機からのMDLを受けるサーバー
-            bool isListening = false;
-            try
-            {
-                isListening = MdlServer.Start(procSetting.IpAddress, procSetting.Port);
-            }
-            catch (Exception ex)
-            {
-                Loggg.ExceptionError("MDL server start failed.", ex);
-            }
-            if (!isListening)
+            if (!MdlServer.Start(procSetting.IpAddress, procSetting.Port))
             {
                 MessageBox.Show(Properties.Resources.ErrorMessageFirewall, Properties.Resources.ErrorMessageTitle);
             }

@@ -41,11 +41,11 @@ namespace OBSCURAS.ExternalComm.Data
         public bool ToggleFlag { get; set; }
 
         /// <summary>Times at which a result was set.</summary>
-        public List<DateTime> DetectionPatternTimeList { get; } = new List<DateTime>();
+        private readonly List<DateTime> _detectionPatternTimeList = new List<DateTime>();
 
         public void AddDetectionPatternTimeList()
         {
-            DetectionPatternTimeList.Add(DateTime.Now);
+            _detectionPatternTimeList.Add(DateTime.Now);
         }
 
         /// <summary>Stores a barcode shot under its image number; a second shot with the same number replaces the first.</summary>

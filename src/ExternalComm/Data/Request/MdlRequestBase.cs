@@ -72,14 +72,11 @@ namespace OBSCURAS.ExternalComm.Data.Request
         }
 
         /// <summary>
-        /// 引数の値が正常かチェックする: the variable data must be as long as the data size.
+        /// 引数の値が正常かチェックする。The frame's own fields are checked by the switcher;
+        /// each request checks its data.
         /// </summary>
         protected virtual void ValidateData()
         {
-            if (Param.variableData == null || Param.variableData.Length != Param.dataSize)
-            {
-                IsDataError = true;
-            }
         }
     }
 }

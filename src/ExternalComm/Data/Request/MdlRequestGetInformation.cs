@@ -16,9 +16,6 @@ namespace OBSCURAS.ExternalComm.Data.Request
         #endregion
 
         #region Property
-        /// <summary>シャッティングID</summary>
-        public ushort ShootingID { get; private set; }
-
         /// <summary>カット機のファームウェアバージョン</summary>
         public string FWVersion { get; private set; }
 
@@ -52,9 +49,8 @@ namespace OBSCURAS.ExternalComm.Data.Request
         /// </summary>
         protected override void SetRecvData()
         {
+            // [0-1] シャッティングID (read by the response)
             var byteData = this.Param.variableData;
-            //シャッティングID
-            this.ShootingID = BitConverter.ToUInt16(new byte[] { byteData[0], byteData[1] }, 0);
             //ファームウェアバージョン
             this.FWVersion = Encoding.ASCII.GetString(byteData, 2, VERSION_LENGTH).TrimEnd('\0');
             //推奨OBSCURASバージョン
