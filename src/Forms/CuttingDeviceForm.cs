@@ -125,15 +125,8 @@ namespace OBSCURAS.Forms
         /// </summary>
         private void UpdateDeviceList()
         {
-            List<ConnectCutDevice> list = null;
-            try
-            {
-                list = this._CutDeviceController.GetDeviceList();
-            }
-            catch (Exception ex)
-            {
-                Loggg.ExceptionError("Failed update cut device list.", ex);
-            }
+            // GetDeviceList logs its failure and returns null.
+            List<ConnectCutDevice> list = this._CutDeviceController.GetDeviceList();
             if (list == null)
             {
                 this.ShowErrorDialog(Properties.Resources.ErrorMessageFailedUpdateCutDeviceList, Properties.Resources.ErrorMessageTitle);
