@@ -68,29 +68,7 @@ namespace OBSCURAS.Mark
         /// <returns>位置情報/検出結果</returns>
         public override DetectResultDto BaseMarkTemplateMatching(Mat source, Mat template, TemplateMatchModes templateMatchModes, double templateMatchingThreshold, int areaMinThreshold, int areaMaxThreshold, bool fromCommand = true)
         {
-            //自動調整用画像しきい値の受け取りと2値化画像生成
-            double autoThreshold = 128;
-            bool autoAdjustmentDetectionArea = true;
-            int detectionRange = 0;
-
-            SimpleAdjustmentConditionJson.SimpleAdjustmentCondition simple = SimpleAdjustmentConditionJson._SimpleAdjustmentCondition;
-            if (simple != null)
-            {
-                autoAdjustmentDetectionArea = simple.AutoAdjustmentDetectionArea;
-                detectionRange = simple.DetectionRange;
-            }
-
-            Mat targetSource;
-            if (autoAdjustmentDetectionArea)
-            {
-                targetSource = TemplateMatching.ConvertImageForTemplateMatching(source, out autoThreshold);
-            }
-            else
-            {
-                targetSource = TemplateMatching.ConvertImageForTemplateMatching(source, detectionRange);
-            }
-
-            return DetectOfKeyMark(source, targetSource, template, templateMatchModes, templateMatchingThreshold, areaMinThreshold, areaMaxThreshold, autoThreshold);
+            return DetectOfKeyMark(source, template, templateMatchModes, templateMatchingThreshold, areaMinThreshold, areaMaxThreshold, false);
         }
 
         /// <summary>
@@ -105,6 +83,16 @@ namespace OBSCURAS.Mark
         /// <param name="fromCommand">コマンドから受信した検出か(チップ単体検査かどうか)</param>
         /// <returns>位置情報/検出結果</returns>
         public override DetectResultDto BaseColorTemplateMatching(Mat source, Mat template, TemplateMatchModes templateMatchModes, double templateMatchingThreshold, int areaMinThreshold, int areaMaxThreshold, bool fromCommand = true)
+        {
+            return DetectOfKeyMark(source, template, templateMatchModes, templateMatchingThreshold, areaMinThreshold, areaMaxThreshold, true);
+        }
+
+        #endregion
+
+        /// <summary>
+        /// 簡易調整の条件で2値化し（HSV またはグレー）、キーを検出する
+        /// </summary>
+        private DetectResultDto DetectOfKeyMark(Mat source, Mat template, TemplateMatchModes templateMatchModes, double templateMatchingThreshold, int areaMinThreshold, int areaMaxThreshold, bool isHsv)
         {
             //自動調整用画像しきい値の受け取りと2値化画像生成
             double autoThreshold = 128;
@@ -121,17 +109,17 @@ namespace OBSCURAS.Mark
             Mat targetSource;
             if (autoAdjustmentDetectionArea)
             {
-                targetSource = TemplateMatching.ConvertImageForTemplateMatchingForHsv(source, out autoThreshold);
+                targetSource = isHsv ? TemplateMatching.ConvertImageForTemplateMatchingForHsv(source, out autoThreshold)
+                    : TemplateMatching.ConvertImageForTemplateMatching(source, out autoThreshold);
             }
             else
             {
-                targetSource = TemplateMatching.ConvertImageForTemplateMatchingForHsv(source, detectionRange);
+                targetSource = isHsv ? TemplateMatching.ConvertImageForTemplateMatchingForHsv(source, detectionRange)
+                    : TemplateMatching.ConvertImageForTemplateMatching(source, detectionRange);
             }
 
             return DetectOfKeyMark(source, targetSource, template, templateMatchModes, templateMatchingThreshold, areaMinThreshold, areaMaxThreshold, autoThreshold);
         }
-
-        #endregion
 
         /// <summary>
         /// テンプレートマッチングと輪郭からキーの原点と角度を求める
