@@ -233,10 +233,11 @@ namespace OBSCURAS.Forms
             {
                 Loggg.Info("【SimpleAdjustmentForm】Form closing");
                 // Index 1 is the "New" entry. On closing, the selection goes back to the stored
-                // file name so that "New" is never written out as the selected preset.
+                // file name, or to Default when none is stored, so that "New" is never written out
+                // as the selected preset.
                 if (cbxCondition.SelectedIndex == 1)
                 {
-                    cbxCondition.SelectedItem = this._ApiConditionRoot.ApiCondition.SelectedConditionFileName;
+                    cbxCondition.SelectedItem = this._ApiConditionRoot.ApiCondition.SelectedConditionFileName ?? Properties.Resources.ConditionDefault;
                 }
                 if (this._ApiConditionRoot != null)
                 {

@@ -127,6 +127,53 @@ namespace OBSCURAS.Tests
         }
 
         /// <summary>
+        /// Closing the adjustment screen with "New condition" selected and no stored preset writes
+        /// Default into the camera's ApiCondition file and stops the screen's capture.
+        /// </summary>
+        [Fact]
+        public void AdjustmentScreenClosedOnNewConditionSavesDefaultAndStopsCapture()
+        {
+            using (var frame = new Mat(600, 800, MatType.CV_8UC3, Scalar.White))
+            {
+                Cv2.Rectangle(frame, new Rect(300, 200, 200, 200), Scalar.Black, -1);
+                frame.SaveImage(Path.Combine(_images, "a.png"));
+            }
+            Open("127.0.0.1");
+            var cnst = new Const();
+            Directory.CreateDirectory(cnst.DEFAULT_DIRECTORY_OUTPUT_SIMPLE_ADJUSTMENT_CONDITION);
+            string file = Path.Combine(Directory.CreateDirectory(cnst.DEFAULT_DIRECTORY_OUTPUT_API_CONDITION).FullName, "00_11_22_33_44_55.json");
+            File.Delete(file);
+            // A registered cutting device whose model is listed, as the screen needs for its rotation.
+            File.WriteAllText(cnst.FILE_NAME_MODEL_LIST, "{\"Model\":[{\"ModelID\":1,\"ModelName\":\"M1\",\"MountAngle\":0}]}");
+            Utility.WriteJson(new CutDeviceRoot { CutDevice = { new CutDevice { Model = "M1" } } }, cnst.FILE_NAME_CUT_DEVICE);
+            ModelJson.RenewJson();
+            CutDeviceJson.RenewJson();
+            ApiConditionJson._ApiConditionRoot = new ApiConditionJson.ApiConditionRoot { ApiCondition = { CalibrationSize = 40 } };
+            Calibration.PixelData.GetInstance().OnePixelSize_um = 40;
+            var form = Forms.SimpleAdjustmentForm.GetSimpleAdjustmentFormInstance();
+            form.Show();
+            var find = (string name) => form.Controls.Find(name, true)[0];
+            ((System.Windows.Forms.Button)find("btnGrab")).PerformClick();
+            Pump(() => ((System.Windows.Forms.PictureBox)find("pbxCaputure")).Image != null);
+            ((System.Windows.Forms.ComboBox)find("cbxCondition")).SelectedIndex = 1;
+            form.Close();
+            Pump(() => !CameraCommand.IsRunning);
+            Assert.False(CameraCommand.IsRunning);
+            var saved = Utility.ReadJson<ApiConditionJson.ApiConditionRoot>(file);
+            Assert.Equal(Properties.Resources.ConditionDefault, saved.ApiCondition.SelectedConditionFileName);
+        }
+
+        /// <summary>Runs the screen's message loop until the condition holds, 5 s at most.</summary>
+        private static void Pump(Func<bool> done)
+        {
+            var until = DateTime.Now.AddSeconds(5);
+            while (!done() && DateTime.Now < until)
+            {
+                System.Windows.Forms.Application.DoEvents();
+            }
+        }
+
+        /// <summary>
         /// The configured cutting device is found in the host's list, answers IST with the camera's
         /// ID, and the camera at that ID's address opens; a device port that is not a number opens nothing.
         /// </summary>
