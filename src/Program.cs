@@ -87,9 +87,6 @@ namespace OBSCURAS
             // タスクトレイ(画面は持たない)
             var taskBar = new TaskBar();
 
-            // バージョンチェック
-            CutDeviceVersionCheck.CheckVersion();
-
             Application.Run();
 
             // 終了処理

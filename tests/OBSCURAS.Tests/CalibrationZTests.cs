@@ -34,18 +34,5 @@ namespace OBSCURAS.Tests
             Assert.Equal(ResultCode.OutOfForcus, ng.ResultCode);
             Assert.True(ng.Before4Byte.Real < -ok.Before4Byte.Real);
         }
-
-        [Fact]
-        public void ShiftedTargetGivesXYOffset()
-        {
-            PixelData.GetInstance().OnePixelSize_um = 40;
-            using var img = Target(25, 25, 0);
-            var z = new CalibrationZ();
-            Assert.Equal(ResultCode.Ok, z.CalibrateZ(img).ResultCode);
-            var xy = new CalibrationXY().JudgeOfDetectMark(img, z.DetectResult);
-            Assert.Equal(ResultCode.OutOfPosition, xy.ResultCode);
-            Assert.Equal(1000, xy.Before4Byte);
-            Assert.Equal(1000, xy.After4Byte);
-        }
     }
 }

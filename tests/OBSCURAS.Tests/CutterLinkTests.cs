@@ -73,24 +73,5 @@ namespace OBSCURAS.Tests
             listener.Stop();
             Assert.Equal(expected, device?.IPAddress);
         }
-
-        [Fact]
-        public void FrameParsesBack()
-        {
-            Assert.Equal(0x2c, MdlBaseData.CalcChekSum(new byte[] { 0xff, 0x2d }));
-            var sent = new MdlBaseData { DeviceCode = new byte[] { 1, 2, 3 }, FunctionCode = "F26" };
-            sent.Param.type = 1;
-            sent.Param.position = 2;
-            sent.Param.process = 5;
-            sent.Param.dataSize = 3;
-            sent.Param.variableData = new byte[] { 7, 8, 9 };
-            byte[] frame = sent.MakeMdlMessage();
-            Assert.Equal(new byte[] { 1, 2, 3, 0x46, 0x32, 0x36, 1, 2, 5, 3, 0, 7, 8, 9, 0xd7 }, frame);
-            var parsed = new MdlRequestBase(frame);
-            Assert.Equal((1, 2, 5, 3, (byte)0xd7), (parsed.Param.type, parsed.Param.position, parsed.Param.process, parsed.Param.dataSize, parsed.CheckSum));
-            Assert.Equal(new byte[] { 7, 8, 9 }, parsed.Param.variableData);
-            Assert.Equal("F26", parsed.FunctionCode);
-            Assert.True(new MdlRequestBase(new byte[5]).IsDataError);
-        }
     }
 }

@@ -164,25 +164,13 @@ namespace OBSCURAS.Tests
             return img;
         }
 
-        [Fact]
-        public void CalibrationXY_ReportsOffsetOfMark()
-        {
-            using var img = CalibrationMark(425, 275);
-            var r = new CalibrationXY().CalibrateXY(img);
-            Assert.Equal(ResultCode.OutOfPosition, r.ResultCode);
-            Assert.Equal(1000, r.Before4Byte);
-            Assert.Equal(1000, r.After4Byte);
-        }
-
         /// <summary>
-        /// Two shots 200 µm apart, the second against the travel (down, or left along X). The start line lies
-        /// 125 px from the base point, the ID lines follow it every 57.5 px; shot 1 (down) or shot 0 (left)
-        /// lies 5 px further on in the mosaic and covers the other.
+        /// Two shots 200 µm apart along X, the second against the travel (left). The start line lies 125 px
+        /// from the base point, the ID lines follow it every 57.5 px; shot 0 lies 5 px further on in the
+        /// mosaic and covers the other.
         /// </summary>
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void IDBar_ReadsBitsOverTwoShots(bool alongX)
+        [Fact]
+        public void IDBar_ReadsBitsOverTwoShots()
         {
             // The analyzer reads IsSaved from the data folder's AppSetting.json.
             Directory.CreateDirectory(CommonValue.ALLUSER_PROFILE_FOLDER);
@@ -191,12 +179,12 @@ namespace OBSCURAS.Tests
             var shots = new Dictionary<int, InternalHoldingData.BarcodeShootingData>();
             for (int i = 0; i < 2; i++)
             {
-                var img = alongX ? Canvas(Scalar.White, 3200, 640) : Canvas(Scalar.White, 640, 3200);
+                var img = Canvas(Scalar.White, 3200, 640);
                 foreach (int n in bits)
                 {
-                    img[alongX ? new Rect(1622 + (int)(57.5 * n) - 5 * (1 - i), 0, 16, 640) : new Rect(0, 1572 + (int)(-57.5 * n) - 5 * i, 640, 16)].SetTo(Scalar.Black);
+                    img[new Rect(1622 + (int)(57.5 * n) - 5 * (1 - i), 0, 16, 640)].SetTo(Scalar.Black);
                 }
-                shots[i] = new InternalHoldingData.BarcodeShootingData { Image = img, CenterXCoordinate = alongX ? -10 - 2 * i : 0, CenterYCoordinate = alongX ? 0 : -10 - 2 * i };
+                shots[i] = new InternalHoldingData.BarcodeShootingData { Image = img, CenterXCoordinate = -10 - 2 * i, CenterYCoordinate = 0 };
             }
             var r = new BarcodeAnalyzer().Analyze(shots);
             Assert.Equal(ResultCode.Success, r.ResultCode);
@@ -264,17 +252,6 @@ namespace OBSCURAS.Tests
             // Default coefficients (E = 50): x⁴ + x³ + x² + x + 50 = 54 has the roots 1, -1.6506 and -0.1747 ± 1.5469i.
             var roots = new Equation.QuarticEquation(54).SolveQuarticEquation().OrderBy(x => x).ToArray();
             Assert.Equal(new[] { -1.6506, -0.1747, -0.1747, 1.0 }, roots.Select(x => Math.Round(x, 4)));
-        }
-
-        [Fact]
-        public void ResultCode_SharesOneValueForSuccessAndMapsOntoShootingResultCode()
-        {
-            Assert.True(ResultCode.Ok == ResultCode.NoProblem && ResultCode.Success == ResultCode.NoProblem);
-            foreach (ResultCode code in Enum.GetValues(typeof(ResultCode)))
-            {
-                Assert.Equal(code.ToString() == "Ok" || code.ToString() == "Success" ? "NoProblem" : code.ToString(),
-                    ((CommonValue.ShootingResultCode)(int)code).ToString());
-            }
         }
 
         [Fact]

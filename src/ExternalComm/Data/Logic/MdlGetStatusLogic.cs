@@ -1,4 +1,3 @@
-using OBSCURAS.Controllers;
 using OBSCURAS.ExternalComm.Data.Request;
 using OBSCURAS.ExternalComm.Data.Response;
 using OBSCURAS.ExternalComm.Data.Response.ResGetStatus;
@@ -8,8 +7,8 @@ using OBSCURAS.Log;
 namespace OBSCURAS.ExternalComm.Data.Logic
 {
     /// <summary>
-    /// Builds the reply to a status request: the stored result of the requested shooting ID. It
-    /// also takes the cutting device's versions from the request.
+    /// Builds the reply to a status request. It has no work of its own to do before the response is
+    /// created.
     /// </summary>
     class MdlGetStatusLogic : MdlBaseLogic
     {
@@ -18,22 +17,15 @@ namespace OBSCURAS.ExternalComm.Data.Logic
         }
 
         /// <summary>
-        /// カット機のバージョンを保持し、ファームウェアバージョンが変わったらバージョンチェックを行う。
+        /// Intentionally empty: the status reply is built entirely from the request data in
+        /// CreateResponse.
         /// </summary>
         public override void Execute()
         {
-            MdlRequestGetInformation request = (MdlRequestGetInformation)data;
-            CutDeviceVersionCheck.getFWVersion = request.FWVersion;
-            CutDeviceVersionCheck.getAppVersion = request.AppVersion;
-            if (CutDeviceVersionCheck.preFWVersion != request.FWVersion)
-            {
-                Loggg.Info(string.Format("CutDevice FW Version : {0}", request.FWVersion));
-                CutDeviceVersionCheck.preFWVersion = request.FWVersion;
-                CutDeviceVersionCheck.CheckVersion();
-            }
         }
         /// <summary>
-        /// The reply reads the shooting ID from the request's variable data.
+        /// Passes the request's variable data through unchanged, together with the device code,
+        /// response type, position and process.
         /// </summary>
         public override MdlResponseBaseData CreateResponse()
         {

@@ -22,20 +22,13 @@ namespace OBSCURAS.ExternalComm.Data.Request
         }
 
         /// <summary>
-        /// 受信したバイト配列を解析する。A short frame leaves the missing fields empty; a data size
-        /// past the received bytes keeps only the bytes received.
+        /// 受信したバイト配列を解析する。A data size past the received bytes keeps only the bytes
+        /// received.
         /// </summary>
         public MdlRequestBase(byte[] recvLineByteArray)
         {
-            RecvLineByteArray = recvLineByteArray ?? new byte[0];
+            RecvLineByteArray = recvLineByteArray;
             byte[] bytes = RecvLineByteArray;
-            if (bytes.Length < HEADER_LENGTH)
-            {
-                IsDataError = true;
-                FunctionCode = string.Empty;
-                Param.variableData = new byte[0];
-                return;
-            }
             DeviceCode = bytes.Take(3).ToArray();
             FunctionCode = Encoding.ASCII.GetString(bytes, 3, 3);
             Param.type = bytes[6];

@@ -1,3 +1,4 @@
+using OBSCURAS.Controllers;
 using System;
 using System.Text;
 
@@ -55,6 +56,16 @@ namespace OBSCURAS.ExternalComm.Data.Request
             this.FWVersion = Encoding.ASCII.GetString(byteData, 2, VERSION_LENGTH).TrimEnd('\0');
             //推奨OBSCURASバージョン
             this.AppVersion = Encoding.ASCII.GetString(byteData, 2 + VERSION_LENGTH, VERSION_LENGTH).TrimEnd('\0');
+
+            // カット機のバージョンを保持し、ファームウェアバージョンが変わったらバージョンチェックを行う。
+            CutDeviceVersionCheck.getFWVersion = this.FWVersion;
+            CutDeviceVersionCheck.getAppVersion = this.AppVersion;
+            if (CutDeviceVersionCheck.preFWVersion != this.FWVersion)
+            {
+                Log.Loggg.Info(string.Format("CutDevice FW Version : {0}", this.FWVersion));
+                CutDeviceVersionCheck.preFWVersion = this.FWVersion;
+                CutDeviceVersionCheck.CheckVersion();
+            }
         }
 
         /// <summary>
