@@ -4,29 +4,8 @@ using PhotographicResult;
 
 namespace OBSCURAS.Controllers
 {
-    public class ObserverDetectEdgeResultData :IObservable<DetectEdgeResultSource>
+    public class ObserverDetectEdgeResultData :ObserverBase<DetectEdgeResultSource>
     {
-        /// <summary>
-        /// The list is handed to each Unsubscriber, so disposing one removes the observer from this
-        /// same list.
-        /// </summary>
-        private List<IObserver<DetectEdgeResultSource>> m_observers = new List<IObserver<DetectEdgeResultSource>>();
-        private class Unsubscriber : IDisposable
-        {
-            private List<IObserver<DetectEdgeResultSource>> m_observers;
-            private IObserver<DetectEdgeResultSource> m_observer;
-            public Unsubscriber(List<IObserver<DetectEdgeResultSource>> observers,
-                          IObserver<DetectEdgeResultSource> observer)
-            {
-                this.m_observers = observers;
-                this.m_observer = observer;
-            }
-            public void Dispose()
-            {
-                if (this.m_observers != null)
-                    this.m_observers.Remove(m_observer);
-            }
-        }
         private static ObserverDetectEdgeResultData _ObserverDetectEdgeResultData;
         /// <summary>
         /// Lazily created single instance that all callers share.
@@ -38,34 +17,6 @@ namespace OBSCURAS.Controllers
                 _ObserverDetectEdgeResultData = new ObserverDetectEdgeResultData();
             }
             return _ObserverDetectEdgeResultData;
-        }
-
-        public void SendNotice(DetectEdgeResultSource data)
-        {
-            // An observer must not dispose its subscription inside OnNext, since the list is being
-            // enumerated here.
-            foreach (var observer in m_observers)
-            {
-                observer.OnNext(data);
-            }
-        }
-        public void SendStop()
-        {
-            foreach (var observer in m_observers)
-            {
-                // The stop notice is an OnError with a null exception, so observers must accept
-                // null.
-                observer.OnError(null);
-            }
-        }
-        public IDisposable Subscribe(IObserver<DetectEdgeResultSource> observer)
-        {
-            // A repeat subscription is not added twice, but each call returns its own
-            // Unsubscriber, and disposing any one of them removes the observer.
-            if (!m_observers.Contains(observer))
-                m_observers.Add(observer);
-
-            return new Unsubscriber(this.m_observers, observer);
         }
     }
 }
