@@ -311,7 +311,7 @@ namespace OBSCURAS
 
         public static void CloseIcon()
         {
-            // Exceptions from disposing the subscription are ignored, so that the tray icon is
+            // Exceptions from disposing the subscriptions are ignored, so that the tray icon is
             // still removed.
             try
             {
@@ -319,6 +319,8 @@ namespace OBSCURAS
                 {
                     observerDispsable.Dispose();
                 }
+                cutDeviceObserverDisposable?.Dispose();
+                DetectEdgeResultObserverDispsable?.Dispose();
             }
             catch
             {

@@ -90,6 +90,7 @@ namespace OBSCURAS.Common
        *  指示に従い、回転したビットマップをイメージクラスに格納
        */
       g.DrawImage(bitmap, points, rect, GraphicsUnit.Pixel);
+      g.Dispose();
 
       return newImg;
     }

@@ -33,10 +33,10 @@ namespace OBSCURAS.Controllers
         {
             try
             {
-                double dblLowerFWVer = double.Parse(lowerFWVersion);
-                double dblCmpFWVer = double.Parse(cmpFWVersion);
+                double dblLowerFWVer = StringVerToDouble(lowerFWVersion);
+                double dblCmpFWVer = StringVerToDouble(cmpFWVersion);
                 string[] strAppVer = Application.ProductVersion.Split('.');
-                double dblAppVer = double.Parse(string.Format("{0}.{1}", strAppVer[0], strAppVer[1]));
+                double dblAppVer = StringVerToDouble(string.Format("{0}.{1}", strAppVer[0], strAppVer[1]));
 
                 double dblGetDevicdVer = StringVerToDouble(getFWVersion);
                 double dblGetAppVersion = StringVerToDouble(getAppVersion);
@@ -77,7 +77,7 @@ namespace OBSCURAS.Controllers
                         await Task.Delay(1000);
 
                         // Question Yes:No
-                        var retResult = MessageBox.Show(string.Format(Resources.MessageOBSCURASRecommendVersion, dblGetAppVersion), Resources.ConfirmMessageTitle, MessageBoxButtons.YesNo, MessageBoxIcon.Information);
+                        var retResult = MessageBox.Show(string.Format(Resources.MessageOBSCURASRecommendVersion, getAppVersion), Resources.ConfirmMessageTitle, MessageBoxButtons.YesNo, MessageBoxIcon.Information);
 
                         if (retResult != DialogResult.Yes)
                         {
@@ -116,8 +116,9 @@ namespace OBSCURAS.Controllers
                     // are caught and give 0.
                     if (int.TryParse(verSplit[0], out nMajorVersion) && int.TryParse(verSplit[1], out nMinerVersion))
                     {
-                        // Only the first two parts count, so "3.2.5" gives 3.2.
-                        verInfo = double.Parse(string.Format("{0}.{1}", nMajorVersion, nMinerVersion));
+                        // Only the first two parts count, and the minor part in thousandths, so "3.2.5"
+                        // gives 3.002 and "1.10" is above "1.9".
+                        verInfo = nMajorVersion + nMinerVersion / 1000.0;
                     }
                 }
             }

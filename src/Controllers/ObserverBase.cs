@@ -41,7 +41,9 @@ namespace OBSCURAS.Controllers
         }
         public void SendStop()
         {
-            foreach (var observer in m_observers)
+            // A copy is enumerated, since a stop may end in the subscription being disposed (the
+            // application exit disposes them all).
+            foreach (var observer in m_observers.ToArray())
             {
                 // The stop notice is an OnError with a null exception, so observers must accept
                 // null.

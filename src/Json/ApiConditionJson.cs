@@ -83,15 +83,16 @@ namespace OBSCURAS.Json
         }
 
         /// <summary>
-        /// Creates the root if none has been loaded, so a first calibration still gets saved. This
-        /// also means any other conditions in the existing file are overwritten with defaults.
+        /// Reads the connected camera's file if none has been loaded, so its other conditions are
+        /// kept, and creates the root when there is no file, so a first calibration still gets saved.
         /// </summary>
         public static void WriteCalibrationSize()
         {
 
             if (_ApiConditionRoot == null)
             {
-                _ApiConditionRoot = new ApiConditionRoot();
+                var path = Path.Combine(_Const.DEFAULT_DIRECTORY_OUTPUT_API_CONDITION, $"{CameraCommand.Getinstance().ConnectCameraId?.Replace(":", "_")}.json");
+                _ApiConditionRoot = (File.Exists(path) ? Utility.ReadJson<ApiConditionRoot>(path) : null) ?? new ApiConditionRoot();
             }
             _ApiConditionRoot.ApiCondition.CalibrationSize = Calibration.PixelData.GetInstance().OnePixelSize_um;
             WriteJson();

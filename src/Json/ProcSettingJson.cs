@@ -106,8 +106,8 @@ namespace OBSCURAS.Json
 
 
         /// <summary>
-        /// Returns the last IPv4 address found for the host. If the host has no IPv4 address,
-        /// ipInfo stays null and ToString throws.
+        /// Returns the last IPv4 address found for the host, or the loopback address if the host
+        /// has none.
         /// </summary>
         private static string GetLocalIpAddress()
         {
@@ -120,7 +120,7 @@ namespace OBSCURAS.Json
                     ipInfo = address;
                 }
             }
-            return ipInfo.ToString();
+            return (ipInfo ?? IPAddress.Loopback).ToString();
         }
     }
 }

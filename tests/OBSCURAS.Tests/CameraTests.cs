@@ -163,6 +163,19 @@ namespace OBSCURAS.Tests
             Assert.Equal(Properties.Resources.ConditionDefault, saved.ApiCondition.SelectedConditionFileName);
         }
 
+        [Fact]
+        public void CalibrationSizeSavedBeforeLoadKeepsTheCameraConditions()
+        {
+            Open("127.0.0.1");
+            string file = Path.Combine(Directory.CreateDirectory(new Const().DEFAULT_DIRECTORY_OUTPUT_API_CONDITION).FullName, "00_11_22_33_44_55.json");
+            File.WriteAllText(file, "{\"ApiCondition\":{\"CalibrationSize\":40,\"SelectedConditionFileName\":\"A\",\"DetectionMode\":1}}");
+            ApiConditionJson._ApiConditionRoot = null;
+            Calibration.PixelData.GetInstance().OnePixelSize_um = 20;
+            ApiConditionJson.WriteCalibrationSize();
+            var saved = Utility.ReadJson<ApiConditionJson.ApiConditionRoot>(file).ApiCondition;
+            Assert.Equal((20.0, "A", 1), (saved.CalibrationSize, saved.SelectedConditionFileName, saved.DetectionMode));
+        }
+
         /// <summary>Runs the screen's message loop until the condition holds, 5 s at most.</summary>
         private static void Pump(Func<bool> done)
         {
