@@ -74,7 +74,11 @@ namespace OBSCURAS.Forms
         private Task _ContinuousGrabTask { get; set; }
         private Const _Const = new Const();
         private CutDeviceController _CutDeviceController { get; set; } = new CutDeviceController();
-        private Model _Model { get; set; }
+        /// <summary>
+        /// The first cut device's model. With no device, or a model not in the list, the default
+        /// (mount angle 0) stays, so the image is not turned.
+        /// </summary>
+        private Model _Model { get; set; } = new Model();
         private ApiConditionRoot _ApiConditionRoot { get; set; }
         private List<MarkDetectData.PatternID> usePatternList = new List<MarkDetectData.PatternID>();
 
@@ -212,7 +216,8 @@ namespace OBSCURAS.Forms
             this.trackBarContrast.Minimum = Properties.Settings.Default.UiContrastMin * 100;
             this.trackBarContrast.Maximum = Properties.Settings.Default.UiContrastMax * 100;
             this.trackBarContrast.Value = 100;
-            float nowContrast = this.trackBarContrast.Value / 100;
+            // Like the contrast handlers, the label shows the gain minus 1.
+            float nowContrast = this.trackBarContrast.Value / 100f - 1;
             this.lblContrastValue.Text = $"({nowContrast.ToString("F2")})";
 
             // 明るさ
@@ -271,18 +276,24 @@ namespace OBSCURAS.Forms
             {
                 if (!this._IsGrabbing)
                 {
-                    // The token source is set to null once the grab task has finished, so each new
-                    // start needs a fresh one.
-                    if (this._CancelTokenSource == null)
+                    // The token source is set to null once the grab task has finished. While an
+                    // earlier task is still ending, the source is still its own, so each new start
+                    // needs a fresh one.
+                    var previousTask = this._ContinuousGrabTask;
+                    if (this._CancelTokenSource == null || previousTask?.IsCompleted == false)
                     {
                         this._CancelTokenSource = new CancellationTokenSource();
                     }
 
-                    var cancelToken = this._CancelTokenSource.Token;
+                    var cancelTokenSource = this._CancelTokenSource;
+                    var cancelToken = cancelTokenSource.Token;
                     // The grab loop runs on a worker thread. Every change to a control inside it
                     // goes through Invoke.
                     this._ContinuousGrabTask = Task.Run(() =>
                     {
+                        // A stopped task that is still ending stops the grab in its continuation,
+                        // so the grab starts only after it.
+                        previousTask?.Wait();
                         Camera.CameraCommand.Getinstance().StartGrabTask(GrabStatus.AppUsing, 0);
                         while (true)
                         {
@@ -317,13 +328,17 @@ namespace OBSCURAS.Forms
                         try
                         {
                             Camera.CameraCommand.Getinstance().StopGrabTask(GrabStatus.AppUsing, 100);
-                            this._CancelTokenSource.Dispose();
+                            cancelTokenSource.Dispose();
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
-
+                            Loggg.ExceptionError("Failed grab stop in SimpleAdjustmentForm", ex);
                         }
-                        this._CancelTokenSource = null;
+                        // A newer start may already hold its own token source.
+                        if (this._CancelTokenSource == cancelTokenSource)
+                        {
+                            this._CancelTokenSource = null;
+                        }
                     });
                 }
                 else
@@ -873,11 +888,22 @@ namespace OBSCURAS.Forms
                     // The same model rotation is used by GetPatternIDValue to remap the corner
                     // patterns, so the display and the detected corner stay consistent.
                     double angle = this._Model.RotationAngle();
-                    var bitMap = FormImageConverter.RotateFlipBitMap(BitmapConverter.ToBitmap(destImg), (int)angle);
+                    var frameBitMap = BitmapConverter.ToBitmap(destImg);
+                    var bitMap = FormImageConverter.RotateFlipBitMap(frameBitMap, (int)angle);
+                    // Angle 0 returns the same bitmap; otherwise the unturned copy and both Mats
+                    // are no longer used.
+                    if (bitMap != frameBitMap)
+                    {
+                        frameBitMap.Dispose();
+                    }
+                    source.Dispose();
+                    destImg.Dispose();
                     Loggg.Debug("rotation end.");
                     this.Invoke((MethodInvoker)(() =>
                     {
+                        var previousImage = pbxCaputure.Image;
                         pbxCaputure.Image = bitMap;
+                        previousImage?.Dispose();
                         // 自動調整のチェックがある場合
                         if (this.cbxAutoAdjustDetectionRange.Checked)
                         {
@@ -1394,6 +1420,7 @@ namespace OBSCURAS.Forms
                 // directory.
                 path = $"{saveFileDialog.FileName}.json";
             }
+            saveFileDialog.Dispose();
 
             return path;
         }
@@ -1418,6 +1445,7 @@ namespace OBSCURAS.Forms
             {// 別名で保存の処理を帰して、新しい設定ファイル名を付けて、設定を保存できるようにする
                 path = this.ShowSavingNewConditionFileDialog();
             }
+            existingFileDialog.Dispose();
             return path;
         }
 

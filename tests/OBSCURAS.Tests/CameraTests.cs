@@ -163,6 +163,38 @@ namespace OBSCURAS.Tests
             Assert.Equal(Properties.Resources.ConditionDefault, saved.ApiCondition.SelectedConditionFileName);
         }
 
+        /// <summary>
+        /// With no cutting device registered the adjustment screen still shows its capture, and a
+        /// capture stopped and started again at once keeps running.
+        /// </summary>
+        [Fact]
+        public void AdjustmentScreenCapturesWithoutCutDeviceAndAfterQuickRestart()
+        {
+            Open("127.0.0.1");
+            var cnst = new Const();
+            Directory.CreateDirectory(cnst.DEFAULT_DIRECTORY_OUTPUT_SIMPLE_ADJUSTMENT_CONDITION);
+            Directory.CreateDirectory(cnst.DEFAULT_DIRECTORY_OUTPUT_API_CONDITION);
+            File.Delete(cnst.FILE_NAME_CUT_DEVICE);
+            CutDeviceJson.RenewJson();
+            ApiConditionJson._ApiConditionRoot = new ApiConditionJson.ApiConditionRoot { ApiCondition = { CalibrationSize = 40 } };
+            var form = Forms.SimpleAdjustmentForm.GetSimpleAdjustmentFormInstance();
+            form.Show();
+            var grab = (System.Windows.Forms.Button)form.Controls.Find("btnGrab", true)[0];
+            var picture = (System.Windows.Forms.PictureBox)form.Controls.Find("pbxCaputure", true)[0];
+            grab.PerformClick();
+            Pump(() => picture.Image != null);
+            Assert.NotNull(picture.Image);
+            var first = (Task)typeof(Forms.SimpleAdjustmentForm).GetProperty("_ContinuousGrabTask", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form);
+            grab.PerformClick();
+            grab.PerformClick();
+            Pump(() => first.IsCompleted);
+            picture.Image = null;
+            Pump(() => picture.Image != null);
+            Assert.NotNull(picture.Image);
+            form.Close();
+            Pump(() => !CameraCommand.IsRunning);
+        }
+
         /// <summary>Runs the screen's message loop until the condition holds, 5 s at most.</summary>
         private static void Pump(Func<bool> done)
         {
