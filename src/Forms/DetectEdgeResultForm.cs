@@ -657,7 +657,14 @@ namespace OBSCURAS.Forms
                 pen.DashStyle = isYEdge ? System.Drawing.Drawing2D.DashStyle.Dot : System.Drawing.Drawing2D.DashStyle.Solid;
                 g.DrawLine(pen, linePos[0], linePos[1], linePos[2], linePos[3]);
             }
+            // The previous live view was a copy made here and is freed; _canvas stays, as its size
+            // is read on each redraw.
+            Image previousImage = pbxCaputure.Image;
             pbxCaputure.Image = cloneCanvas;
+            if (previousImage != _canvas)
+            {
+                previousImage?.Dispose();
+            }
             Loggg.Debug("DrawMouseCursolOnImage end");
         }
 
@@ -789,7 +796,9 @@ namespace OBSCURAS.Forms
 
             //2. 回転処理を考慮した座標を処理対象に
             #region rotate
-            if (_mountAngle > 180)
+            // The view is turned with the image, so at 180 and 270 the offset is turned back
+            // half round first (270 then also swaps the axes below).
+            if (_mountAngle >= 180)
             {
                 backX = backX * (-1);
                 backY = backY * (-1);

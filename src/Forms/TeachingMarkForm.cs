@@ -664,7 +664,15 @@ namespace OBSCURAS.Forms
                 {
                     _cameraShotError = 0;
                     Loggg.Debug("rotation start.");
-                    viewBitMap = FormImageConverter.RotateFlipBitMap(errImage.ToBitmap(), (int)_mountAngle);
+                    Bitmap frameBitMap = errImage.ToBitmap();
+                    viewBitMap = FormImageConverter.RotateFlipBitMap(frameBitMap, (int)_mountAngle);
+                    // Angle 0 returns the same bitmap; otherwise the unturned copy and the frame are
+                    // no longer used.
+                    if (viewBitMap != frameBitMap)
+                    {
+                        frameBitMap.Dispose();
+                    }
+                    errImage.Dispose();
                     Loggg.Debug("rotation end.");
                     // A cancel can arrive while the frame is being rotated; returning here avoids
                     // Invoke on a form that is closing.
@@ -678,11 +686,16 @@ namespace OBSCURAS.Forms
                        // SetTeachingData is repeated for every frame, so counters changed by
                        // ReceiveTeachingData appear even before its own Invoke runs.
                        SetTeachingData();
+                       // The previous frame and its overlay are replaced below and freed after.
+                       Image previousFrame = _cameraImage;
+                       Image previousImage = pbxCaputure.Image;
                        pbxCaputure.Image = viewBitMap;
                        // _cameraImage keeps the clean frame, and the cursor overlay is drawn on a
                        // copy, so the crosshair is never burned into the next redraw.
                        _cameraImage = pbxCaputure.Image;
                        DrawMouseCursolOnImage(_mousePosition);
+                       previousFrame?.Dispose();
+                       previousImage?.Dispose();
                        Loggg.Debug("image view end.");
                     }));
                 }
@@ -743,6 +756,8 @@ namespace OBSCURAS.Forms
 
             penWhite.Dispose();
             pen.Dispose();
+            penRectangleWhite.Dispose();
+            gra.Dispose();
            
             pbxCaputure.Image = bt;
             Loggg.Debug("DrawMouseCursolOnImage end");
@@ -853,8 +868,9 @@ namespace OBSCURAS.Forms
                     }
                 }
 
-                // Angles above 180 (such as 270) flip both axes before the axis swap below.
-                if (_mountAngle > 180.0)  //SDBG移植FW041対応　sdbgの右左マウント
+                // The view is turned with the image, so 180 and 270 flip both axes back before
+                // the axis swap below.
+                if (_mountAngle >= 180.0)  //SDBG移植FW041対応　sdbgの右左マウント
                 {
                     xum *= -1;
                     yum *= -1;
@@ -862,8 +878,8 @@ namespace OBSCURAS.Forms
 
                 //SDBG移植FW041対応　回転に伴う補正を行う
                 OpenCvSharp.Point calValue = new OpenCvSharp.Point();
-                // 90 and 270 swap the axes, and 180 and any other angle pass through unchanged;
-                // 180 is not negated here because the flip above applies only to angles above 180.
+                // 90 and 270 swap the axes; 180 (already flipped above) and any other angle pass
+                // through unchanged.
                 switch (_mountAngle)
                 {
                     case 0.0:
@@ -970,8 +986,8 @@ namespace OBSCURAS.Forms
             }
 
             OpenCvSharp.Point moveCoordinate = new OpenCvSharp.Point();
-            // The same axis mapping as for clicked offsets, so a button move and a click agree in
-            // direction. Example: UP at 90 sends (15000, 0) after the swap.
+            // The same axis swap as for clicked offsets; the flip that a click gets at 180 and 270
+            // is not applied here. Example: UP at 90 sends (15000, 0) after the swap.
             switch (_mountAngle)
             {
                 case 0.0:

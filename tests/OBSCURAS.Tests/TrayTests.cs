@@ -136,6 +136,30 @@ namespace OBSCURAS.Tests
             }
         }
 
+        /// <summary>
+        /// On a machine mounted at 180 degrees the view is turned half round, so a manual pick 125 px
+        /// right of its centre is sent as 125 px (5000 µm) left in the camera's axes.
+        /// </summary>
+        [Fact]
+        public void ManualPickOnHalfTurnedMountIsSentInCameraAxes()
+        {
+            WriteAppSetting(false, false, 0);
+            File.WriteAllText(new Common.Const().FILE_NAME_MODEL_LIST, "{\"Model\":[{\"ModelID\":1,\"ModelName\":\"CUTTER\",\"MountAngle\":180}]}");
+            ModelJson.RenewJson();
+            SetCutDevices(new Json.CutDevice { Model = "CUTTER" });
+            Calibration.PixelData.GetInstance().OnePixelSize_um = 40;
+            ExternalComm.Data.ShootingDataStocker.AddData(9, new ExternalComm.Data.InternalHoldingData());
+            var result = new PhotographicResult.DetectResultDto { ResultCode = PhotographicResult.ResultCode.NoProblem };
+            using var form = new DetectEdgeResultForm();
+            form.ReceiveDetctionData(new PhotographicResult.DetectEdgeResultSource { patternID = CommonValue.PatternID.EdgeLowLeft, shootingId = 9, resultDto = result });
+            void Call(string name, params object[] args) => typeof(DetectEdgeResultForm).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args);
+            Call("DetectEdgeResultForm_Load", null, EventArgs.Empty);
+            // The 512x410 view shows the image at 1/2.5: (306,205) is 50 px right of its centre.
+            Call("pbxCaputure_MouseMove", null, new MouseEventArgs(MouseButtons.None, 0, 306, 205, 0));
+            Call("CommitCursolPosition");
+            Assert.Equal((-5000, 0), (result.X, result.Y));
+        }
+
         [Fact]
         public void SurveillanceShowsFirstUnmetCondition()
         {
