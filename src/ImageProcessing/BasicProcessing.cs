@@ -297,8 +297,8 @@ namespace OBSCURAS.ImageProcessing
 				bottom = 0;
 			}
 			// Keeps the crop from running past the right and bottom edges of src.
-			int width = Math.Min(src.Width - left, rect.Width);
-			int height = Math.Min(src.Height - top, rect.Height);
+			int width = Math.Min(src.Width - left - margin * 2, rect.Width);
+			int height = Math.Min(src.Height - top - margin * 2, rect.Height);
 			Mat mat = new Mat();
 			try
 			{

@@ -167,7 +167,8 @@ namespace OBSCURAS.Tests
         /// <summary>
         /// Two shots 200 µm apart along X, the second against the travel (left). The start line lies 125 px
         /// from the base point, the ID lines follow it every 57.5 px; shot 0 lies 5 px further on in the
-        /// mosaic and covers the other.
+        /// mosaic and covers the other. The last line lies 12 px short of its place, so the search finds
+        /// most of it behind the probe.
         /// </summary>
         [Fact]
         public void IDBar_ReadsBitsOverTwoShots()
@@ -182,7 +183,7 @@ namespace OBSCURAS.Tests
                 var img = Canvas(Scalar.White, 3200, 640);
                 foreach (int n in bits)
                 {
-                    img[new Rect(1622 + (int)(57.5 * n) - 5 * (1 - i), 0, 16, 640)].SetTo(Scalar.Black);
+                    img[new Rect(1622 + (int)(57.5 * n) - 5 * (1 - i) - (n == 25 ? 12 : 0), 0, 16, 640)].SetTo(Scalar.Black);
                 }
                 shots[i] = new InternalHoldingData.BarcodeShootingData { Image = img, CenterXCoordinate = -10 - 2 * i, CenterYCoordinate = 0 };
             }
@@ -244,6 +245,16 @@ namespace OBSCURAS.Tests
             // Points within 2 px of the smallest X form one column; its smallest Y is taken.
             var column = new List<Point> { new Point(10, 50), new Point(11, 5), new Point(30, 0) };
             Assert.Equal(new Point(11, 5), Contour.MinYInMinXCoordinates(column));
+        }
+
+        [Fact]
+        public void AddSpace_KeepsRegionAtImageEdgeWithMargin()
+        {
+            // The bottom-right region, cut out with a 5 px margin and padded back in black, gives the image again.
+            using var img = Canvas(Scalar.Black, 100, 100);
+            img[new Rect(80, 80, 20, 20)].SetTo(Scalar.White);
+            using var padded = BasicProcessing.AddSpace(img, new Rect(80, 80, 20, 20), Scalar.Black, 5);
+            Assert.Equal(0, Cv2.Norm(img, padded));
         }
 
         [Fact]
