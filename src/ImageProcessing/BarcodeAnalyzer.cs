@@ -243,7 +243,9 @@ namespace OBSCURAS.ImageProcessing
                 SaveDebugImage(synthesisInfoForAnalysis.SynthesisImage, "before_Rotation");
 
                 // 取得した画像を角度情報をもとに回転
-                RotationInfo rotationInfo = FormImageConverter.RotateBitmapFromCenter(synthesisInfoForAnalysis.SynthesisImage.ToBitmap(),
+                using Bitmap synthesisBitmap = synthesisInfoForAnalysis.SynthesisImage.ToBitmap();
+                synthesisInfoForAnalysis.SynthesisImage.Dispose();
+                RotationInfo rotationInfo = FormImageConverter.RotateBitmapFromCenter(synthesisBitmap,
                                                                                       synthesisInfoForAnalysis.Angle);
 
                 // 回転前の画像と回転後の画像で、置かれている場所が異なるため補正を行う
@@ -253,7 +255,7 @@ namespace OBSCURAS.ImageProcessing
                 if (synthesisInfoForAnalysis.IDLineDirection == IDLineDirection.Down ||
                     synthesisInfoForAnalysis.IDLineDirection == IDLineDirection.Up)
                 {
-                    int rotatedMarkCenterX = rotationInfo.Image.ToMat().Width / 2;
+                    int rotatedMarkCenterX = rotationInfo.Image.Width / 2;
 
                     // 画像の中心から大きく外れている場合は、画像の中心に合わせる
                     if (100 < Math.Abs(baseCoodinatePoint.X - rotatedMarkCenterX))
@@ -269,19 +271,21 @@ namespace OBSCURAS.ImageProcessing
                 Loggg.Info("---------------------------- Base Point -----------------------------------");
 
                 // 回転した画像をMatにする
-                Mat srcMatRotated = rotationInfo.Image.ToMat();
+                using Mat srcMatRotated = rotationInfo.Image.ToMat();
+                rotationInfo.Image.Dispose();
 
                 // 回転した画像に2値化を実施
-                Mat binaryAfterRotation = new Mat();
+                using Mat binaryAfterRotation = new Mat();
 
                 // 白黒を反転しないと解析できないのでビット反転
-                Cv2.BitwiseNot(ConvertBinarization(srcMatRotated), binaryAfterRotation);
+                using Mat binarized = ConvertBinarization(srcMatRotated);
+                Cv2.BitwiseNot(binarized, binaryAfterRotation);
 
                 // デバッグ用画像保存
                 SaveDebugImage(binaryAfterRotation, "binary");
 
                 // 処理すると見た目がおかしくなるので複製して保存
-                Mat outputAnalyzed = srcMatRotated.Clone();
+                using Mat outputAnalyzed = srcMatRotated.Clone();
 
                 // 線幅の半分だけ手前から探索する
                 Point lineWidthPx = new Point(0, 0);
@@ -588,7 +592,8 @@ namespace OBSCURAS.ImageProcessing
                 shiftPointForSynthesize.X += diffPointForSynthesize.X;
                 shiftPointForSynthesize.Y += diffPointForSynthesize.Y;
 
-                srcBmpList.Add(new Bitmap(data.Image.ToBitmap()));
+                using Bitmap shotBmp = data.Image.ToBitmap();
+                srcBmpList.Add(new Bitmap(shotBmp));
 
                 rects.Add(new Rectangle(shiftPointForSynthesize.X, shiftPointForSynthesize.Y, maxWidth, maxHeight));
                 preScannedPoint = scannedPoint;
@@ -747,19 +752,21 @@ namespace OBSCURAS.ImageProcessing
         /// <returns></returns>
         private Mat BinarizeAndCombine(List<Bitmap> srcBmpList, List<Rectangle> rects, int px, int py, bool isReverseData)
         {
-            Bitmap synBmp = new Bitmap(px, py);
+            using Bitmap synBmp = new Bitmap(px, py);
             Graphics gSyn = Graphics.FromImage(synBmp);
 
             Mat tmp = null;
-            var isColor = BasicProcessing.IsColorImage(srcBmpList[0].ToMat());
+            using Mat firstMat = srcBmpList[0].ToMat();
+            var isColor = BasicProcessing.IsColorImage(firstMat);
             // The binarisation threshold comes from a single image, the last in placement order,
             // or the first when the data is reversed. All tiles share it, so the tiles match.
             var firstIdx = isReverseData ? 0 : rects.Count - 1;
-            var threshold = GetBinarizeThreshold(srcBmpList[firstIdx].ToMat(), isColor);
+            using Mat thresholdMat = srcBmpList[firstIdx].ToMat();
+            var threshold = GetBinarizeThreshold(thresholdMat, isColor);
 
             for (int i = 0; i < rects.Count; i++)
             {
-                Mat srcMat = srcBmpList[i].ToMat();
+                using Mat srcMat = srcBmpList[i].ToMat();
 
                 // 画素単位のデータなので2値画像に疲れる
                 if (!isColor)
@@ -774,7 +781,9 @@ namespace OBSCURAS.ImageProcessing
 
                 // Tiles are drawn in list order. Where they overlap, a later tile covers an
                 // earlier one.
-                gSyn.DrawImage(tmp.ToBitmap(), rects[i]);
+                using Bitmap tileBmp = tmp.ToBitmap();
+                gSyn.DrawImage(tileBmp, rects[i]);
+                tmp.Dispose();
             }
 
             gSyn.Dispose();
@@ -797,11 +806,11 @@ namespace OBSCURAS.ImageProcessing
             // Auto Mode
             if (!isColor)
             {
-                OBSCURAS.ImageProcessing.TemplateMatching.ConvertImageForTemplateMatching(src, out threshold);
+                OBSCURAS.ImageProcessing.TemplateMatching.ConvertImageForTemplateMatching(src, out threshold).Dispose();
             }
             else
             {
-                OBSCURAS.ImageProcessing.TemplateMatching.ConvertImageForTemplateMatchingForHsv(src, out threshold);
+                OBSCURAS.ImageProcessing.TemplateMatching.ConvertImageForTemplateMatchingForHsv(src, out threshold).Dispose();
             }
 
             return threshold;

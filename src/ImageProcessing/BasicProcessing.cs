@@ -28,7 +28,9 @@ namespace OBSCURAS.ImageProcessing
 				// This Mat wraps the array without copying, so bytes must hold height*width*3 BGR
 				// bytes. The clone detaches the result from the array.
 				mat = Mat.FromPixelData(height, width, MatType.CV_8UC3, bytes);
-				return mat.Clone();
+				Mat clone = mat.Clone();
+				mat.Dispose();
+				return clone;
 			}
 			catch (Exception ex)
 			{
@@ -49,7 +51,9 @@ namespace OBSCURAS.ImageProcessing
 				// Same layout rule as the width/height overload, with the size taken from the
 				// camera image.
 				mat = Mat.FromPixelData((int)stIMage.ImageHeight, (int)stIMage.ImageWidth, MatType.CV_8UC3, bytes);
-				return mat.Clone();
+				Mat clone = mat.Clone();
+				mat.Dispose();
+				return clone;
 			}
 			catch (Exception ex)
 			{
@@ -189,15 +193,16 @@ namespace OBSCURAS.ImageProcessing
 		public static Mat ConvertColorBinaryInvByOtsuScenario(Mat src, int limitThrshold = 0)
 		{
 			double threshold = 0.0;
-			Mat mat = BasicProcessing.ConvertToGray(src);
+			using Mat gray = BasicProcessing.ConvertToGray(src);
+			Mat mat;
 			// A limit of 0 means plain Otsu with no cap.
 			if (limitThrshold != 0)
 			{
-				mat = BasicProcessing.ConvertToBinaryInvByOtsuWithLimit(mat, limitThrshold, out threshold);
+				mat = BasicProcessing.ConvertToBinaryInvByOtsuWithLimit(gray, limitThrshold, out threshold);
 			}
 			else
 			{
-				mat = BasicProcessing.ConvertToBinaryInvByOtsu(mat, out threshold);
+				mat = BasicProcessing.ConvertToBinaryInvByOtsu(gray, out threshold);
 			}
 			return mat;
 		}
@@ -334,6 +339,10 @@ namespace OBSCURAS.ImageProcessing
 			try
 			{
 				Cv2.Split(srcHSV, out array);
+				for (int i = 1; i < array.Length; i++)
+				{
+					array[i].Dispose();
+				}
 			}
 			catch (Exception ex)
 			{

@@ -14,8 +14,8 @@ namespace OBSCURAS.ImageProcessing
 			{
 				try
 				{
-					source = BasicProcessing.ConvertToGray(source);
-					Cv2.Laplacian(source, result, ddepth, ksize, (double)scale, (double)delta, borderType);
+					using Mat gray = BasicProcessing.ConvertToGray(source);
+					Cv2.Laplacian(gray, result, ddepth, ksize, (double)scale, (double)delta, borderType);
 				}
 				catch (Exception ex)
 				{

@@ -38,7 +38,7 @@ namespace OBSCURAS.ImageProcessing
 						Mat morphology = binary.MorphologyEx(morphType, null, null, iterations, BorderTypes.Constant, null);
 						try
 						{
-							Mat inverted = new Mat();
+							using Mat inverted = new Mat();
 							Cv2.BitwiseNot(morphology, inverted, null);
 							return inverted.Clone();
 						}
@@ -73,7 +73,7 @@ namespace OBSCURAS.ImageProcessing
 						Mat morphology = binary.MorphologyEx(morphType, null, null, iterations, BorderTypes.Constant, null);
 						try
 						{
-							Mat inverted = new Mat();
+							using Mat inverted = new Mat();
 							Cv2.BitwiseNot(morphology, inverted, null);
 							return inverted.Clone();
 						}
@@ -104,6 +104,10 @@ namespace OBSCURAS.ImageProcessing
 				}
 				// Only hue is used. The median blur smooths hue noise before the gamma lift.
 				Mat blurred = BasicProcessing.MedianBlur(channels[0], 7);
+				foreach (Mat channel in channels)
+				{
+					channel?.Dispose();
+				}
 				try
 				{
 					double gammaValue = (double)CONST_GAMMA_DEFAULT;
@@ -118,7 +122,7 @@ namespace OBSCURAS.ImageProcessing
 							Mat morphology = binary.MorphologyEx(morphType, null, null, iterations, BorderTypes.Constant, null);
 							try
 							{
-								Mat inverted = new Mat();
+								using Mat inverted = new Mat();
 								Cv2.BitwiseNot(morphology, inverted, null);
 								// Binarised inverted and then inverted again after opening, so the
 								// net polarity matches a plain binary threshold.
@@ -172,6 +176,10 @@ namespace OBSCURAS.ImageProcessing
 					global::OBSCURAS.Log.Loggg.ExceptionError(ex.Message, ex);
 				}
 				Mat blurred = BasicProcessing.MedianBlur(channels[0], 7);
+				foreach (Mat channel in channels)
+				{
+					channel?.Dispose();
+				}
 				try
 				{
 					double gammaValue = (double)CONST_GAMMA_DEFAULT;
@@ -188,7 +196,7 @@ namespace OBSCURAS.ImageProcessing
 							Mat morphology = binary.MorphologyEx(morphType, null, null, iterations, BorderTypes.Constant, null);
 							try
 							{
-								Mat inverted = new Mat();
+								using Mat inverted = new Mat();
 								Cv2.BitwiseNot(morphology, inverted, null);
 								return inverted.Clone();
 							}
@@ -276,7 +284,7 @@ namespace OBSCURAS.ImageProcessing
 				if (isCircle)
 				{
 					global::OpenCvSharp.Rect innerRect = TemplateMatching.GetRectangle(rect, 6);
-					Mat inverted = tSource.Clone();
+					using Mat inverted = tSource.Clone();
 					Cv2.BitwiseNot(inverted, inverted, null);
 					ValueTuple<ResultCode, global::OpenCvSharp.Rect, Point[][]> contourResult = Contour.ContourScenarioWithRetrList(inverted, innerRect, OBSCURAS.Properties.Settings.Default.BinaryThreshold, OBSCURAS.Properties.Settings.Default.SquareInCircleMin, OBSCURAS.Properties.Settings.Default.SquareInCircleMax, source);
 					// With isCircleBase, the first candidate failing the contour test ends the
