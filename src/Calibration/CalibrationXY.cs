@@ -26,7 +26,8 @@ namespace OBSCURAS.Calibration
                    out Mat outputSource, 250, 350, true); // (1_1)  校正マークの検出する。 
             // (2) 先の操作で検出した校正マークを判定する。
             CalibrateXYDto judgeOfDetectMarkResult = JudgeOfDetectMark(src, detectedMarkResult); // (2)  先の検出結果が正しいかを判定する。
-            // The binarized image written to outputSource is not passed on here.
+            // The binarized image written to outputSource is not passed on here, so it is released.
+            outputSource.Dispose();
             return judgeOfDetectMarkResult;   // 判定結果を返却する。 
         }
 

@@ -545,7 +545,7 @@ namespace OBSCURAS.Mark
                 for (int degree = 0; degree <= max; degree += Settings.Default.CircleRotatedAngle)
                 {
                     // 回転させたテンプレートを生成する
-                    Mat rTemplate = RotateTemplate(template, degree);
+                    using Mat rTemplate = RotateTemplate(template, degree);
 
                     // テンプレートマッチング
                     templateMathingResult = TemplateMatchingScenario(tSource, rTemplate, TemplateMatchModes.CCorrNormed, threshold, true, true, source);
@@ -563,7 +563,7 @@ namespace OBSCURAS.Mark
                 double modelAngle = this.TargetModel == null ? 0 : this.TargetModel.RotationAngle();
 
                 // 回転させたテンプレートを生成する
-                Mat rTemplate = base.RotateTemplate(template, this.BeforeAngle - modelAngle);
+                using Mat rTemplate = base.RotateTemplate(template, this.BeforeAngle - modelAngle);
 
                 // テンプレートマッチング
                 templateMathingResult = TemplateMatchingScenario(tSource, rTemplate, TemplateMatchModes.CCorrNormed, threshold, true, true, source);

@@ -47,7 +47,8 @@ namespace OBSCURAS.Mark
                 // Template, which is then resized.
                 case CommonValue.PatternID.CB:
                 case CommonValue.PatternID.FIBC:
-                    Template = BitmapConverter.ToMat(OBSCURAS.Properties.Resources.Circle_20mm_600px);
+                    using (var circle20mm = OBSCURAS.Properties.Resources.Circle_20mm_600px)
+                        Template = BitmapConverter.ToMat(circle20mm);
                     break;
 
                 // A switch is used because an if statement alone behaved unreliably here.

@@ -61,6 +61,8 @@ namespace OBSCURAS.Mark
                 // the gamma correction.
                 using (var medianBluredMat3 = BasicProcessing.MedianBlur(hsvPlanes[0], 7))
                 {
+                    foreach (var hsvPlane in hsvPlanes)
+                        hsvPlane?.Dispose();
                     double gainHSV = 3;
                     return BasicProcessing.Gamma(medianBluredMat3, gainHSV);
                 }
@@ -97,7 +99,8 @@ namespace OBSCURAS.Mark
                     binaryMat = BasicProcessing.ConvertToBinary(preResultMat, Convert.ToInt32(detectionRange));
 
                 var edgePattern = ConvertPatternIDToEdgePatternEnum(patternID);
-                return DetectCornerEdge(binaryMat, edgePattern, autoThreshold);
+                using (binaryMat)
+                    return DetectCornerEdge(binaryMat, edgePattern, autoThreshold);
             }
         }
 
@@ -129,7 +132,8 @@ namespace OBSCURAS.Mark
                     binaryMat = BasicProcessing.ConvertToBinaryinv(preResultMat, Convert.ToInt32(detectionRange));
 
                 var edgePattern = ConvertPatternIDToEdgePatternEnum(patternID);
-                return DetectCornerEdge(binaryMat, edgePattern, autoThreshold);
+                using (binaryMat)
+                    return DetectCornerEdge(binaryMat, edgePattern, autoThreshold);
             }
         }
 
@@ -188,7 +192,7 @@ namespace OBSCURAS.Mark
             var sizeSrc = source.Size();
 
             // ゴミ除去用の画像を生成
-            var trashCanMat = new Mat(sizeSrc.Height, sizeSrc.Width, source.Type(), Scalar.White);
+            using var trashCanMat = new Mat(sizeSrc.Height, sizeSrc.Width, source.Type(), Scalar.White);
 
             // ゴミマスク作成
             Cv2.DrawContours(trashCanMat, targetContours, -1, Scalar.Black, -1, LineTypes.Link8);
@@ -280,7 +284,8 @@ namespace OBSCURAS.Mark
                 else
                     binaryMat = BasicProcessing.ConvertToBinary(preResultMat, Convert.ToInt32(detectionRange));
 
-                return DetectLineEdge(binaryMat, axis, autoThreshold);
+                using (binaryMat)
+                    return DetectLineEdge(binaryMat, axis, autoThreshold);
             }
         }
 
@@ -309,7 +314,8 @@ namespace OBSCURAS.Mark
                 else
                     binaryMat = BasicProcessing.ConvertToBinaryinv(preResultMat, Convert.ToInt32(detectionRange));
 
-                return DetectLineEdge(binaryMat, axis, autoThreshold);
+                using (binaryMat)
+                    return DetectLineEdge(binaryMat, axis, autoThreshold);
             }
         }
 
@@ -395,9 +401,9 @@ namespace OBSCURAS.Mark
 
                         double cos;
                         // The pair counts as a corner only if the lines are orthogonal and the
-                        // crossing is not beyond the image width or height.
+                        // crossing lies within the image.
                         if (Vector2D.IsOrthogonal(intersect, b, intersect, comparingB, out cos)
-                            && maxSize.X >= intersect.X && maxSize.Y >= intersect.Y)
+                            && maxSize.X >= intersect.X && maxSize.Y >= intersect.Y && intersect.X >= 0 && intersect.Y >= 0)
                         {
                             // エッジ部抽出と判定
                             var result = ExtractPointComparing(targetSource, lineInfoList[i], lineInfoList[j], intersect, edgePattern);
@@ -555,7 +561,7 @@ namespace OBSCURAS.Mark
                 // select the standard rather than the multi-scale transform.
                 LineSegmentPolar[] lines = Cv2.HoughLines(resultCannyMat, 1, Math.PI / 180, houghThreshold, 0, 0);
 
-                Mat dst = new Mat();
+                using Mat dst = new Mat();
                 resultCannyMat.CopyTo(dst);
                 Cv2.ApplyColorMap(resultCannyMat, dst, ColormapTypes.Summer);
 
@@ -593,7 +599,7 @@ namespace OBSCURAS.Mark
 
                 LineSegmentPolar[] lines = Cv2.HoughLines(resultCannyMat, 1, Math.PI / 180, houghThreshold, 0, 0);
 
-                Mat dst = new Mat();
+                using Mat dst = new Mat();
                 resultCannyMat.CopyTo(dst);
                 Cv2.ApplyColorMap(resultCannyMat, dst, ColormapTypes.Summer);
 
@@ -648,7 +654,7 @@ namespace OBSCURAS.Mark
 
                         double cos;
                         if (Vector2D.IsOrthogonal(intersect, b, intersect, comparingB, out cos)
-                            && maxSize.X >= intersect.X && maxSize.Y >= intersect.Y)
+                            && maxSize.X >= intersect.X && maxSize.Y >= intersect.Y && intersect.X >= 0 && intersect.Y >= 0)
                         {
                             detectionResult = true;
                             break;

@@ -109,7 +109,9 @@ namespace OBSCURAS.Mark {
 
             // The raw source is still needed for coordinate conversion, while matching and contour
             // search run on the converted targetSource.
-            return DetectOfMark(source, targetSource, template, templateMatchModes, templateMatchingThreshold, areaMinThreshold, areaMaxThreshold, autoThreshold, isCircle, isCircleBase);
+            using (targetSource) {
+                return DetectOfMark(source, targetSource, template, templateMatchModes, templateMatchingThreshold, areaMinThreshold, areaMaxThreshold, autoThreshold, isCircle, isCircleBase);
+            }
         }
 
         /// <summary>
@@ -241,7 +243,9 @@ namespace OBSCURAS.Mark {
                 targetSource = TemplateMatching.ConvertImageForTemplateMatchingForHsv(source, detectionRange);
             }
 
-            return DetectOfMark(source, targetSource, template, templateMatchModes, templateMatchingThreshold, areaMinThreshold, areaMaxThreshold, autoThreshold, isCircle, isCircleBase);
+            using (targetSource) {
+                return DetectOfMark(source, targetSource, template, templateMatchModes, templateMatchingThreshold, areaMinThreshold, areaMaxThreshold, autoThreshold, isCircle, isCircleBase);
+            }
         }
 
 

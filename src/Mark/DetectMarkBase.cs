@@ -5,7 +5,6 @@ using OBSCURAS.Log;
 using OpenCvSharp;
 using System;
 using System.IO;
-using System.Windows;
 
 namespace OBSCURAS.Mark
 {
@@ -98,12 +97,13 @@ namespace OBSCURAS.Mark
 
             // Rotates about the template centre, then the translation terms move that centre to
             // the centre of the enlarged canvas.
-            Cv2.GetRotationMatrix2D((Point2f)center, angle, scale).GetArray(out double[] rotationArray);
+            using Mat rotationMatrix = Cv2.GetRotationMatrix2D((Point2f)center, angle, scale);
+            rotationMatrix.GetArray(out double[] rotationArray);
             double[] affineArray = rotationArray;
             affineArray[2] = rotationArray[2] - w / 2 + adjustedWidth / 2;
             affineArray[5] = rotationArray[5] - h / 2 + adjustedHeight / 2;
 
-            Mat affineMatrix = new Mat(2, 3, MatType.CV_64FC1);
+            using Mat affineMatrix = new Mat(2, 3, MatType.CV_64FC1);
             affineMatrix.SetArray(affineArray);
 
             var result = new Mat();

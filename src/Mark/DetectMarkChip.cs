@@ -64,11 +64,13 @@ namespace OBSCURAS.Mark
                 Loggg.Error($"r1 = {(int)templateMatchingResult.ResultCode}({templateMatchingResult.ResultCode}), before 4bite = {0}, after 4bite ={0}");
                 // On a failed match all values are zero and contours null; only the code and
                 // threshold carry information.
+                temp.Dispose();
                 return CreateResult(templateMatchingResult.ResultCode, 0, 0, 0, 0, null, roundBitRange);
             }
 
             Scalar frameColor = new Scalar(0, 0, 0);
             var contourScenario = OBSCURAS.ImageProcessing.Contour.ContourScenario(temp, templateMatchingResult.Rect, Properties.Settings.Default.BinaryThreshold, areaMinThreshold, areaMaxThreshold, source, frameColor);
+            temp.Dispose();
             Point[] contourPoints = OBSCURAS.ImageProcessing.Contour.GetMacContourPoints(contourScenario.Item3);
             var boundingArea = OBSCURAS.ImageProcessing.Contour.BoundingRectangle(contourScenario.Item3, areaMinThreshold, areaMaxThreshold, false);
             //Calculate detected bounding rect central coordinate
@@ -121,11 +123,13 @@ namespace OBSCURAS.Mark
             if (templateMatchingResult.ResultCode != PhotographicResult.ResultCode.Success)
             {
                 Loggg.Error($"r1 = {(int)templateMatchingResult.ResultCode}({templateMatchingResult.ResultCode}), before 4bite = {0}, after 4bite ={0}");
+                temp.Dispose();
                 return CreateResult(templateMatchingResult.ResultCode, 0, 0, 0, 0, null, roundBitRange);
             }
 
             Scalar frameColor = new Scalar(0, 0, 0);
             var contourScenario = OBSCURAS.ImageProcessing.Contour.ContourScenario(temp, templateMatchingResult.Rect, Properties.Settings.Default.BinaryThreshold, areaMinThreshold, areaMaxThreshold, source, frameColor);
+            temp.Dispose();
             Point[] contourPoints = OBSCURAS.ImageProcessing.Contour.GetMacContourPoints(contourScenario.Item3);
             var boundingArea = OBSCURAS.ImageProcessing.Contour.BoundingRectangle(contourScenario.Item3, areaMinThreshold, areaMaxThreshold, false);
             //Calculate detected bounding rect central coordinate
@@ -158,7 +162,6 @@ namespace OBSCURAS.Mark
             if (AngleFlag)
             {
                 int detectCount = 0;
-                Mat rotatedTemplate = new Mat();
                 ParallelOptions options = new ParallelOptions();
                 options.MaxDegreeOfParallelism = 2;
                 Parallel.For(0, repeatCount, options, (i) =>
@@ -168,26 +171,29 @@ namespace OBSCURAS.Mark
                     if(detectCount < 2)
                     {
                         int detectAngle = i * Properties.Settings.Default.KeyRotateAngle;
-                        rotatedTemplate = RotateTemplate(template, detectAngle);
-                        result = TemplateMatching.TemplateMatchingScenario(source, rotatedTemplate, templateMatchModes, threshold, false);
+                        // Each iteration keeps its own template and result, as two run at once.
+                        Mat rotatedTemplate = RotateTemplate(template, detectAngle);
+                        var result = TemplateMatching.TemplateMatchingScenario(source, rotatedTemplate, templateMatchModes, threshold, false);
+                        rotatedTemplate.Dispose();
 
                         results.Add(result);
                         angleDictionary[detectAngle] = result;
                         if(result.ResultCode == PhotographicResult.ResultCode.Success)
                         {
-                            detectCount++;
+                            System.Threading.Interlocked.Increment(ref detectCount);
                         }
 
                         if (detectAngle != 0)
                         {
                             rotatedTemplate = RotateTemplate(template, -detectAngle);
                             result = TemplateMatching.TemplateMatchingScenario(source, rotatedTemplate, templateMatchModes, threshold, false);
+                            rotatedTemplate.Dispose();
 
                             results.Add(result);
                             angleDictionary[-detectAngle] = result;
                             if(result.ResultCode == PhotographicResult.ResultCode.Success)
                             {
-                                detectCount++;
+                                System.Threading.Interlocked.Increment(ref detectCount);
                             }
                         }
                     }

@@ -75,6 +75,7 @@ namespace OBSCURAS.Mark
             if (templateMathingDto.ResultCode != ResultCode.NoProblem)
             {
                 Loggg.Error($"r1 = {(int)templateMathingDto.ResultCode}({templateMathingDto.ResultCode}), before 4bite = 0, after 4bite ={0}");
+                targetSource.Dispose();
                 return CreateResult(templateMathingDto.ResultCode, 0, 0, 0, 0, null, autoThreshold);
             }
 
@@ -82,6 +83,7 @@ namespace OBSCURAS.Mark
             // In this method the contour result code is not checked here. It is passed on in the
             // returned result, and the points are used regardless.
             var countourRes = Contour.ContourScenario(targetSource, templateMathingDto.Rect, Settings.Default.BinaryThreshold, areaMinThreshold, areaMaxThreshold, source, targetColor);
+            targetSource.Dispose();
             // The outer contour points feed the angle measurement, while the bounding rectangle
             // below gives the centre.
             var keyPoints = Contour.GetMacContourPoints(countourRes.points);
@@ -148,11 +150,13 @@ namespace OBSCURAS.Mark
             if (templateMathingDto.ResultCode != ResultCode.NoProblem)
             {
                 Loggg.Error($"r1 = {(int)templateMathingDto.ResultCode}({templateMathingDto.ResultCode}), before 4bite = 0, after 4bite ={0}");
+                targetSource.Dispose();
                 return CreateResult(templateMathingDto.ResultCode, 0, 0, 0, 0, null, autoThreshold);
             }
 
             Scalar targetColor = new Scalar(0, 0, 0);
             var countourRes = Contour.ContourScenario(targetSource, templateMathingDto.Rect, Settings.Default.BinaryThreshold, areaMinThreshold, areaMaxThreshold, source, targetColor);
+            targetSource.Dispose();
             // Unlike the grey path, a contour outside the area range stops here with zero
             // coordinates.
             if (countourRes.resultCode != ResultCode.NoProblem)
@@ -194,7 +198,6 @@ namespace OBSCURAS.Mark
             {
                 //KeyAngleを推定するためにテンプレートを回転させ、複数回テンプレートマッチングを実施する。
                 int detectCount = 0;
-                Mat rotatedTemplate = new Mat();
 
                 // At most two rotations are matched at the same time.
                 ParallelOptions parallelOptions = new ParallelOptions
@@ -212,23 +215,26 @@ namespace OBSCURAS.Mark
                         // example, with KeyRotateAngle 1 and count 16, the angles are 0 and ±1
                         // through ±15.
                         int rotateAngle = i * Settings.Default.KeyRotateAngle;
-                        rotatedTemplate = RotateTemplate(template, rotateAngle);
-                        templateMathingDto = TemplateMatching.TemplateMatchingScenario(source, rotatedTemplate, templateMatchModes, threshold, false,false);
+                        // The template and the result are this iteration's own, as two run at once.
+                        Mat rotatedTemplate = RotateTemplate(template, rotateAngle);
+                        var templateMathingDto = TemplateMatching.TemplateMatchingScenario(source, rotatedTemplate, templateMatchModes, threshold, false,false);
+                        rotatedTemplate.Dispose();
                         results.Add(templateMathingDto);
                         // The key is the trial angle, and TryAdd keeps the first result stored for
                         // an angle.
                         dictionary.TryAdd(rotateAngle, templateMathingDto);
                         if (templateMathingDto.ResultCode == ResultCode.NoProblem)
-                            detectCount++;
+                            System.Threading.Interlocked.Increment(ref detectCount);
 
                         if (rotateAngle != 0)
                         {
                             rotatedTemplate = RotateTemplate(template, -rotateAngle);
                             templateMathingDto = TemplateMatching.TemplateMatchingScenario(source, rotatedTemplate, templateMatchModes, threshold, false, false);
+                            rotatedTemplate.Dispose();
                             results.Add(templateMathingDto);
                             dictionary.TryAdd(-rotateAngle, templateMathingDto);
                             if (templateMathingDto.ResultCode == ResultCode.NoProblem)
-                                detectCount++;
+                                System.Threading.Interlocked.Increment(ref detectCount);
                         }
                     }
                 });

@@ -205,6 +205,15 @@ namespace OBSCURAS.Tests
         }
 
         [Fact]
+        public void CornerEdge_CornersOutsideImageAreNotDetected()
+        {
+            // A black square turned 45° over the whole view: corners at (-50,300), (400,-150), (850,300), (400,750).
+            using var img = Box(Canvas(Scalar.White), 400, 300, 636, 636, 45);
+            var r = new DetectEdge { AngleFlag = true }.DetectCornerEdgeRGB(img, CommonValue.PatternID.EdgeLowLeft);
+            Assert.Equal(ResultCode.CannotDetectPattern, r.ResultCode);
+        }
+
+        [Fact]
         public void CircleProcess_MarkUnderAreaLimitIsNotFound()
         {
             // Ø150: 17671 px², under CircleAreaMin (20000), though the template still matches.
