@@ -23,7 +23,7 @@ namespace OBSCURAS.ExternalComm
     {
         /// <summary>
         /// Budget for producing the reply; once it passes, the caller gets code 37 instead of the
-        /// logic's reply.
+        /// logic's reply, and a reply the logic makes later is not sent.
         /// </summary>
         private const int TIMEOUT_MILLISECONDS = 3000;
         private const int MESSAGE_LENGTH_MAX = 512;
@@ -50,11 +50,14 @@ namespace OBSCURAS.ExternalComm
             Loggg.Info(string.Format("request received.(length={0}, message={1})", byteBuff.Length, BitConverter.ToString(byteBuff)));
             Controllers.SystemConditionContainer.UpdateLastMdlRecived();
             MdlRequestBase reqCommand = new MdlRequestBase(byteBuff);
+            // Set by whichever reply is written first, the logic's or the code 37 one; the other
+            // is then not written, so the stream carries one reply per request.
+            int replied = 0;
 
             try
             {
-                // Only the wait is bounded by the token; the handler keeps running after a timeout
-                // and can still write its own reply after the code 37 reply.
+                // Only the wait is bounded by the token; the handler keeps running after a timeout,
+                // but its reply is dropped once the code 37 reply has been written.
                 Task.Factory.StartNew(() =>
                 {
                     try
@@ -62,11 +65,15 @@ namespace OBSCURAS.ExternalComm
                         MdlResponseBaseData responseData = GetResponseObject(reqCommand);
 
                         byte[] responseByte = responseData.MakeMdlMessage();
-                        stream.Write(responseByte, 0, responseByte.Length);
-                        Loggg.Info(string.Format("Write end.(length={0}, message={1})", responseByte.Length, BitConverter.ToString(responseByte)));
+                        if (Interlocked.Exchange(ref replied, 1) == 0)
+                        {
+                            stream.Write(responseByte, 0, responseByte.Length);
+                            Loggg.Info(string.Format("Write end.(length={0}, message={1})", responseByte.Length, BitConverter.ToString(responseByte)));
+                        }
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
+                        Loggg.ExceptionError("reply error.", e);
                     }
 
                 }, cancellationTokenSource.Token).Wait(cancellationTokenSource.Token);
@@ -77,7 +84,10 @@ namespace OBSCURAS.ExternalComm
                 // size with result code 37.
                 MdlResponseBaseData responseData = new MdlResponseBaseData(reqCommand.DeviceCode, reqCommand.FunctionCode, 37, reqCommand.Param.position, reqCommand.Param.process, reqCommand.Param.dataSize);
                 byte[] responseByte = responseData.MakeMdlMessage();
-                stream.Write(responseByte, 0, responseByte.Length);
+                if (Interlocked.Exchange(ref replied, 1) == 0)
+                {
+                    stream.Write(responseByte, 0, responseByte.Length);
+                }
             }
         }
 
@@ -199,9 +209,9 @@ namespace OBSCURAS.ExternalComm
                 Loggg.Error("param invalid. 'check sum'");
                 resultCode = 20;
             }
-            else if (Array.IndexOf(MdlCommandConst.DeviceCodes, reqData.DeviceCode) != -1) //デバイスコードチェック
+            else if (!MdlCommandConst.DeviceCodes.Any(code => code.SequenceEqual(reqData.DeviceCode))) //デバイスコードチェック
             {
-                Loggg.Error(string.Format("param invalid. 'device code error.{0}'", reqData.DeviceCode));
+                Loggg.Error(string.Format("param invalid. 'device code error.{0}'", BitConverter.ToString(reqData.DeviceCode)));
                 resultCode = 30;
             }
             else if (!MdlCommandConst.FUNCTION_CODES.Contains(reqData.FunctionCode))//機能コードチェック

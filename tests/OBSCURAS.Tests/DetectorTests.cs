@@ -262,6 +262,7 @@ namespace OBSCURAS.Tests
             Assert.Equal(BitConverter.GetBytes(4000).Concat(BitConverter.GetBytes(-2000)).Concat(new byte[] { 100, 0, 99, 0 }), square.GetRData());
             var circle = PatternBase.GetPattern(CommonValue.PatternID.CircleTrimMark_Size5mm, new List<int> { 1, 2, 50 });
             Assert.Equal((ushort)CommonValue.PatternID.CircleTrimMark_Size5mm, circle.PatternID);
+            Assert.All(new[] { circle, PatternBase.GetPattern(CommonValue.PatternID.QRCode, new List<int> { 1, 2 }) }, p => Assert.Equal(p.GetRData().Length, p.DataSize));
             Assert.Throws<Exception>(() => PatternBase.GetPattern(CommonValue.PatternID.SquareTrimMarkBase, new List<int> { 0, 0, 3600, 99 }));
             var unknown = PatternBase.GetPattern((CommonValue.PatternID)99, new List<int> { 1 });
             Assert.IsType<StillPattern>(unknown);

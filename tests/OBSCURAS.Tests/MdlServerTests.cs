@@ -21,9 +21,9 @@ namespace OBSCURAS.Tests
 {
     public class MdlServerTests
     {
-        private static byte[] Frame(string func, byte process, byte[] data, byte type = 1, byte position = 1, int size = -1)
+        private static byte[] Frame(string func, byte process, byte[] data, byte type = 1, byte position = 1, int size = -1, byte device = 0xff)
         {
-            var f = new List<byte> { 0xff, 0xff, 0xff };
+            var f = new List<byte> { device, 0xff, 0xff };
             f.AddRange(Encoding.ASCII.GetBytes(func));
             f.AddRange(new byte[] { type, position, process });
             f.AddRange(BitConverter.GetBytes((ushort)(size < 0 ? data.Length : size)));
@@ -39,8 +39,8 @@ namespace OBSCURAS.Tests
             return buf.Take(n).ToArray();
         }
 
-        /// <summary>One frame on a loopback connection, handled by MdlCommandSwitcher.Call; returns the reply.</summary>
-        private static byte[] Send(byte[] frame)
+        /// <summary>One frame on a loopback connection, handled by MdlCommandSwitcher.Call; returns what has arrived settleMilliseconds after it.</summary>
+        private static byte[] Send(byte[] frame, int settleMilliseconds = 0)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -51,6 +51,7 @@ namespace OBSCURAS.Tests
                 using var server = listener.AcceptTcpClient();
                 client.GetStream().Write(frame, 0, frame.Length);
                 MdlCommandSwitcher.Call(server, server.GetStream());
+                Thread.Sleep(settleMilliseconds);
                 return ReadReply(client.GetStream());
             }
             finally
@@ -102,6 +103,10 @@ namespace OBSCURAS.Tests
 
             byte[] result = PollResult(101, 1);
             Assert.Equal(Data(101, 0, 13, 12, 4000L, 2000L, 0), result.Take(18).ToArray());
+
+            // A pattern with no detector (the calibration pattern, which resets the stored angle) is answered too.
+            Send(Frame("F26", 1, Data(0, 100, 111)));
+            Assert.Equal(Data(111, 0, 100, 8, 0L, 0L), PollResult(111, 1));
         }
 
         [Fact]
@@ -195,9 +200,10 @@ namespace OBSCURAS.Tests
         [InlineData(35, "I26", 1, 1, 1, 600, false)]
         [InlineData(36, "O26", 1, 1, 2, -1, false)]
         [InlineData(10, "O26", 1, 1, 9, -1, false)]
-        public void ErrorReplies(byte code, string func, byte type, byte position, byte process, int size, bool badSum)
+        [InlineData(30, "I26", 1, 1, 1, -1, false, 0)]
+        public void ErrorReplies(byte code, string func, byte type, byte position, byte process, int size, bool badSum, byte device = 0xff)
         {
-            byte[] frame = Frame(func, process, Data(106, "", ""), type, position, size);
+            byte[] frame = Frame(func, process, Data(106, "", ""), type, position, size, device);
             if (badSum) frame[frame.Length - 1]++;
             byte[] reply = Send(frame);
             Assert.Equal(code, reply[6]);
@@ -210,7 +216,10 @@ namespace OBSCURAS.Tests
             var observer = new TeachingObserver { SleepMilliseconds = 3500 };
             using (OvserverTeachingData.GetOvserverTeachingDataInstance().Subscribe(observer))
             {
-                Assert.Equal(37, Send(Frame("F26", 6, Data(107, 1, 1, 1, 1)))[6]);
+                // Read after the logic has ended: only the code 37 frame (11 + 10 + 1 bytes), not the logic's late reply.
+                byte[] reply = Send(Frame("F26", 6, Data(107, 1, 1, 1, 1)), 1000);
+                Assert.Equal(37, reply[6]);
+                Assert.Equal(22, reply.Length);
             }
         }
 

@@ -449,28 +449,38 @@ namespace OBSCURAS.ExternalComm.Data.Logic
                 //Z軸
                 PhotographicResult.ResultCode rc = PhotographicResult.ResultCode.BeingCalculated;
 
-                var calibrationZ = new CalibrationZ();
-                var calibrationZDto = calibrationZ.CalibrateZ(source);
-                rc = calibrationZDto.ResultCode;
-                // For a Z failure, the single value sent is the truncated real part of the
-                // pre-check 4-byte value. For an XY position error, two values are sent: before
-                // and after. Any other code sends an empty list.
-                if (rc == PhotographicResult.ResultCode.OutOfForcus || rc == PhotographicResult.ResultCode.BrightnessIsNotAppropriate)
+                try
                 {
-                    //out of focus
-                    result.Add((int)calibrationZDto.Before4Byte.Real);
-                }
-                else if (rc == PhotographicResult.ResultCode.Ok)
-                {
-                    //XY軸
-                    var calibrationXY = new CalibrationXY();
-                    var calibrationXYDto = calibrationXY.JudgeOfDetectMark(source, calibrationZ.DetectResult);
-                    rc = calibrationXYDto.ResultCode;
-                    if (rc == PhotographicResult.ResultCode.OutOfPosition)
+                    var calibrationZ = new CalibrationZ();
+                    var calibrationZDto = calibrationZ.CalibrateZ(source);
+                    rc = calibrationZDto.ResultCode;
+                    // For a Z failure, the single value sent is the truncated real part of the
+                    // pre-check 4-byte value. For an XY position error, two values are sent: before
+                    // and after. Any other code sends an empty list.
+                    if (rc == PhotographicResult.ResultCode.OutOfForcus || rc == PhotographicResult.ResultCode.BrightnessIsNotAppropriate)
                     {
-                        result.Add((int)calibrationXYDto.Before4Byte);
-                        result.Add((int)calibrationXYDto.After4Byte);
+                        //out of focus
+                        result.Add((int)calibrationZDto.Before4Byte.Real);
                     }
+                    else if (rc == PhotographicResult.ResultCode.Ok)
+                    {
+                        //XY軸
+                        var calibrationXY = new CalibrationXY();
+                        var calibrationXYDto = calibrationXY.JudgeOfDetectMark(source, calibrationZ.DetectResult);
+                        rc = calibrationXYDto.ResultCode;
+                        if (rc == PhotographicResult.ResultCode.OutOfPosition)
+                        {
+                            result.Add((int)calibrationXYDto.Before4Byte);
+                            result.Add((int)calibrationXYDto.After4Byte);
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Loggg.ExceptionError("Calibration failed.", ex);
+                    // As for a mark shot, a failure is reported to the machine as CameraError, so
+                    // the shooting entry is still filled in.
+                    rc = PhotographicResult.ResultCode.CameraError;
                 }
 
                 InternalHoldingData data = ShootingDataStocker.GetOneShootingData(GetShootingID(4, 5));
@@ -504,8 +514,11 @@ namespace OBSCURAS.ExternalComm.Data.Logic
             if (watchdogData.ToggleFlag)
             {
                 Loggg.Info("Toggle Cut Designation");
-                Bitmap bitmap = FormImageConverter.RotateFlipBitMap(BitmapConverter.ToBitmap(source), 180);
-                source = BitmapConverter.ToMat(bitmap);
+                using (Bitmap original = BitmapConverter.ToBitmap(source))
+                using (Bitmap bitmap = FormImageConverter.RotateFlipBitMap(original, 180))
+                {
+                    source = BitmapConverter.ToMat(bitmap);
+                }
             }
 
 
@@ -553,7 +566,10 @@ namespace OBSCURAS.ExternalComm.Data.Logic
                         // 12.5 here. It is used only when this shot does not measure its own angle
                         // and the pattern is in the same group as the last measured one; otherwise
                         // FindAngle gives 0.0.
-                        angle = BeforeExecParam.FindAngle(patternId) / 10.0;
+                        lock (ShootingDataStocker.ObjStatusLock)
+                        {
+                            angle = BeforeExecParam.FindAngle(patternId) / 10.0;
+                        }
                     }
 
                     DetectSquareMark markSquare = null;
@@ -790,8 +806,10 @@ namespace OBSCURAS.ExternalComm.Data.Logic
                             ShowDetectEdgeResult(patternId, shootingID, source, retDto, angleFlag, angle);
                             Loggg.Info("DetectLineEdge[Y] end");
                             break;
-                        // Patterns with no detector leave retDto null.
+                        // Patterns with no detector, such as Still or the calibration pattern, get an
+                        // OK result with no values; the calibration pattern resets the stored angle.
                         default:
+                            retDto = new PhotographicResult.DetectResultDto();
                             break;
                     }
                 }
@@ -805,8 +823,7 @@ namespace OBSCURAS.ExternalComm.Data.Logic
                 }
                 finally
                 {
-                    // Always runs, so the shooting entry gets a result even after an exception; a
-                    // null retDto from an unhandled pattern would fail here.
+                    // Always runs, so the shooting entry gets a result even after an exception.
                     SetAfterResultData(patternId, retDto, angleFlag);
                     Loggg.Info("**********************");
                 }
@@ -1276,10 +1293,10 @@ namespace OBSCURAS.ExternalComm.Data.Logic
             //直前の撮影ＩＤを取得して検知処理の情報を取得する
             InternalHoldingData data = ShootingDataStocker.GetOneShootingData(result.shootingId);
             PhotographicResult.DetectResultDto retDto = result.resultDto;
-            data.ShootingResultCode = ConvertResultValue(retDto.ResultCode);
 
             lock (ShootingDataStocker.ObjStatusLock)
             {
+                data.ShootingResultCode = ConvertResultValue(retDto.ResultCode);
                 List<int> results = new List<int>();
                 switch (result.patternID)
                 {

@@ -16,7 +16,8 @@ namespace OBSCURAS.ExternalComm.Data.Pattern
         {
             // The enum value becomes the ID sent on the wire.
             PatternID = (ushort)patternID;
-            DataSize = 12;
+            // 10 bytes: X 4 + Y 4 + rate 2, as for the other process-by-process marks.
+            DataSize = 10;
 
             // With null data only the ID and size are set.
             if (data == null)
@@ -45,7 +46,7 @@ namespace OBSCURAS.ExternalComm.Data.Pattern
         public override byte[] GetRData()
         {
             var data = new byte[DataSize];
-            // Written as X, Y, rate, with no angle, even though DataSize is set to 12.
+            // Written as X, Y, rate, with no angle.
             var XCoodinateData = BitConverter.GetBytes(XCoodinate);
             var YCoodinateData = BitConverter.GetBytes(YCoodinate);
             var PatternMatchRateData = BitConverter.GetBytes(PatternMatchRate);

@@ -221,7 +221,7 @@ namespace OBSCURAS.ExternalComm.Data.Pattern
             this.PatternID = 31;
             // With null data the size is 0 and DecodeResult stays null, so GetRData returns null
             // rather than an empty array.
-            this.DataSize = data == null ? 0 : data.Count * 16;
+            this.DataSize = data == null ? 0 : data.Count * 4;
             if (data == null)
             {
                 return;
