@@ -35,8 +35,7 @@ namespace OBSCURAS.Controllers
             {
                 double dblLowerFWVer = StringVerToDouble(lowerFWVersion);
                 double dblCmpFWVer = StringVerToDouble(cmpFWVersion);
-                string[] strAppVer = Application.ProductVersion.Split('.');
-                double dblAppVer = StringVerToDouble(string.Format("{0}.{1}", strAppVer[0], strAppVer[1]));
+                double dblAppVer = StringVerToDouble(cmpAppVersion);
 
                 double dblGetDevicdVer = StringVerToDouble(getFWVersion);
                 double dblGetAppVersion = StringVerToDouble(getAppVersion);

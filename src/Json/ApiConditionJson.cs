@@ -27,6 +27,9 @@ namespace OBSCURAS.Json
 
         public static ApiConditionRoot _ApiConditionRoot { get; set; }
 
+        /// <summary>The connected camera's file: its id with ':' replaced by '_'.</summary>
+        private static string FilePath => Path.Combine(_Const.DEFAULT_DIRECTORY_OUTPUT_API_CONDITION, $"{CameraCommand.Getinstance().ConnectCameraId?.Replace(":", "_")}.json");
+
 
         /// <summary> ApiCondition </summary>
         public class ApiCondition
@@ -39,7 +42,7 @@ namespace OBSCURAS.Json
         public static ApiConditionRoot GetApiConditionRoot()
         {
             // When no camera is connected, the id is null and the file name becomes just ".json".
-            var path = Path.Combine(_Const.DEFAULT_DIRECTORY_OUTPUT_API_CONDITION, $"{CameraCommand.Getinstance().ConnectCameraId?.Replace(":", "_")}.json");
+            var path = FilePath;
             // The file is read only the first time. Later calls return the cached root, even if
             // the camera has changed in between.
             if (_ApiConditionRoot == null)
@@ -72,7 +75,7 @@ namespace OBSCURAS.Json
                 {
                     return;
                 }
-                var path = Path.Combine(_Const.DEFAULT_DIRECTORY_OUTPUT_API_CONDITION, $"{CameraCommand.Getinstance().ConnectCameraId?.Replace(":", "_")}.json");
+                var path = FilePath;
                 if (File.Exists(path))
                 {
                     File.Delete(path);
@@ -91,7 +94,7 @@ namespace OBSCURAS.Json
 
             if (_ApiConditionRoot == null)
             {
-                var path = Path.Combine(_Const.DEFAULT_DIRECTORY_OUTPUT_API_CONDITION, $"{CameraCommand.Getinstance().ConnectCameraId?.Replace(":", "_")}.json");
+                var path = FilePath;
                 _ApiConditionRoot = (File.Exists(path) ? Utility.ReadJson<ApiConditionRoot>(path) : null) ?? new ApiConditionRoot();
             }
             _ApiConditionRoot.ApiCondition.CalibrationSize = Calibration.PixelData.GetInstance().OnePixelSize_um;
