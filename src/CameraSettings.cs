@@ -109,7 +109,7 @@ namespace OBSCURAS
                 // format is left unchanged.
                 if ((40 - 1) < enumeration.Entries.Length)
                 {
-                    var item = (string)enumeration.Entries[(40 - 1)];
+                    var item = enumeration.Entries[(40 - 1)];
                     ((IValue)enumeration).FromString(item);
                 }
             }

@@ -54,7 +54,7 @@ namespace OBSCURAS.Json
                     // negative value or a missing section leaves the pixel size unchanged.
                     if (0 < _ApiConditionRoot?.ApiCondition?.CalibrationSize)
                     {
-                        Calibration.PixelData.GetInstance().OnePixelSize_um = (double)_ApiConditionRoot.ApiCondition.CalibrationSize;
+                        Calibration.PixelData.GetInstance().OnePixelSize_um = _ApiConditionRoot.ApiCondition.CalibrationSize;
                         Log.Loggg.Info($"CalibrationSize: {_ApiConditionRoot.ApiCondition.CalibrationSize}");
                     };
                 }
