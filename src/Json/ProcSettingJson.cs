@@ -58,22 +58,22 @@ namespace OBSCURAS.Json
                 // written straight back to disk.
                 if (_ProcSettingRoot?.ProcSetting == null)
                 {
-                    var obj = new ProcSetting();
-                    if (string.IsNullOrEmpty(obj.IpAddress))
+                    var procSetting = new ProcSetting();
+                    if (string.IsNullOrEmpty(procSetting.IpAddress))
                     {
-                        obj.IpAddress = GetLocalIpAddress();
+                        procSetting.IpAddress = GetLocalIpAddress();
                     }
-                    if (obj.Port <= 0)
+                    if (procSetting.Port <= 0)
                     {
-                        obj.Port = OBSCURAS.Properties.Settings.Default.ServerTcpPort;
+                        procSetting.Port = OBSCURAS.Properties.Settings.Default.ServerTcpPort;
                     }
-                    if (obj.MaxSizeRollBackups <= 0)
+                    if (procSetting.MaxSizeRollBackups <= 0)
                     {
-                        obj.MaxSizeRollBackups = OBSCURAS.Properties.Settings.Default.MaxSizeRollBackups;
+                        procSetting.MaxSizeRollBackups = OBSCURAS.Properties.Settings.Default.MaxSizeRollBackups;
                     }
                     _ProcSettingRoot = new ProcSettingRoot
                     {
-                        ProcSetting = obj
+                        ProcSetting = procSetting
                     };
                     WriteJson();
                 }
