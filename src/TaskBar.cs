@@ -194,8 +194,7 @@ namespace OBSCURAS
             {
                 return;
             }
-            var instance = Forms.SimpleAdjustmentForm.GetSimpleAdjustmentFormInstance();
-            instance.Show();
+            Forms.SimpleAdjustmentForm.GetSimpleAdjustmentFormInstance().Show();
         }
 
 

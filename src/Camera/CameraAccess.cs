@@ -16,7 +16,6 @@ namespace OBSCURAS.Camera
     /// <returns></returns>
     public string SearchCameraId(CutDevice CutDevice)
     {
-      string cameraId = null;
       MdlClient client = null;
       try
       {
@@ -30,8 +29,7 @@ namespace OBSCURAS.Camera
         // The client is always closed in finally, and an error while closing is only logged, so it
         // cannot replace the result.
         client = MdlClient.GetInstance(CutDevice.IPAddress, port);
-        cameraId = SearchCameraId(client);
-        return cameraId;
+        return SearchCameraId(client);
       }
       catch (Exception ex)
       {

@@ -101,7 +101,7 @@ namespace OBSCURAS.Json
         /// </summary>
         internal static CameraSettingRoot SetDefault()
         {
-            var root = new CameraSettingRoot()
+            return new CameraSettingRoot()
             {
                 CameraSetting = {
                     ExposureOfFrameRate = false,
@@ -121,7 +121,6 @@ namespace OBSCURAS.Json
                     RatioBlue = 10
                 }
             };
-            return root;
 
         }
     }

@@ -49,7 +49,7 @@ namespace OBSCURAS.Json
 
         private static SimpleAdjustmentCondition MakeDafaultConditions()
         {
-            SimpleAdjustmentCondition root = new SimpleAdjustmentCondition()
+            return new SimpleAdjustmentCondition()
             {
                 DetectionRange = 128,
                 Brightness = 0,
@@ -57,7 +57,6 @@ namespace OBSCURAS.Json
                 AutoAdjustmentDetectionArea = true,
                 ProcessingMode = 0
             };
-            return root;
         }
 
 
