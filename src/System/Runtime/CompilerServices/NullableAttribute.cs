@@ -13,22 +13,22 @@ namespace System.Runtime.CompilerServices
         /// <summary>
         /// nullable type constructor
         /// </summary>
-        /// <param name="a"></param>
-        public NullableAttribute(byte a)
+        /// <param name="value"></param>
+        public NullableAttribute(byte value)
         {
             // A single byte is wrapped in a one-element array so that NullableFlags always has the
             // same shape for both constructors.
-            NullableFlags = new[] { a };
+            NullableFlags = new[] { value };
         }
         /// <summary>
         /// nullable type constructor
         /// </summary>
-        /// <param name="a"></param>
-        public NullableAttribute(byte[] a)
+        /// <param name="value"></param>
+        public NullableAttribute(byte[] value)
         {
             // The array is stored as given, not copied, so later changes by the caller show
             // through.
-            NullableFlags = a;
+            NullableFlags = value;
         }
     }
 }

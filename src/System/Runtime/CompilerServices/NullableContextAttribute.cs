@@ -11,11 +11,11 @@ namespace System.Runtime.CompilerServices
         /// <summary>
         /// nullable flag
         /// </summary>
-        /// <param name="a"></param>
-        public NullableContextAttribute(byte a)
+        /// <param name="value"></param>
+        public NullableContextAttribute(byte value)
         {
             // A single flag covers the whole annotated type or member.
-            Flag = a;
+            Flag = value;
         }
     }
 }
