@@ -69,10 +69,10 @@ namespace OBSCURAS.ExternalComm.Data.Logic
             if (recvData.Param.dataSize == 8)
             {
                 List<string> cameraString = new List<string>();
-                foreach (byte ip in recvData.Param.variableData)
+                foreach (byte idByte in recvData.Param.variableData)
                 {
                     // Each byte becomes two uppercase hex digits, for example 0x0A becomes "0A".
-                    cameraString.Add(BitConverter.ToString(new byte[] { ip }));
+                    cameraString.Add(BitConverter.ToString(new byte[] { idByte }));
                 }
 
                 // The first two payload bytes are dropped, so the remaining six bytes form the ID,

@@ -226,9 +226,9 @@ namespace OBSCURAS.ExternalComm.Data.Logic
                             case CommonValue.PatternID.CircleTrimMark_Size12mm:
                                 //Calibration以外して、該当パターンに対し、合番シートを検知する
                                 rc = PhotographicResult.ResultCode.OutOfForcus;
-                                InternalHoldingData data2 = ShootingDataStocker.GetOneShootingData(GetShootingID(4, 5));
-                                data2.ShootingResultCode = ConvertResultValue(rc);
-                                data2.TimeUpToParsingEnd = 0;
+                                InternalHoldingData shootingData = ShootingDataStocker.GetOneShootingData(GetShootingID(4, 5));
+                                shootingData.ShootingResultCode = ConvertResultValue(rc);
+                                shootingData.TimeUpToParsingEnd = 0;
                                 break;
                             default:
                                 break;
