@@ -34,8 +34,7 @@ namespace OBSCURAS.ExternalComm.IP
 
                 foreach (var ip in ipAddress)
                 {
-                    var weightIPAddress = new WeightIPAddress(ip, cameraIP);
-                    weightIPAddresses.Add(weightIPAddress);
+                    weightIPAddresses.Add(new WeightIPAddress(ip, cameraIP));
                 }
 
                 // Ties keep host enumeration order, since OrderByDescending is stable. With no

@@ -437,7 +437,7 @@ namespace OBSCURAS.ExternalComm.Data.Logic
         {
             // Runs in the background; Execute returns before calibration finishes, and the result
             // is picked up later from the shooting entry.
-            var task = Task.Run(() =>
+            Task.Run(() =>
             {
 
                 //result
@@ -543,7 +543,7 @@ namespace OBSCURAS.ExternalComm.Data.Logic
                     break;
             }
 
-            var task = Task.Run(() =>
+            Task.Run(() =>
             {
                 PhotographicResult.DetectResultDto retDto = null;
 
@@ -842,7 +842,7 @@ namespace OBSCURAS.ExternalComm.Data.Logic
             ushort totalImageNum = GetTotalImageNum();
             UpdateImageList(imageNum, source);
 
-            var task = Task.Run(() =>
+            Task.Run(() =>
             {
                 var retDto = new PhotographicResult.DetectIDResult();
 

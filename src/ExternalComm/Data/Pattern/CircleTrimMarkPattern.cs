@@ -45,7 +45,6 @@ namespace OBSCURAS.ExternalComm.Data.Pattern
 
         public override byte[] GetRData()
         {
-            var data = new byte[DataSize];
             // Written as X, Y, rate, with no angle.
             var XCoodinateData = BitConverter.GetBytes(XCoodinate);
             var YCoodinateData = BitConverter.GetBytes(YCoodinate);

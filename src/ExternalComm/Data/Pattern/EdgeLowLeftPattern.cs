@@ -43,7 +43,6 @@ namespace OBSCURAS.ExternalComm.Data.Pattern
 
         public override byte[] GetRData()
         {
-            var data = new byte[DataSize];
             var XCoodinateData = BitConverter.GetBytes(XCoodinate);
             var YCoodinateData = BitConverter.GetBytes(YCoodinate);
             var RotateAngleData = BitConverter.GetBytes(RotateAngle);

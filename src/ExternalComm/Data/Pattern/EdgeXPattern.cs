@@ -33,7 +33,6 @@ namespace OBSCURAS.ExternalComm.Data.Pattern
 
         public override byte[] GetRData()
         {
-            var data = new byte[DataSize];
             var XCoodinateData = BitConverter.GetBytes(0);
             // The output starts with four zero bytes from the int literal, and the stored X value
             // follows them.

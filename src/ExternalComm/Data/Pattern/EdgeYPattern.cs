@@ -33,7 +33,6 @@ namespace OBSCURAS.ExternalComm.Data.Pattern
 
         public override byte[] GetRData()
         {
-            var data = new byte[DataSize];
             // The stored Y value goes first, followed by four zero bytes from the int literal.
             var XCoodinateData = BitConverter.GetBytes(YCoodinate);
             var YCoodinateData = BitConverter.GetBytes(0);

@@ -52,7 +52,6 @@ namespace OBSCURAS.ExternalComm.Data.Pattern
 
         public override byte[] GetRData()
         {
-            var data = new byte[DataSize];
             // Fields are written in the machine's byte order, which is little-endian on Windows,
             // in the order X, Y, angle, rate.
             var XCoodinateData = BitConverter.GetBytes(XCoodinate);

@@ -41,7 +41,6 @@ namespace OBSCURAS.ExternalComm.Data.Pattern
 
         public override byte[] GetRData()
         {
-            var data = new byte[DataSize];
             // Written in host byte order as X, Y, rate, with no angle field.
             var XCoodinateData = BitConverter.GetBytes(XCoodinate);
             var YCoodinateData = BitConverter.GetBytes(YCoodinate);

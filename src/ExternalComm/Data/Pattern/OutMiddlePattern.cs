@@ -41,12 +41,9 @@ namespace OBSCURAS.ExternalComm.Data.Pattern
 
         public override byte[] GetRData()
         {
-            var data = new byte[DataSize];
-            // Only X, Y and rate are joined below. The angle bytes computed here are not part of
-            // the output.
+            // Only X, Y and rate are joined below.
             var XCoodinateData = BitConverter.GetBytes(XCoodinate);
             var YCoodinateData = BitConverter.GetBytes(YCoodinate);
-            var RotateAngleData = BitConverter.GetBytes(RotateAngle);
             var PatternMatchRateData = BitConverter.GetBytes(PatternMatchRate);
 
             // Join data

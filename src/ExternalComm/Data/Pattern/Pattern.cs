@@ -227,8 +227,7 @@ namespace OBSCURAS.ExternalComm.Data.Pattern
                 return;
             }
             // Each int becomes 4 bytes in machine byte order, so two values give 8 bytes.
-            Byte[] decodeResult = data.ToArray().SelectMany(x => BitConverter.GetBytes(x)).ToArray();
-            this.DecodeResult = decodeResult;
+            this.DecodeResult = data.ToArray().SelectMany(x => BitConverter.GetBytes(x)).ToArray();
         }
         /// <summary>
         /// パターン360°取得データ

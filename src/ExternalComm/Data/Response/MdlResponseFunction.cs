@@ -90,7 +90,6 @@ namespace OBSCURAS.ExternalComm.Data.Response
         private byte[] GetTimeUpToParsingEndForCalibration()
         {
             Param.dataSize = 2; // データサイズ
-            var shootingID = BitConverter.ToUInt16(new byte[] { RequestData[4], RequestData[5] }, 0);
 
             // The setting is cast to ushort, so values above 65535 wrap.
             ushort timeUpToParsingEnd = (ushort)Properties.Settings.Default.DetectWaitTimeForCaribration;
