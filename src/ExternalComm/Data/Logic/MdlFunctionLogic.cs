@@ -1256,7 +1256,7 @@ namespace OBSCURAS.ExternalComm.Data.Logic
                     {
                         // A measured angle is in tenths of a degree, so 125 is shown as 12.5.
                         // Otherwise the angle that was already applied is shown.
-                        angle = (double)resultDto.Angle / 10;
+                        angle = resultDto.Angle / 10;
                     }
                     // The form gets a clone of the result, so this task's later writes do not
                     // change what the form displays.
