@@ -332,7 +332,7 @@ namespace OBSCURAS.ExternalComm.Data.Logic
             // Process 5 is barcode shooting. Its parameter block holds the image number in bytes
             // 4-5 and the total count in bytes 6-7, both little-endian as BitConverter reads them
             // on Windows. Other processes give 0.
-            if ((process == 5))
+            if (process == (byte)MdlCommandConst.ExecuteShootingProcessCode.BarcodeShooting)
             {
                 var rawValue = data.Param.variableData;
                 return BitConverter.ToUInt16(new byte[] { rawValue[6], rawValue[7] }, 0);
@@ -342,7 +342,7 @@ namespace OBSCURAS.ExternalComm.Data.Logic
 
         private ushort GetImageNum()
         {
-            if ((process == 5))
+            if (process == (byte)MdlCommandConst.ExecuteShootingProcessCode.BarcodeShooting)
             {
                 var rawValue = data.Param.variableData;
                 return BitConverter.ToUInt16(new byte[] { rawValue[4], rawValue[5] }, 0);
@@ -356,7 +356,7 @@ namespace OBSCURAS.ExternalComm.Data.Logic
         /// </summary>
         private int GetBarcodeShootingXCenter()
         {
-            if ((process == 5))
+            if (process == (byte)MdlCommandConst.ExecuteShootingProcessCode.BarcodeShooting)
             {
                 var rawValue = data.Param.variableData;
                 return BitConverter.ToInt32(new byte[] { rawValue[8], rawValue[9], rawValue[10], rawValue[11] }, 0);
@@ -366,7 +366,7 @@ namespace OBSCURAS.ExternalComm.Data.Logic
 
         private int GetBarcodeShootingYCenter()
         {
-            if ((process == 5))
+            if (process == (byte)MdlCommandConst.ExecuteShootingProcessCode.BarcodeShooting)
             {
                 var rawValue = data.Param.variableData;
                 return BitConverter.ToInt32(new byte[] { rawValue[12], rawValue[13], rawValue[14], rawValue[15] }, 0);
@@ -376,7 +376,7 @@ namespace OBSCURAS.ExternalComm.Data.Logic
 
         private ushort GetBarcodeShootingAngle()
         {
-            if ((process == 5))
+            if (process == (byte)MdlCommandConst.ExecuteShootingProcessCode.BarcodeShooting)
             {
                 var rawValue = data.Param.variableData;
                 return BitConverter.ToUInt16(new byte[] { rawValue[16], rawValue[17] }, 0);
@@ -898,7 +898,7 @@ namespace OBSCURAS.ExternalComm.Data.Logic
 
         private PhotographicResult.DetectIDResult CreateTemporaryResult()
         {
-            if (process != 5)
+            if (process != (byte)MdlCommandConst.ExecuteShootingProcessCode.BarcodeShooting)
             {
                 // Null outside process 5; SetAfterResultData(DetectIDResult) returns before
                 // reading it in that case.
@@ -944,7 +944,7 @@ namespace OBSCURAS.ExternalComm.Data.Logic
             // Barcode requests keep the shooting ID in bytes 2-3, other processes in bytes 4-5.
             // This must match the entry that the later detail result writes to.
             ushort shootingID = 0;
-            if (process == 5)
+            if (process == (byte)MdlCommandConst.ExecuteShootingProcessCode.BarcodeShooting)
             {
                 shootingID = GetShootingID(2, 3);
             }
@@ -1084,7 +1084,7 @@ namespace OBSCURAS.ExternalComm.Data.Logic
                         data.PatternData = PatternBase.GetPattern(CommonValue.PatternID.Still, null);
                         // If the pattern data cannot be built, an empty Still pattern is sent with
                         // raw result code 3.
-                        data.ShootingResultCode = 3;
+                        data.ShootingResultCode = (ushort)CommonValue.ShootingResultCode.InvalidData;
                     }
                 }
                 else
@@ -1103,7 +1103,7 @@ namespace OBSCURAS.ExternalComm.Data.Logic
         /// <param name="idResult"></param>
         private void SetAfterResultData(PhotographicResult.DetectIDResult idResult)
         {
-            if (process != 5)
+            if (process != (byte)MdlCommandConst.ExecuteShootingProcessCode.BarcodeShooting)
             {
                 return;
             }
@@ -1124,7 +1124,7 @@ namespace OBSCURAS.ExternalComm.Data.Logic
                 {
                     Loggg.ExceptionError("it is not set result data.", ex);
                     data.PatternData = PatternBase.GetPattern(CommonValue.PatternID.Still, null);
-                    data.ShootingResultCode = 3;
+                    data.ShootingResultCode = (ushort)CommonValue.ShootingResultCode.InvalidData;
                 }
             }
 
@@ -1136,7 +1136,7 @@ namespace OBSCURAS.ExternalComm.Data.Logic
         /// <param name="image"></param>
         private void UpdateImageList(ushort imageNum, Mat image)
         {
-            if (process != 5)
+            if (process != (byte)MdlCommandConst.ExecuteShootingProcessCode.BarcodeShooting)
             {
                 return;
             }
@@ -1162,7 +1162,7 @@ namespace OBSCURAS.ExternalComm.Data.Logic
         /// </summary>
         private PhotographicResult.DetectIDResult AnalyzeBarcode()
         {
-            if (process != 5)
+            if (process != (byte)MdlCommandConst.ExecuteShootingProcessCode.BarcodeShooting)
             {
                 return null;
             }
@@ -1338,7 +1338,7 @@ namespace OBSCURAS.ExternalComm.Data.Logic
                 {
                     Loggg.ExceptionError("it is not set result data.", ex);
                     data.PatternData = PatternBase.GetPattern(CommonValue.PatternID.Still, null);
-                    data.ShootingResultCode = 3;
+                    data.ShootingResultCode = (ushort)CommonValue.ShootingResultCode.InvalidData;
                 }
             }
         }

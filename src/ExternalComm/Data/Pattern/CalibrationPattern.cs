@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using OBSCURAS.ExternalComm.Commons;
 
 namespace OBSCURAS.ExternalComm.Data.Pattern
 {
@@ -14,7 +15,7 @@ namespace OBSCURAS.ExternalComm.Data.Pattern
     {
         public CalibrationPattern(List<int> data)
         {
-            PatternID = 100;
+            PatternID = (ushort)CommonValue.PatternID.CalibrationPattern;
             DataSize = 8;
             XCoodinate = 0;
             YCoodinate = 0;

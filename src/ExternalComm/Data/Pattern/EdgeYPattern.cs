@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using OBSCURAS.ExternalComm.Commons;
 
 namespace OBSCURAS.ExternalComm.Data.Pattern
 {
@@ -12,7 +13,7 @@ namespace OBSCURAS.ExternalComm.Data.Pattern
     {
         public EdgeYPattern(List<int> data)
         {
-            PatternID = 25;
+            PatternID = (ushort)CommonValue.PatternID.YEdge;
             DataSize = 10;
 
             // A null list leaves the pattern with only its ID and size set.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using OBSCURAS.ExternalComm.Commons;
 
 namespace OBSCURAS.ExternalComm.Data.Pattern
 {
@@ -11,7 +12,7 @@ namespace OBSCURAS.ExternalComm.Data.Pattern
     {
         public IDCodePattern(List<int> data)
         {
-            this.PatternID = 30;
+            this.PatternID = (ushort)CommonValue.PatternID.IDCode;
             this.DataSize = data == null ? 0 : data.Count * 4;
             if (data == null)
             {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using OBSCURAS.ExternalComm.Commons;
 
 namespace OBSCURAS.ExternalComm.Data.Pattern
 {
@@ -12,7 +13,7 @@ namespace OBSCURAS.ExternalComm.Data.Pattern
     {
         public InLowLeftPattern(List<int> data)
         {
-            PatternID = 5;
+            PatternID = (ushort)CommonValue.PatternID.InLowLeft;
             DataSize = 12;
 
             // With null data only the ID and size are set, and every field keeps its default.

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using OBSCURAS.ExternalComm.Commons;
 
 namespace OBSCURAS.ExternalComm.Data.Pattern
 {
@@ -12,7 +13,7 @@ namespace OBSCURAS.ExternalComm.Data.Pattern
     {
         public InMiddlePattern(List<int> data)
         {
-            PatternID = 10;
+            PatternID = (ushort)CommonValue.PatternID.InMiddle;
             DataSize = 10;
 
             // With null data only the ID and size are set.

@@ -218,7 +218,7 @@ namespace OBSCURAS.ExternalComm.Data.Pattern
     {
         public QRCodePattern(List<int> data)
         {
-            this.PatternID = 31;
+            this.PatternID = (ushort)CommonValue.PatternID.QRCode;
             // With null data the size is 0 and DecodeResult stays null, so GetRData returns null
             // rather than an empty array.
             this.DataSize = data == null ? 0 : data.Count * 4;
@@ -246,7 +246,7 @@ namespace OBSCURAS.ExternalComm.Data.Pattern
     {
         public SquareTrimMarkBasePattern(List<int> data)
         {
-            this.PatternID = 13;
+            this.PatternID = (ushort)CommonValue.PatternID.SquareTrimMarkBase;
             // 12 bytes match GetRData: X 4 + Y 4 + angle 2 + rate 2.
             this.DataSize = 12;
             // With null data every field stays 0, and GetRData still returns 12 zero bytes.
@@ -314,7 +314,7 @@ namespace OBSCURAS.ExternalComm.Data.Pattern
     {
         public SquareTrimMarkPattern(List<int> data)
         {
-            this.PatternID = 14;
+            this.PatternID = (ushort)CommonValue.PatternID.SquareTrimMark;
             // 10 bytes: X 4 + Y 4 + rate 2; this pattern carries no angle.
             this.DataSize = 10;
             if (data == null)
@@ -364,7 +364,7 @@ namespace OBSCURAS.ExternalComm.Data.Pattern
     {
         public StillPattern()
         {
-            this.PatternID = 0;
+            this.PatternID = (ushort)CommonValue.PatternID.Still;
             // The still command carries no payload.
             this.DataSize = 0;
         }
