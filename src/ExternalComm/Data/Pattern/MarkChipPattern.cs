@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using OBSCURAS.ExternalComm.Commons;
 
 namespace OBSCURAS.ExternalComm.Data.Pattern
 {
@@ -12,7 +13,7 @@ namespace OBSCURAS.ExternalComm.Data.Pattern
     {
         public MarkChipPattern(List<int> data)
         {
-            PatternID = 16;
+            PatternID = (ushort)CommonValue.PatternID.MarkChip;
             DataSize = 10;
 
             // With null data only the ID and size are set.
@@ -41,7 +42,6 @@ namespace OBSCURAS.ExternalComm.Data.Pattern
 
         public override byte[] GetRData()
         {
-            var data = new byte[DataSize];
             // Written in host byte order as X, Y, rate, with no angle field.
             var XCoodinateData = BitConverter.GetBytes(XCoodinate);
             var YCoodinateData = BitConverter.GetBytes(YCoodinate);

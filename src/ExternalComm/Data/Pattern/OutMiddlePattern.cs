@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using OBSCURAS.ExternalComm.Commons;
 
 namespace OBSCURAS.ExternalComm.Data.Pattern
 {
@@ -12,7 +13,7 @@ namespace OBSCURAS.ExternalComm.Data.Pattern
     {
         public OutMiddlePattern(List<int> data)
         {
-            PatternID = 9;
+            PatternID = (ushort)CommonValue.PatternID.OutMiddle;
             DataSize = 10;
 
             // With null data only the ID and size are set.
@@ -41,12 +42,9 @@ namespace OBSCURAS.ExternalComm.Data.Pattern
 
         public override byte[] GetRData()
         {
-            var data = new byte[DataSize];
-            // Only X, Y and rate are joined below. The angle bytes computed here are not part of
-            // the output.
+            // Only X, Y and rate are joined below.
             var XCoodinateData = BitConverter.GetBytes(XCoodinate);
             var YCoodinateData = BitConverter.GetBytes(YCoodinate);
-            var RotateAngleData = BitConverter.GetBytes(RotateAngle);
             var PatternMatchRateData = BitConverter.GetBytes(PatternMatchRate);
 
             // Join data
