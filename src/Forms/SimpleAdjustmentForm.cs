@@ -1458,24 +1458,24 @@ namespace OBSCURAS.Forms
         {
             // There are 18 entries, one per detection-mode combo item, in the same order. The
             // pattern for combo index i is this list's item i.
-            this.usePatternList.Add((MarkDetectData.PatternID)13);
-            this.usePatternList.Add((MarkDetectData.PatternID)1);
-            this.usePatternList.Add((MarkDetectData.PatternID)2);
-            this.usePatternList.Add((MarkDetectData.PatternID)3);
-            this.usePatternList.Add((MarkDetectData.PatternID)4);
-            this.usePatternList.Add((MarkDetectData.PatternID)5);
-            this.usePatternList.Add((MarkDetectData.PatternID)6);
-            this.usePatternList.Add((MarkDetectData.PatternID)7);
-            this.usePatternList.Add((MarkDetectData.PatternID)8);
-            this.usePatternList.Add((MarkDetectData.PatternID)11);
-            this.usePatternList.Add((MarkDetectData.PatternID)12);
-            this.usePatternList.Add((MarkDetectData.PatternID)15);
-            this.usePatternList.Add((MarkDetectData.PatternID)20);
-            this.usePatternList.Add((MarkDetectData.PatternID)21);
-            this.usePatternList.Add((MarkDetectData.PatternID)22);
-            this.usePatternList.Add((MarkDetectData.PatternID)23);
-            this.usePatternList.Add((MarkDetectData.PatternID)24);
-            this.usePatternList.Add((MarkDetectData.PatternID)25);
+            this.usePatternList.Add(MarkDetectData.PatternID.SquareTrimMarkBase);
+            this.usePatternList.Add(MarkDetectData.PatternID.OutLowLeft);
+            this.usePatternList.Add(MarkDetectData.PatternID.OutLowRight);
+            this.usePatternList.Add(MarkDetectData.PatternID.OutUpLeft);
+            this.usePatternList.Add(MarkDetectData.PatternID.OutUpRight);
+            this.usePatternList.Add(MarkDetectData.PatternID.InLowLeft);
+            this.usePatternList.Add(MarkDetectData.PatternID.InLowRight);
+            this.usePatternList.Add(MarkDetectData.PatternID.InUpLeft);
+            this.usePatternList.Add(MarkDetectData.PatternID.InUpRight);
+            this.usePatternList.Add(MarkDetectData.PatternID.CircleTrimMarkBase);
+            this.usePatternList.Add(MarkDetectData.PatternID.CircleTrimMark);
+            this.usePatternList.Add(MarkDetectData.PatternID.MarkChipBase);
+            this.usePatternList.Add(MarkDetectData.PatternID.EdgeLowLeft);
+            this.usePatternList.Add(MarkDetectData.PatternID.EdgeLowRight);
+            this.usePatternList.Add(MarkDetectData.PatternID.EdgeUpLeft);
+            this.usePatternList.Add(MarkDetectData.PatternID.EdgeUpRight);
+            this.usePatternList.Add(MarkDetectData.PatternID.XEdge);
+            this.usePatternList.Add(MarkDetectData.PatternID.YEdge);
 
             // 初期化
             if (this._ApiConditionRoot?.ApiCondition?.DetectionMode == null)
