@@ -162,11 +162,11 @@ namespace OBSCURAS.Forms
                 CutDeviceRoot cutJson = CutDeviceJson.GetInstance()?.CutDeviceRootItem;
                 if (cutJson != null && cutJson.CutDevice != null && cutJson.CutDevice.Count > 0)
                 {
-                    var model = cutJson.CutDevice[0];
+                    var cutDevice = cutJson.CutDevice[0];
                     new Model();
-                    if (model != null)
+                    if (cutDevice != null)
                     {
-                        string modelName = model.Model;
+                        string modelName = cutDevice.Model;
                         foreach (var m in modelJson.Model)
                         {
                             if (modelName == m.ModelName)
@@ -1497,7 +1497,7 @@ namespace OBSCURAS.Forms
         /// </summary>
         private void SetConditionComboBox()
         {
-            string[] filecount = Directory.GetFiles(this._Const.DEFAULT_DIRECTORY_OUTPUT_SIMPLE_ADJUSTMENT_CONDITION);
+            string[] filePaths = Directory.GetFiles(this._Const.DEFAULT_DIRECTORY_OUTPUT_SIMPLE_ADJUSTMENT_CONDITION);
             // Default is added first and "New" second, only once each, so indexes 0 and 1 keep
             // their meaning. Preset file names follow them.
             if (!this.cbxCondition.Items.Contains(Properties.Resources.ConditionDefault))
@@ -1511,10 +1511,10 @@ namespace OBSCURAS.Forms
                 this.cbxCondition.SelectedIndex = 1;
             }
 
-            foreach (var allFile in filecount)
+            foreach (var filePath in filePaths)
             {
                 //拡張子のみ取り出し、jsonか判定
-                var extension = Path.GetExtension(allFile);
+                var extension = Path.GetExtension(filePath);
                 // The extension check ignores case, so .JSON files are listed too. Files without
                 // an extension are skipped.
                 if (string.IsNullOrEmpty(extension) || extension.ToLower() != ".json")
@@ -1522,7 +1522,7 @@ namespace OBSCURAS.Forms
                     continue;
                 }
                 //拡張子なしのファイル名を取り出し、コンボボックスへ追加
-                var fileName = Path.GetFileNameWithoutExtension(allFile);
+                var fileName = Path.GetFileNameWithoutExtension(filePath);
                 //同名のアイテムがなければコンボボックスに追加する
                 if (!this.cbxCondition.Items.Contains(fileName))
                 {

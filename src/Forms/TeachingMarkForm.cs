@@ -659,12 +659,12 @@ namespace OBSCURAS.Forms
                     this._caribrationError = 0;
                 }
 
-                Mat errImage = camera.TakeImageReturnNull(true);
-                if (errImage != null)
+                Mat frame = camera.TakeImageReturnNull(true);
+                if (frame != null)
                 {
                     _cameraShotError = 0;
                     Loggg.Debug("rotation start.");
-                    Bitmap frameBitMap = errImage.ToBitmap();
+                    Bitmap frameBitMap = frame.ToBitmap();
                     viewBitMap = FormImageConverter.RotateFlipBitMap(frameBitMap, (int)_mountAngle);
                     // Angle 0 returns the same bitmap; otherwise the unturned copy and the frame are
                     // no longer used.
@@ -672,7 +672,7 @@ namespace OBSCURAS.Forms
                     {
                         frameBitMap.Dispose();
                     }
-                    errImage.Dispose();
+                    frame.Dispose();
                     Loggg.Debug("rotation end.");
                     // A cancel can arrive while the frame is being rotated; returning here avoids
                     // Invoke on a form that is closing.
@@ -1062,10 +1062,10 @@ namespace OBSCURAS.Forms
                 Model usmModel = new Model();
                 if (device != null)
                 {
-                    var model = device.Model;
+                    var modelName = device.Model;
                     foreach (Model m in modelRoot.Model)
                     {
-                        if (model == m.ModelName)
+                        if (modelName == m.ModelName)
                         {
                             useModelInfo = m;
                             break;
