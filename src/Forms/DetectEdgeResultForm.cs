@@ -716,10 +716,7 @@ namespace OBSCURAS.Forms
         /// <returns>変換した座標</returns>
         private OpenCvSharp.Point2d CalcMausePostionForCanvus(int x, int y)
         {
-            int Cx = (int)(x * magnification);
-            int Cy = (int)(y * magnification);
-
-            return new OpenCvSharp.Point2d(Cx, Cy);
+            return new OpenCvSharp.Point2d((int)(x * magnification), (int)(y * magnification));
         }
 
         /// <summary>

@@ -163,7 +163,6 @@ namespace OBSCURAS.Forms
                 if (cutJson != null && cutJson.CutDevice != null && cutJson.CutDevice.Count > 0)
                 {
                     var cutDevice = cutJson.CutDevice[0];
-                    new Model();
                     if (cutDevice != null)
                     {
                         string modelName = cutDevice.Model;

@@ -105,8 +105,7 @@ namespace OBSCURAS.Forms
             // [閉じる]無効 (USER32 only exists on Windows)
             if (Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
-                System.IntPtr menuHwnd = GetSystemMenu(this.Handle, 0);
-                RemoveMenu(menuHwnd, SC_CLOSE, MF_BYCOMMAND);
+                RemoveMenu(GetSystemMenu(this.Handle, 0), SC_CLOSE, MF_BYCOMMAND);
             }
         }
 
@@ -304,8 +303,6 @@ namespace OBSCURAS.Forms
         /// </summary>
         private void btnArrowUp_Paint(object sender, PaintEventArgs e)
         {
-            int min = Math.Min(btnArrowUp.Width, btnArrowUp.Height);
-
             // 余白の幅
             int margin = 2;
 
@@ -315,8 +312,7 @@ namespace OBSCURAS.Forms
             int endX = btnArrowUp.Width / 2;
             int endY = btnArrowUp.Height - margin;
 
-            Bitmap bitmap = PaintCoursol(btnArrowUp, startX, startY, endX, endY, false);
-            btnArrowUp.Image = bitmap;
+            btnArrowUp.Image = PaintCoursol(btnArrowUp, startX, startY, endX, endY, false);
         }
 
         /// <summary>
@@ -324,8 +320,6 @@ namespace OBSCURAS.Forms
         /// </summary>
         private void btnArrowDown_Paint(object sender, PaintEventArgs e)
         {
-            int min = Math.Min(btnArrowDown.Width, btnArrowDown.Height);
-
             // 余白の幅
             int margin = 2;
 
@@ -335,8 +329,7 @@ namespace OBSCURAS.Forms
             int endX = btnArrowDown.Width / 2;
             int endY = btnArrowDown.Height - margin;
 
-            Bitmap bitmap = PaintCoursol(btnArrowUp, startX, startY, endX, endY, true);
-            btnArrowDown.Image = bitmap;
+            btnArrowDown.Image = PaintCoursol(btnArrowUp, startX, startY, endX, endY, true);
         }
 
         /// <summary>
@@ -358,8 +351,7 @@ namespace OBSCURAS.Forms
             int endX = margin + drawLength;
             int endY = btnArrowLeft.Height / 2;
 
-            Bitmap bitmap = PaintCoursol(btnArrowUp, startX, startY, endX, endY, false);
-            btnArrowLeft.Image = bitmap;
+            btnArrowLeft.Image = PaintCoursol(btnArrowUp, startX, startY, endX, endY, false);
         }
 
         /// <summary>
@@ -381,8 +373,7 @@ namespace OBSCURAS.Forms
             int endX = margin + drawLength;
             int endY = btnArrowRight.Height / 2;
 
-            Bitmap bitmap = PaintCoursol(btnArrowUp, startX, startY, endX, endY, true);
-            btnArrowRight.Image = bitmap;
+            btnArrowRight.Image = PaintCoursol(btnArrowUp, startX, startY, endX, endY, true);
         }
 
         /// <summary>
@@ -769,9 +760,7 @@ namespace OBSCURAS.Forms
         /// </summary>
         private Point2d CalcMausePostionForCanvus(int x, int y)
         {
-            int calcX = (int)(x * magnification);
-            int calcY = (int)(y * magnification);
-            return new Point2d(calcX, calcY);
+            return new Point2d((int)(x * magnification), (int)(y * magnification));
         }
 
         private void SetTeachingData()
@@ -1059,7 +1048,6 @@ namespace OBSCURAS.Forms
             if (cutDeviceRoot != null && cutDeviceRoot.CutDevice != null && cutDeviceRoot.CutDevice.Count > 0)
             {
                 var device = cutDeviceRoot.CutDevice[0];
-                Model usmModel = new Model();
                 if (device != null)
                 {
                     var modelName = device.Model;
