@@ -786,9 +786,9 @@ namespace OBSCURAS.Forms
                 {
                     AutoAdjustmentDetectionArea = this.cbxAutoAdjustDetectionRange.Checked,
                     ProcessingMode = this.cbxProcessingMode.SelectedIndex,
-                    DetectionRange = Convert.ToInt32(this.trackBarDetectionRange.Value),
-                    Brightness = Convert.ToInt32(this.trackBarBrightness.Value),
-                    Contrast = Convert.ToDouble(this.trackBarContrast.Value / 100f)
+                    DetectionRange = this.trackBarDetectionRange.Value,
+                    Brightness = this.trackBarBrightness.Value,
+                    Contrast = this.trackBarContrast.Value / 100f
                 }
             };
             Utility.WriteJson<SimpleAdjustmentConditionJson.SimpleAdjustmentConditionRoot>(model, path);
@@ -840,9 +840,9 @@ namespace OBSCURAS.Forms
                         // パーツ
                         patternID = GetPatternIDValue(cbxDetectionMode.SelectedIndex);
                         // コントラスト
-                        alpha = Convert.ToDouble(trackBarContrast.Value / 100f);
+                        alpha = trackBarContrast.Value / 100f;
                         // 明るさ
-                        beta = Convert.ToDouble(trackBarBrightness.Value);
+                        beta = trackBarBrightness.Value;
                     }));
 
                     // Cached detectors are built for a specific pattern, so all of them are
