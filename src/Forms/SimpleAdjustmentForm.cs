@@ -162,11 +162,10 @@ namespace OBSCURAS.Forms
                 CutDeviceRoot cutJson = CutDeviceJson.GetInstance()?.CutDeviceRootItem;
                 if (cutJson != null && cutJson.CutDevice != null && cutJson.CutDevice.Count > 0)
                 {
-                    var model = cutJson.CutDevice[0];
-                    new Model();
-                    if (model != null)
+                    var cutDevice = cutJson.CutDevice[0];
+                    if (cutDevice != null)
                     {
-                        string modelName = model.Model;
+                        string modelName = cutDevice.Model;
                         foreach (var m in modelJson.Model)
                         {
                             if (modelName == m.ModelName)
@@ -787,9 +786,9 @@ namespace OBSCURAS.Forms
                 {
                     AutoAdjustmentDetectionArea = this.cbxAutoAdjustDetectionRange.Checked,
                     ProcessingMode = this.cbxProcessingMode.SelectedIndex,
-                    DetectionRange = Convert.ToInt32(this.trackBarDetectionRange.Value),
-                    Brightness = Convert.ToInt32(this.trackBarBrightness.Value),
-                    Contrast = Convert.ToDouble(this.trackBarContrast.Value / 100f)
+                    DetectionRange = this.trackBarDetectionRange.Value,
+                    Brightness = this.trackBarBrightness.Value,
+                    Contrast = this.trackBarContrast.Value / 100f
                 }
             };
             Utility.WriteJson<SimpleAdjustmentConditionJson.SimpleAdjustmentConditionRoot>(model, path);
@@ -841,9 +840,9 @@ namespace OBSCURAS.Forms
                         // パーツ
                         patternID = GetPatternIDValue(cbxDetectionMode.SelectedIndex);
                         // コントラスト
-                        alpha = Convert.ToDouble(trackBarContrast.Value / 100f);
+                        alpha = trackBarContrast.Value / 100f;
                         // 明るさ
-                        beta = Convert.ToDouble(trackBarBrightness.Value);
+                        beta = trackBarBrightness.Value;
                     }));
 
                     // Cached detectors are built for a specific pattern, so all of them are
@@ -1458,24 +1457,24 @@ namespace OBSCURAS.Forms
         {
             // There are 18 entries, one per detection-mode combo item, in the same order. The
             // pattern for combo index i is this list's item i.
-            this.usePatternList.Add((MarkDetectData.PatternID)13);
-            this.usePatternList.Add((MarkDetectData.PatternID)1);
-            this.usePatternList.Add((MarkDetectData.PatternID)2);
-            this.usePatternList.Add((MarkDetectData.PatternID)3);
-            this.usePatternList.Add((MarkDetectData.PatternID)4);
-            this.usePatternList.Add((MarkDetectData.PatternID)5);
-            this.usePatternList.Add((MarkDetectData.PatternID)6);
-            this.usePatternList.Add((MarkDetectData.PatternID)7);
-            this.usePatternList.Add((MarkDetectData.PatternID)8);
-            this.usePatternList.Add((MarkDetectData.PatternID)11);
-            this.usePatternList.Add((MarkDetectData.PatternID)12);
-            this.usePatternList.Add((MarkDetectData.PatternID)15);
-            this.usePatternList.Add((MarkDetectData.PatternID)20);
-            this.usePatternList.Add((MarkDetectData.PatternID)21);
-            this.usePatternList.Add((MarkDetectData.PatternID)22);
-            this.usePatternList.Add((MarkDetectData.PatternID)23);
-            this.usePatternList.Add((MarkDetectData.PatternID)24);
-            this.usePatternList.Add((MarkDetectData.PatternID)25);
+            this.usePatternList.Add(MarkDetectData.PatternID.SquareTrimMarkBase);
+            this.usePatternList.Add(MarkDetectData.PatternID.OutLowLeft);
+            this.usePatternList.Add(MarkDetectData.PatternID.OutLowRight);
+            this.usePatternList.Add(MarkDetectData.PatternID.OutUpLeft);
+            this.usePatternList.Add(MarkDetectData.PatternID.OutUpRight);
+            this.usePatternList.Add(MarkDetectData.PatternID.InLowLeft);
+            this.usePatternList.Add(MarkDetectData.PatternID.InLowRight);
+            this.usePatternList.Add(MarkDetectData.PatternID.InUpLeft);
+            this.usePatternList.Add(MarkDetectData.PatternID.InUpRight);
+            this.usePatternList.Add(MarkDetectData.PatternID.CircleTrimMarkBase);
+            this.usePatternList.Add(MarkDetectData.PatternID.CircleTrimMark);
+            this.usePatternList.Add(MarkDetectData.PatternID.MarkChipBase);
+            this.usePatternList.Add(MarkDetectData.PatternID.EdgeLowLeft);
+            this.usePatternList.Add(MarkDetectData.PatternID.EdgeLowRight);
+            this.usePatternList.Add(MarkDetectData.PatternID.EdgeUpLeft);
+            this.usePatternList.Add(MarkDetectData.PatternID.EdgeUpRight);
+            this.usePatternList.Add(MarkDetectData.PatternID.XEdge);
+            this.usePatternList.Add(MarkDetectData.PatternID.YEdge);
 
             // 初期化
             if (this._ApiConditionRoot?.ApiCondition?.DetectionMode == null)
@@ -1497,7 +1496,7 @@ namespace OBSCURAS.Forms
         /// </summary>
         private void SetConditionComboBox()
         {
-            string[] filecount = Directory.GetFiles(this._Const.DEFAULT_DIRECTORY_OUTPUT_SIMPLE_ADJUSTMENT_CONDITION);
+            string[] filePaths = Directory.GetFiles(this._Const.DEFAULT_DIRECTORY_OUTPUT_SIMPLE_ADJUSTMENT_CONDITION);
             // Default is added first and "New" second, only once each, so indexes 0 and 1 keep
             // their meaning. Preset file names follow them.
             if (!this.cbxCondition.Items.Contains(Properties.Resources.ConditionDefault))
@@ -1511,10 +1510,10 @@ namespace OBSCURAS.Forms
                 this.cbxCondition.SelectedIndex = 1;
             }
 
-            foreach (var allFile in filecount)
+            foreach (var filePath in filePaths)
             {
                 //拡張子のみ取り出し、jsonか判定
-                var extension = Path.GetExtension(allFile);
+                var extension = Path.GetExtension(filePath);
                 // The extension check ignores case, so .JSON files are listed too. Files without
                 // an extension are skipped.
                 if (string.IsNullOrEmpty(extension) || extension.ToLower() != ".json")
@@ -1522,7 +1521,7 @@ namespace OBSCURAS.Forms
                     continue;
                 }
                 //拡張子なしのファイル名を取り出し、コンボボックスへ追加
-                var fileName = Path.GetFileNameWithoutExtension(allFile);
+                var fileName = Path.GetFileNameWithoutExtension(filePath);
                 //同名のアイテムがなければコンボボックスに追加する
                 if (!this.cbxCondition.Items.Contains(fileName))
                 {
