@@ -496,30 +496,30 @@ namespace OBSCURAS.Mark
             // This is the bounding size of the rotated template, so no corner is clipped. For
             // example, 300x300 turned 45° needs about 424x424, and at 90° the width and height
             // swap.
-            int original_x = (int)((double)height * Math.Abs(Math.Sin(theta)) + width * Math.Abs(Math.Cos(theta)));
-            int original_y = (int)((double)height * Math.Abs(Math.Cos(theta)) + width * Math.Abs(Math.Sin(theta)));
-            Size rotateSize = new Size(original_x, original_y);
+            int rotatedWidth = (int)((double)height * Math.Abs(Math.Sin(theta)) + width * Math.Abs(Math.Cos(theta)));
+            int rotatedHeight = (int)((double)height * Math.Abs(Math.Cos(theta)) + width * Math.Abs(Math.Sin(theta)));
+            Size rotateSize = new Size(rotatedWidth, rotatedHeight);
             // The centre is taken with integer halves, so odd sizes lose half a pixel.
             Point center = new Point((double)(width / 2), (double)(height / 2));
 
             // 回転行列を求める
             double scale = 1.0;
-            double[] array;
-            Cv2.GetRotationMatrix2D(center, angle, scale).GetArray(out array);
+            double[] affineArray;
+            Cv2.GetRotationMatrix2D(center, angle, scale).GetArray(out affineArray);
 
             // 画像の中心を求める
-            array[2] = array[2] - (double)(width / 2) + (double)(original_x / 2);
-            array[5] = array[5] - (double)(height / 2) + (double)(original_y / 2);
-            Mat src = new Mat(2, 3, MatType.CV_64FC1);
-            src.SetArray(array);
+            affineArray[2] = affineArray[2] - (double)(width / 2) + (double)(rotatedWidth / 2);
+            affineArray[5] = affineArray[5] - (double)(height / 2) + (double)(rotatedHeight / 2);
+            Mat affineMatrix = new Mat(2, 3, MatType.CV_64FC1);
+            affineMatrix.SetArray(affineArray);
 
             // アフィン変換を行う
-            Mat mat = new Mat();
+            Mat rotatedTemplate = new Mat();
             // Areas outside the rotated template are filled with white, so the padding carries the
             // same colour as the constant border.
-            Cv2.WarpAffine(template, mat, src, rotateSize, InterpolationFlags.Cubic, BorderTypes.Constant, Scalar.White);
+            Cv2.WarpAffine(template, rotatedTemplate, affineMatrix, rotateSize, InterpolationFlags.Cubic, BorderTypes.Constant, Scalar.White);
 
-            return mat;
+            return rotatedTemplate;
         }
 
         /// <summary>

@@ -59,12 +59,12 @@ namespace OBSCURAS.Mark
 
                 // Channel 0 of the HSV image is hue, so only hue gets the extra 7-pixel blur and
                 // the gamma correction.
-                using (var medianBluredMat3 = BasicProcessing.MedianBlur(hsvPlanes[0], 7))
+                using (var medianBluredHueMat = BasicProcessing.MedianBlur(hsvPlanes[0], 7))
                 {
                     foreach (var hsvPlane in hsvPlanes)
                         hsvPlane?.Dispose();
                     double gainHSV = 3;
-                    return BasicProcessing.Gamma(medianBluredMat3, gainHSV);
+                    return BasicProcessing.Gamma(medianBluredHueMat, gainHSV);
                 }
             }
         }
@@ -253,10 +253,10 @@ namespace OBSCURAS.Mark
                 areaDataList.Add(areaData);
             }
 
-            var areaDataList2 = areaDataList.OrderByDescending(x => x.Area).ToList();
+            var sortedAreaDataList = areaDataList.OrderByDescending(x => x.Area).ToList();
             // After a descending sort by area, element 0 is the largest. Equal areas keep their
             // original order.
-            return new Point[][] { contours[areaDataList2[0].Position] };
+            return new Point[][] { contours[sortedAreaDataList[0].Position] };
         }
 
         /// <summary>
@@ -453,11 +453,11 @@ namespace OBSCURAS.Mark
             }
 
             // 垂直に近いものを抽出する
-            var maxCos = cosList.OrderByDescending((cos) => cos).LastOrDefault();
+            var minCos = cosList.OrderByDescending((cos) => cos).LastOrDefault();
             // Sorting descending and taking the last item gives the smallest absolute cosine. That
             // selects the pair whose crossing is closest to 90 degrees. If several pairs tie,
             // FindIndex returns the first one.
-            var outputIndex = cosList.FindIndex((x) => x == maxCos);
+            var outputIndex = cosList.FindIndex((x) => x == minCos);
 
             // AngleFlag turns angle reporting on or off. When it is off, the angle is reported as
             // 0.
@@ -761,9 +761,9 @@ namespace OBSCURAS.Mark
             Mat tmpMat = new Mat();
             Cv2.CvtColor(dst, tmpMat, ColorConversionCodes.RGB2HSV_FULL);
 
-            Mat[] array = Cv2.Split(tmpMat);
+            Mat[] hsvPlanes = Cv2.Split(tmpMat);
 
-            return array[2].At<double>((int)targetCood.X - 1, (int)targetCood.Y - 1);
+            return hsvPlanes[2].At<double>((int)targetCood.X - 1, (int)targetCood.Y - 1);
         }
 
         /// <summary>

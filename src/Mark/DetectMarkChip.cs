@@ -35,42 +35,42 @@ namespace OBSCURAS.Mark
         {
             // Default threshold reported when the manual detection range is used, since only the
             // automatic conversion outputs one.
-            double roundBitRange = 128;
+            double autoThreshold = 128;
             bool isAutoAdjustmentDetectionArea = true;
-            int autoAdjustmentDetectionArea = 0;
+            int detectionRange = 0;
             var simpleAdjustmentCondition = Json.SimpleAdjustmentConditionJson._SimpleAdjustmentCondition;
             // Without a loaded condition the automatic detection area is used.
             if (simpleAdjustmentCondition != null)
             {
                 isAutoAdjustmentDetectionArea = simpleAdjustmentCondition.AutoAdjustmentDetectionArea;
-                autoAdjustmentDetectionArea = simpleAdjustmentCondition.DetectionRange;
+                detectionRange = simpleAdjustmentCondition.DetectionRange;
             }
             //Convert image type for pattern matching.
-            Mat temp;
+            Mat targetSource;
 
             if (isAutoAdjustmentDetectionArea)
             {
-                temp = TemplateMatching.ConvertImageForTemplateMatching(source, out roundBitRange);
+                targetSource = TemplateMatching.ConvertImageForTemplateMatching(source, out autoThreshold);
             }
             else
             {
-                temp = TemplateMatching.ConvertImageForTemplateMatching(source, autoAdjustmentDetectionArea);
+                targetSource = TemplateMatching.ConvertImageForTemplateMatching(source, detectionRange);
             }
             //Pattern matching and get rectangle and stated result code.
-            var templateMatchingResult = RepeatTemplateMatching(temp, template, templateMatchModes, templateMatchingThreshold, out var angle, fromCommand);
+            var templateMatchingResult = RepeatTemplateMatching(targetSource, template, templateMatchModes, templateMatchingThreshold, out var angle, fromCommand);
 
             if (templateMatchingResult.ResultCode != PhotographicResult.ResultCode.Success)
             {
                 Loggg.Error($"r1 = {(int)templateMatchingResult.ResultCode}({templateMatchingResult.ResultCode}), before 4bite = {0}, after 4bite ={0}");
                 // On a failed match all values are zero and contours null; only the code and
                 // threshold carry information.
-                temp.Dispose();
-                return CreateResult(templateMatchingResult.ResultCode, 0, 0, 0, 0, null, roundBitRange);
+                targetSource.Dispose();
+                return CreateResult(templateMatchingResult.ResultCode, 0, 0, 0, 0, null, autoThreshold);
             }
 
             Scalar frameColor = new Scalar(0, 0, 0);
-            var contourScenario = OBSCURAS.ImageProcessing.Contour.ContourScenario(temp, templateMatchingResult.Rect, Properties.Settings.Default.BinaryThreshold, areaMinThreshold, areaMaxThreshold, source, frameColor);
-            temp.Dispose();
+            var contourScenario = OBSCURAS.ImageProcessing.Contour.ContourScenario(targetSource, templateMatchingResult.Rect, Properties.Settings.Default.BinaryThreshold, areaMinThreshold, areaMaxThreshold, source, frameColor);
+            targetSource.Dispose();
             Point[] contourPoints = OBSCURAS.ImageProcessing.Contour.GetMacContourPoints(contourScenario.Item3);
             var boundingArea = OBSCURAS.ImageProcessing.Contour.BoundingRectangle(contourScenario.Item3, areaMinThreshold, areaMaxThreshold, false);
             //Calculate detected bounding rect central coordinate
@@ -79,16 +79,16 @@ namespace OBSCURAS.Mark
             // then scaled to micrometres.
             Point absoluteCoordinate = Coordinate.ConvertCoordinateToMicroMeter(Coordinate.CalculateCoordinate(source, relativeCoordinate));
             //Calculate angle
-            var angle2 = KeyAngle.CalculateAngleMinAreaRect(contourPoints);
+            var rotationAngle = KeyAngle.CalculateAngleMinAreaRect(contourPoints);
             //Percentage
             double matchingRate = 100 * System.Math.Round(templateMatchingResult.TemplateMathingRate, 2);
 
-            Loggg.Info($"rData:(x = {absoluteCoordinate.X}, y = {absoluteCoordinate.Y}), Angle = {angle2} Pattern Matching Rate = {matchingRate}%");
+            Loggg.Info($"rData:(x = {absoluteCoordinate.X}, y = {absoluteCoordinate.Y}), Angle = {rotationAngle} Pattern Matching Rate = {matchingRate}%");
 
             // The contour angle is stored so a later call with AngleFlag false matches with the
             // template rotated to it.
-            BeforeAngle = angle2;
-            return CreateResult(contourScenario.Item1, absoluteCoordinate.X, absoluteCoordinate.Y, angle2, matchingRate, contourScenario.Item3, roundBitRange);
+            BeforeAngle = rotationAngle;
+            return CreateResult(contourScenario.Item1, absoluteCoordinate.X, absoluteCoordinate.Y, rotationAngle, matchingRate, contourScenario.Item3, autoThreshold);
         }
 
         /// <summary>
@@ -97,53 +97,53 @@ namespace OBSCURAS.Mark
         /// </summary>
         public override PhotographicResult.DetectResultDto BaseColorTemplateMatching(Mat source, Mat template, TemplateMatchModes templateMatchModes, double templateMatchingThreshold, int areaMinThreshold, int areaMaxThreshold, bool fromCommand = true)
         {
-            double roundBitRange = 128;
+            double autoThreshold = 128;
             bool isAutoAdjustmentDetectionArea = true;
-            int autoAdjustmentDetectionArea = 0;
+            int detectionRange = 0;
             var simpleAdjustmentCondition = Json.SimpleAdjustmentConditionJson._SimpleAdjustmentCondition;
             if (simpleAdjustmentCondition != null)
             {
                 isAutoAdjustmentDetectionArea = simpleAdjustmentCondition.AutoAdjustmentDetectionArea;
-                autoAdjustmentDetectionArea = simpleAdjustmentCondition.DetectionRange;
+                detectionRange = simpleAdjustmentCondition.DetectionRange;
             }
             //Convert image type for pattern matching.
-            Mat temp;
+            Mat targetSource;
 
             if (isAutoAdjustmentDetectionArea)
             {
-                temp = TemplateMatching.ConvertImageForTemplateMatchingForHsv(source, out roundBitRange);
+                targetSource = TemplateMatching.ConvertImageForTemplateMatchingForHsv(source, out autoThreshold);
             }
             else
             {
-                temp = TemplateMatching.ConvertImageForTemplateMatchingForHsv(source, autoAdjustmentDetectionArea);
+                targetSource = TemplateMatching.ConvertImageForTemplateMatchingForHsv(source, detectionRange);
             }
             //Pattern matching and get rectangle and stated result code.
-            var templateMatchingResult = RepeatTemplateMatching(temp, template, templateMatchModes, templateMatchingThreshold, out var angle, fromCommand);
+            var templateMatchingResult = RepeatTemplateMatching(targetSource, template, templateMatchModes, templateMatchingThreshold, out var angle, fromCommand);
 
             if (templateMatchingResult.ResultCode != PhotographicResult.ResultCode.Success)
             {
                 Loggg.Error($"r1 = {(int)templateMatchingResult.ResultCode}({templateMatchingResult.ResultCode}), before 4bite = {0}, after 4bite ={0}");
-                temp.Dispose();
-                return CreateResult(templateMatchingResult.ResultCode, 0, 0, 0, 0, null, roundBitRange);
+                targetSource.Dispose();
+                return CreateResult(templateMatchingResult.ResultCode, 0, 0, 0, 0, null, autoThreshold);
             }
 
             Scalar frameColor = new Scalar(0, 0, 0);
-            var contourScenario = OBSCURAS.ImageProcessing.Contour.ContourScenario(temp, templateMatchingResult.Rect, Properties.Settings.Default.BinaryThreshold, areaMinThreshold, areaMaxThreshold, source, frameColor);
-            temp.Dispose();
+            var contourScenario = OBSCURAS.ImageProcessing.Contour.ContourScenario(targetSource, templateMatchingResult.Rect, Properties.Settings.Default.BinaryThreshold, areaMinThreshold, areaMaxThreshold, source, frameColor);
+            targetSource.Dispose();
             Point[] contourPoints = OBSCURAS.ImageProcessing.Contour.GetMacContourPoints(contourScenario.Item3);
             var boundingArea = OBSCURAS.ImageProcessing.Contour.BoundingRectangle(contourScenario.Item3, areaMinThreshold, areaMaxThreshold, false);
             //Calculate detected bounding rect central coordinate
             Point2d relativeCoordinate = Coordinate.MeasureCentralCoordinate(boundingArea.Item2);
             Point absoluteCoordinate = Coordinate.ConvertCoordinateToMicroMeter(Coordinate.CalculateCoordinate(source, relativeCoordinate));
             //Calculate angle
-            var angle2 = KeyAngle.CalculateAngleMinAreaRect(contourPoints);
+            var rotationAngle = KeyAngle.CalculateAngleMinAreaRect(contourPoints);
             //Percentage
             double matchingRate = 100 * System.Math.Round(templateMatchingResult.TemplateMathingRate, 2);
 
-            Loggg.Info($"rData:(x = {absoluteCoordinate.X}, y = {absoluteCoordinate.Y}), Angle = {angle2} Pattern Matching Rate = {matchingRate}%");
+            Loggg.Info($"rData:(x = {absoluteCoordinate.X}, y = {absoluteCoordinate.Y}), Angle = {rotationAngle} Pattern Matching Rate = {matchingRate}%");
 
-            BeforeAngle = angle2;
-            return CreateResult(contourScenario.Item1, absoluteCoordinate.X, absoluteCoordinate.Y, angle2, matchingRate, contourScenario.Item3, roundBitRange);
+            BeforeAngle = rotationAngle;
+            return CreateResult(contourScenario.Item1, absoluteCoordinate.X, absoluteCoordinate.Y, rotationAngle, matchingRate, contourScenario.Item3, autoThreshold);
         }
 
         /// <summary>
@@ -201,9 +201,9 @@ namespace OBSCURAS.Mark
 
                 // angle receives the rotation of the best result; it is zero when nothing was
                 // tried.
-                var sega = angleDictionary.OrderByDescending(x => x.Value.TemplateMathingRate).FirstOrDefault();
+                var mostResembleKey = angleDictionary.OrderByDescending(x => x.Value.TemplateMathingRate).FirstOrDefault();
                 
-                angle = sega.Key;
+                angle = mostResembleKey.Key;
 
                 var aaa = results.OrderByDescending(x => x.TemplateMathingRate).FirstOrDefault();
                 return aaa;
@@ -211,9 +211,9 @@ namespace OBSCURAS.Mark
 
             // Without a search, the angle from the previous detection is used for a single match.
             angle = BeforeAngle;
-            using (Mat temp = RotateTemplate(template, angle))
+            using (Mat rotatedTemplate = RotateTemplate(template, angle))
             {
-                result = TemplateMatching.TemplateMatchingScenario(source, temp, templateMatchModes, threshold, false);
+                result = TemplateMatching.TemplateMatchingScenario(source, rotatedTemplate, templateMatchModes, threshold, false);
                 return result;
             }
         }

@@ -190,7 +190,7 @@ namespace OBSCURAS.Mark
         {
             TemplateMatching.TemplateMathingDto templateMathingDto = new TemplateMatching.TemplateMathingDto();
             ConcurrentBag<TemplateMatching.TemplateMathingDto> results = new ConcurrentBag<TemplateMatching.TemplateMathingDto>();
-            ConcurrentDictionary<int, TemplateMatching.TemplateMathingDto> dictionary = new ConcurrentDictionary<int, TemplateMatching.TemplateMathingDto>();
+            ConcurrentDictionary<int, TemplateMatching.TemplateMathingDto> angleDictionary = new ConcurrentDictionary<int, TemplateMatching.TemplateMathingDto>();
             // Detection from a command always tries 16 rotation steps. The simple adjustment path
             // takes its step count from settings.
             var count = fromCommand? 16 : Settings.Default.SimpleAdjustmentTemplateMatchCount;
@@ -222,7 +222,7 @@ namespace OBSCURAS.Mark
                         results.Add(templateMathingDto);
                         // The key is the trial angle, and TryAdd keeps the first result stored for
                         // an angle.
-                        dictionary.TryAdd(rotateAngle, templateMathingDto);
+                        angleDictionary.TryAdd(rotateAngle, templateMathingDto);
                         if (templateMathingDto.ResultCode == ResultCode.NoProblem)
                             System.Threading.Interlocked.Increment(ref detectCount);
 
@@ -232,7 +232,7 @@ namespace OBSCURAS.Mark
                             templateMathingDto = TemplateMatching.TemplateMatchingScenario(source, rotatedTemplate, templateMatchModes, threshold, false, false);
                             rotatedTemplate.Dispose();
                             results.Add(templateMathingDto);
-                            dictionary.TryAdd(-rotateAngle, templateMathingDto);
+                            angleDictionary.TryAdd(-rotateAngle, templateMathingDto);
                             if (templateMathingDto.ResultCode == ResultCode.NoProblem)
                                 System.Threading.Interlocked.Increment(ref detectCount);
                         }
@@ -241,7 +241,7 @@ namespace OBSCURAS.Mark
 
                 // This picks the rotation with the highest rate. If no rotation was tried, the key
                 // is 0.
-                var mostResembleKey = dictionary.OrderByDescending(x => x.Value.TemplateMathingRate).FirstOrDefault();
+                var mostResembleKey = angleDictionary.OrderByDescending(x => x.Value.TemplateMathingRate).FirstOrDefault();
 
                 angle = mostResembleKey.Key;
                 // This returns the best-rated result over all rotations. If count is 0, the bag is

@@ -81,17 +81,17 @@ namespace OBSCURAS.Mark
             {
                 if (keyAngle == AngleSign.Positive)
                 {
-                    var maxYInMaxXCoordinates = Contour.MinYInMaxXCoordinates(contourList);
-                    var minxInMaxYCoordinates = Contour.MaxXInMinYCoordinates(contourList);
+                    var minYInMaxXCoordinates = Contour.MinYInMaxXCoordinates(contourList);
+                    var maxXInMinYCoordinates = Contour.MaxXInMinYCoordinates(contourList);
                     // Two candidate corners are compared, but the first one (the top-right corner)
                     // is kept either way: once the key is turned, the other one is M3 itself.
-                    if (Math.Abs(maxYInMaxXCoordinates.X - minxInMaxYCoordinates.X) <= 10)
+                    if (Math.Abs(minYInMaxXCoordinates.X - maxXInMinYCoordinates.X) <= 10)
                     {
-                        return maxYInMaxXCoordinates;
+                        return minYInMaxXCoordinates;
                     }
                     else
                     {
-                        return maxYInMaxXCoordinates;
+                        return minYInMaxXCoordinates;
                     }
                 }
                 else if (keyAngle == AngleSign.Negative)

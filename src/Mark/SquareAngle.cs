@@ -14,8 +14,8 @@ namespace OBSCURAS.Mark
         public static double AngleScenario(Rect rect, Point[] coordinates)
         {
             var contourList = Contour.ConvetPointArrayToList(coordinates);
-            var maxX = Contour.MaxCoordinate(coordinates);
-            var sign =JudgeSquareAngleSign(rect, maxX, contourList);
+            var m3 = Contour.MaxCoordinate(coordinates);
+            var sign =JudgeSquareAngleSign(rect, m3, contourList);
             // When M3 sits exactly on the rectangle's bottom-right corner, the shape is treated as
             // untilted and the angle is 0.
             if (sign == AngleSign.Zero)
@@ -23,7 +23,7 @@ namespace OBSCURAS.Mark
                 return 0;
             }
             var m2 = GetBottomLeftCoordinate(sign, contourList);
-            var res = CalculateAngle(sign, m2, maxX, rect);
+            var res = CalculateAngle(sign, m2, m3, rect);
             return KeyAngle.ConvertRadToDeg(res);
         }
 
