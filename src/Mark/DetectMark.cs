@@ -175,7 +175,7 @@ namespace OBSCURAS.Mark {
                 return CreateResult(countourRes.resultCode, 0, 0, 0, 0, null, autoThreshold);
             }
 
-            var center = Coordinate.MeasureCentralCoordinate(countourRes.Item2);
+            var center = Coordinate.MeasureCentralCoordinate(countourRes.rect);
             // The centre is first made relative to the source image and then converted from pixels
             // to micrometres.
             var microCenter = Coordinate.ConvertCoordinateToMicroMeter(Coordinate.CalculateCoordinate(source, center));

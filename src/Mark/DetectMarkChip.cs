@@ -71,8 +71,8 @@ namespace OBSCURAS.Mark
             Scalar frameColor = new Scalar(0, 0, 0);
             var contourScenario = OBSCURAS.ImageProcessing.Contour.ContourScenario(targetSource, templateMatchingResult.Rect, Properties.Settings.Default.BinaryThreshold, areaMinThreshold, areaMaxThreshold, source, frameColor);
             targetSource.Dispose();
-            Point[] contourPoints = OBSCURAS.ImageProcessing.Contour.GetMacContourPoints(contourScenario.Item3);
-            var boundingArea = OBSCURAS.ImageProcessing.Contour.BoundingRectangle(contourScenario.Item3, areaMinThreshold, areaMaxThreshold, false);
+            Point[] contourPoints = OBSCURAS.ImageProcessing.Contour.GetMacContourPoints(contourScenario.points);
+            var boundingArea = OBSCURAS.ImageProcessing.Contour.BoundingRectangle(contourScenario.points, areaMinThreshold, areaMaxThreshold, false);
             //Calculate detected bounding rect central coordinate
             Point2d relativeCoordinate = Coordinate.MeasureCentralCoordinate(boundingArea.Item2);
             // Centre of the bounding rectangle, taken relative to the image centre with Y upward,
@@ -88,7 +88,7 @@ namespace OBSCURAS.Mark
             // The contour angle is stored so a later call with AngleFlag false matches with the
             // template rotated to it.
             BeforeAngle = rotationAngle;
-            return CreateResult(contourScenario.Item1, absoluteCoordinate.X, absoluteCoordinate.Y, rotationAngle, matchingRate, contourScenario.Item3, autoThreshold);
+            return CreateResult(contourScenario.resultCode, absoluteCoordinate.X, absoluteCoordinate.Y, rotationAngle, matchingRate, contourScenario.points, autoThreshold);
         }
 
         /// <summary>
@@ -130,8 +130,8 @@ namespace OBSCURAS.Mark
             Scalar frameColor = new Scalar(0, 0, 0);
             var contourScenario = OBSCURAS.ImageProcessing.Contour.ContourScenario(targetSource, templateMatchingResult.Rect, Properties.Settings.Default.BinaryThreshold, areaMinThreshold, areaMaxThreshold, source, frameColor);
             targetSource.Dispose();
-            Point[] contourPoints = OBSCURAS.ImageProcessing.Contour.GetMacContourPoints(contourScenario.Item3);
-            var boundingArea = OBSCURAS.ImageProcessing.Contour.BoundingRectangle(contourScenario.Item3, areaMinThreshold, areaMaxThreshold, false);
+            Point[] contourPoints = OBSCURAS.ImageProcessing.Contour.GetMacContourPoints(contourScenario.points);
+            var boundingArea = OBSCURAS.ImageProcessing.Contour.BoundingRectangle(contourScenario.points, areaMinThreshold, areaMaxThreshold, false);
             //Calculate detected bounding rect central coordinate
             Point2d relativeCoordinate = Coordinate.MeasureCentralCoordinate(boundingArea.Item2);
             Point absoluteCoordinate = Coordinate.ConvertCoordinateToMicroMeter(Coordinate.CalculateCoordinate(source, relativeCoordinate));
@@ -143,7 +143,7 @@ namespace OBSCURAS.Mark
             Loggg.Info($"rData:(x = {absoluteCoordinate.X}, y = {absoluteCoordinate.Y}), Angle = {rotationAngle} Pattern Matching Rate = {matchingRate}%");
 
             BeforeAngle = rotationAngle;
-            return CreateResult(contourScenario.Item1, absoluteCoordinate.X, absoluteCoordinate.Y, rotationAngle, matchingRate, contourScenario.Item3, autoThreshold);
+            return CreateResult(contourScenario.resultCode, absoluteCoordinate.X, absoluteCoordinate.Y, rotationAngle, matchingRate, contourScenario.points, autoThreshold);
         }
 
         /// <summary>
