@@ -492,15 +492,15 @@ namespace OBSCURAS.Mark
         {
             int width = template.Width;
             int height = template.Height;
-            double theta = (double)angle * Math.PI / 180.0;
+            double theta = angle * Math.PI / 180.0;
             // This is the bounding size of the rotated template, so no corner is clipped. For
             // example, 300x300 turned 45° needs about 424x424, and at 90° the width and height
             // swap.
-            int rotatedWidth = (int)((double)height * Math.Abs(Math.Sin(theta)) + width * Math.Abs(Math.Cos(theta)));
-            int rotatedHeight = (int)((double)height * Math.Abs(Math.Cos(theta)) + width * Math.Abs(Math.Sin(theta)));
+            int rotatedWidth = (int)(height * Math.Abs(Math.Sin(theta)) + width * Math.Abs(Math.Cos(theta)));
+            int rotatedHeight = (int)(height * Math.Abs(Math.Cos(theta)) + width * Math.Abs(Math.Sin(theta)));
             Size rotateSize = new Size(rotatedWidth, rotatedHeight);
             // The centre is taken with integer halves, so odd sizes lose half a pixel.
-            Point center = new Point((double)(width / 2), (double)(height / 2));
+            Point center = new Point(width / 2, height / 2);
 
             // 回転行列を求める
             double scale = 1.0;
@@ -508,8 +508,8 @@ namespace OBSCURAS.Mark
             Cv2.GetRotationMatrix2D(center, angle, scale).GetArray(out affineArray);
 
             // 画像の中心を求める
-            affineArray[2] = affineArray[2] - (double)(width / 2) + (double)(rotatedWidth / 2);
-            affineArray[5] = affineArray[5] - (double)(height / 2) + (double)(rotatedHeight / 2);
+            affineArray[2] = affineArray[2] - (width / 2) + (rotatedWidth / 2);
+            affineArray[5] = affineArray[5] - (height / 2) + (rotatedHeight / 2);
             Mat affineMatrix = new Mat(2, 3, MatType.CV_64FC1);
             affineMatrix.SetArray(affineArray);
 

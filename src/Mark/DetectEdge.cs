@@ -96,7 +96,7 @@ namespace OBSCURAS.Mark
                 if (useOtsu)
                     binaryMat = BasicProcessing.ConvertToBinaryByOtsu(preResultMat, out autoThreshold);
                 else
-                    binaryMat = BasicProcessing.ConvertToBinary(preResultMat, Convert.ToInt32(detectionRange));
+                    binaryMat = BasicProcessing.ConvertToBinary(preResultMat, detectionRange);
 
                 var edgePattern = ConvertPatternIDToEdgePatternEnum(patternID);
                 using (binaryMat)
@@ -129,7 +129,7 @@ namespace OBSCURAS.Mark
                 if (useOtsu)
                     binaryMat = BasicProcessing.ConvertToBinaryInvByOtsu(preResultMat, out autoThreshold);
                 else
-                    binaryMat = BasicProcessing.ConvertToBinaryinv(preResultMat, Convert.ToInt32(detectionRange));
+                    binaryMat = BasicProcessing.ConvertToBinaryinv(preResultMat, detectionRange);
 
                 var edgePattern = ConvertPatternIDToEdgePatternEnum(patternID);
                 using (binaryMat)
@@ -282,7 +282,7 @@ namespace OBSCURAS.Mark
                 if (useOtsu)
                     binaryMat = BasicProcessing.ConvertToBinaryByOtsu(preResultMat, out autoThreshold);
                 else
-                    binaryMat = BasicProcessing.ConvertToBinary(preResultMat, Convert.ToInt32(detectionRange));
+                    binaryMat = BasicProcessing.ConvertToBinary(preResultMat, detectionRange);
 
                 using (binaryMat)
                     return DetectLineEdge(binaryMat, axis, autoThreshold);
@@ -312,7 +312,7 @@ namespace OBSCURAS.Mark
                 if (useOtsu)
                     binaryMat = BasicProcessing.ConvertToBinaryInvByOtsu(preResultMat, out autoThreshold);
                 else
-                    binaryMat = BasicProcessing.ConvertToBinaryinv(preResultMat, Convert.ToInt32(detectionRange));
+                    binaryMat = BasicProcessing.ConvertToBinaryinv(preResultMat, detectionRange);
 
                 using (binaryMat)
                     return DetectLineEdge(binaryMat, axis, autoThreshold);

@@ -97,7 +97,7 @@ namespace OBSCURAS.Mark
 
             // Rotates about the template centre, then the translation terms move that centre to
             // the centre of the enlarged canvas.
-            using Mat rotationMatrix = Cv2.GetRotationMatrix2D((Point2f)center, angle, scale);
+            using Mat rotationMatrix = Cv2.GetRotationMatrix2D(center, angle, scale);
             rotationMatrix.GetArray(out double[] rotationArray);
             double[] affineArray = rotationArray;
             affineArray[2] = rotationArray[2] - w / 2 + adjustedWidth / 2;

@@ -365,8 +365,8 @@ namespace OBSCURAS.Mark
 
                 // When the run is zero (a vertical segment), the rise is used as the slope in
                 // place of dividing by zero.
-                var km1 = (m3M4X != 0) ? (double)m3M4Y / (double)m3M4X : m3M4Y;
-                var km3 = (m3M2X != 0) ? (double)m3M2Y / (double)m3M2X : m3M2Y;
+                var km1 = (m3M4X != 0) ? (double)m3M4Y / m3M4X : m3M4Y;
+                var km3 = (m3M2X != 0) ? (double)m3M2Y / m3M2X : m3M2Y;
                 var c1 = -km1 * m5.X + m5.Y;
                 Loggg.Debug($"y = {km1}x + {c1}");
 
