@@ -97,8 +97,7 @@ namespace OBSCURAS.Mark
         /// <returns></returns>
         public static double LengthBetweenPoint2Point(Point p1, Point p2)
         {
-            var lenghtBetweenPoints = System.Math.Sqrt(System.Math.Pow((p1.X - p2.X), 2) + System.Math.Pow((p1.Y - p2.Y), 2));
-            return lenghtBetweenPoints;
+            return System.Math.Sqrt(System.Math.Pow((p1.X - p2.X), 2) + System.Math.Pow((p1.Y - p2.Y), 2));
         }
     }
 }

@@ -205,8 +205,7 @@ namespace OBSCURAS.Mark
                 
                 angle = mostResembleKey.Key;
 
-                var aaa = results.OrderByDescending(x => x.TemplateMathingRate).FirstOrDefault();
-                return aaa;
+                return results.OrderByDescending(x => x.TemplateMathingRate).FirstOrDefault();
             }
 
             // Without a search, the angle from the previous detection is used for a single match.

@@ -382,8 +382,7 @@ namespace OBSCURAS.Mark
                 var x = -cDelta / (kmDelta);
                 var y = km3 * x + c2;
 
-                var m6Point = new Point(x, y);
-                return m6Point;
+                return new Point(x, y);
             }
             catch (Exception ex)
             {
@@ -411,8 +410,7 @@ namespace OBSCURAS.Mark
             var diffX = m3.X - xHalf;
             var diffY = m3.Y - yHalf;
 
-            var res = new Point(diffX, diffY);
-            return res;
+            return new Point(diffX, diffY);
         }
     }
 }

@@ -23,8 +23,7 @@ namespace OBSCURAS.Mark
                 return 0;
             }
             var m2 = GetBottomLeftCoordinate(sign, contourList);
-            var res = CalculateAngle(sign, m2, m3, rect);
-            return KeyAngle.ConvertRadToDeg(res);
+            return KeyAngle.ConvertRadToDeg(CalculateAngle(sign, m2, m3, rect));
         }
 
         /// <summary>
