@@ -1,3 +1,4 @@
+using OBSCURAS.Common;
 using OBSCURAS.Log;
 using OpenCvSharp;
 using OpenCvSharp.Extensions;
@@ -82,11 +83,11 @@ namespace OBSCURAS.Mark {
 
             // The pattern ids are handled in pairs. Any id not listed, including unexpected ones,
             // falls through to the last case.
-            if (patternId == 7 || patternId == 2) {
+            if (patternId == (int)KeyPattern.Pattern7 || patternId == (int)KeyPattern.Pattern2) {
                 return JudgeAngleSignOfUpLeftOutLowRight(rect, m3);
-            } else if (patternId == 8 || patternId == 1) {
+            } else if (patternId == (int)KeyPattern.Pattern8 || patternId == (int)KeyPattern.Pattern1) {
                 return JudgeAngleSignOfUpRightOutLowLeft(rect, m3);
-            } else if (patternId == 5 || patternId == 4) {
+            } else if (patternId == (int)KeyPattern.Pattern5 || patternId == (int)KeyPattern.Pattern4) {
                 return JudgeAngleSignOfInLowleftOutUpRight(rect, m3);
             } else {
                 return JudgeAngleSignOfInLowRightOutUpleft(rect, m3);
@@ -108,11 +109,11 @@ namespace OBSCURAS.Mark {
             // The grouping of pattern ids must stay the same as in JudgeKeyAngleSign, so that the
             // sign and the angle formula refer to the same mark layout. 7/2 and 5/4 are mirror
             // images of 8/1 and 3/6, so their angle is negated to keep counter-clockwise positive.
-            if (patternId == 7 || patternId == 2) {
+            if (patternId == (int)KeyPattern.Pattern7 || patternId == (int)KeyPattern.Pattern2) {
                 return ConvertRadToDeg(-CalculateAngleOfInUpleftOutLowRight(keyAngle, m2, m3, rect));
-            } else if (patternId == 8 || patternId == 1) {
+            } else if (patternId == (int)KeyPattern.Pattern8 || patternId == (int)KeyPattern.Pattern1) {
                 return ConvertRadToDeg(CalculateAngleOfInUpRightOutLowLeft(keyAngle, m2, m3, rect));
-            } else if (patternId == 5 || patternId == 4) {
+            } else if (patternId == (int)KeyPattern.Pattern5 || patternId == (int)KeyPattern.Pattern4) {
                 return ConvertRadToDeg(-CalculateAngelOfInLowLeftOutUpRight(keyAngle, m2, m3, rect));
             } else {
                 return ConvertRadToDeg(CalculateAngleOfInLowRightOutUpLeft(keyAngle, m2, m3, rect));
