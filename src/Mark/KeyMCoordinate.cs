@@ -81,17 +81,17 @@ namespace OBSCURAS.Mark
             {
                 if (keyAngle == AngleSign.Positive)
                 {
-                    var maxYInMaxXCoordinates = Contour.MinYInMaxXCoordinates(contourList);
-                    var minxInMaxYCoordinates = Contour.MaxXInMinYCoordinates(contourList);
+                    var minYInMaxXCoordinates = Contour.MinYInMaxXCoordinates(contourList);
+                    var maxXInMinYCoordinates = Contour.MaxXInMinYCoordinates(contourList);
                     // Two candidate corners are compared, but the first one (the top-right corner)
                     // is kept either way: once the key is turned, the other one is M3 itself.
-                    if (Math.Abs(maxYInMaxXCoordinates.X - minxInMaxYCoordinates.X) <= 10)
+                    if (Math.Abs(minYInMaxXCoordinates.X - maxXInMinYCoordinates.X) <= 10)
                     {
-                        return maxYInMaxXCoordinates;
+                        return minYInMaxXCoordinates;
                     }
                     else
                     {
-                        return maxYInMaxXCoordinates;
+                        return minYInMaxXCoordinates;
                     }
                 }
                 else if (keyAngle == AngleSign.Negative)
@@ -365,8 +365,8 @@ namespace OBSCURAS.Mark
 
                 // When the run is zero (a vertical segment), the rise is used as the slope in
                 // place of dividing by zero.
-                var km1 = (m3M4X != 0) ? (double)m3M4Y / (double)m3M4X : m3M4Y;
-                var km3 = (m3M2X != 0) ? (double)m3M2Y / (double)m3M2X : m3M2Y;
+                var km1 = (m3M4X != 0) ? (double)m3M4Y / m3M4X : m3M4Y;
+                var km3 = (m3M2X != 0) ? (double)m3M2Y / m3M2X : m3M2Y;
                 var c1 = -km1 * m5.X + m5.Y;
                 Loggg.Debug($"y = {km1}x + {c1}");
 
@@ -382,8 +382,7 @@ namespace OBSCURAS.Mark
                 var x = -cDelta / (kmDelta);
                 var y = km3 * x + c2;
 
-                var m6Point = new Point(x, y);
-                return m6Point;
+                return new Point(x, y);
             }
             catch (Exception ex)
             {
@@ -411,8 +410,7 @@ namespace OBSCURAS.Mark
             var diffX = m3.X - xHalf;
             var diffY = m3.Y - yHalf;
 
-            var res = new Point(diffX, diffY);
-            return res;
+            return new Point(diffX, diffY);
         }
     }
 }
