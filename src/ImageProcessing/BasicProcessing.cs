@@ -102,7 +102,7 @@ namespace OBSCURAS.ImageProcessing
 			Mat mat = new Mat();
 			try
 			{
-				Cv2.Threshold(greySrc, mat, (double)threhsold, BasicProcessing.MAX, ThresholdTypes.Binary);
+				Cv2.Threshold(greySrc, mat, threhsold, BasicProcessing.MAX, ThresholdTypes.Binary);
 			}
 			catch (Exception ex)
 			{
@@ -116,7 +116,7 @@ namespace OBSCURAS.ImageProcessing
 			Mat mat = new Mat();
 			try
 			{
-				Cv2.Threshold(greySrc, mat, (double)threhsold, BasicProcessing.MAX, ThresholdTypes.BinaryInv);
+				Cv2.Threshold(greySrc, mat, threhsold, BasicProcessing.MAX, ThresholdTypes.BinaryInv);
 			}
 			catch (Exception ex)
 			{
@@ -157,9 +157,9 @@ namespace OBSCURAS.ImageProcessing
 				global::OBSCURAS.Log.Loggg.Info(string.Format("Threshold by Otsu is {0}", threshold));
 				// The limit applies only when positive and below the Otsu value. For example, Otsu
 				// 140 with limit 100 rethresholds at 100, while limit 0 or 160 keeps 140.
-				if (0.0 < (double)limitThrshold && (double)limitThrshold < threshold)
+				if (0.0 < limitThrshold && limitThrshold < threshold)
 				{
-					threshold = Cv2.Threshold(graySrc, mat, (double)limitThrshold, BasicProcessing.MAX, ThresholdTypes.Binary);
+					threshold = Cv2.Threshold(graySrc, mat, limitThrshold, BasicProcessing.MAX, ThresholdTypes.Binary);
 					global::OBSCURAS.Log.Loggg.Info(string.Format("Limit over({0}). Threshold by Otsu is {1}", limitThrshold, threshold));
 				}
 				// Inversion comes after the threshold is chosen, so foreground below the threshold
@@ -268,7 +268,7 @@ namespace OBSCURAS.ImageProcessing
 			int index = 0;
 			while (index < table.Length)
 			{
-				table[index] = (byte)(Math.Pow((double)index / 255.0, 1.0 / gamma) * 255.0);
+				table[index] = (byte)(Math.Pow(index / 255.0, 1.0 / gamma) * 255.0);
 				index++;
 			}
 			try
@@ -308,7 +308,7 @@ namespace OBSCURAS.ImageProcessing
 			try
 			{
 				mat = src.Clone(new global::OpenCvSharp.Rect(left, top, width + margin * 2, height + margin * 2));
-				Cv2.CopyMakeBorder(mat, mat, top, bottom, left, right, BorderTypes.Constant, new Scalar?(color));
+				Cv2.CopyMakeBorder(mat, mat, top, bottom, left, right, BorderTypes.Constant, color);
 			}
 			catch (Exception ex)
 			{

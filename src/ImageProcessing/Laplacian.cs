@@ -15,7 +15,7 @@ namespace OBSCURAS.ImageProcessing
 				try
 				{
 					using Mat gray = BasicProcessing.ConvertToGray(source);
-					Cv2.Laplacian(gray, result, ddepth, ksize, (double)scale, (double)delta, borderType);
+					Cv2.Laplacian(gray, result, ddepth, ksize, scale, delta, borderType);
 				}
 				catch (Exception ex)
 				{

@@ -25,7 +25,7 @@ namespace OBSCURAS.ImageProcessing
 		{
 			using (Mat gray = BasicProcessing.ConvertToGray(source))
 			{
-				using (Mat gamma = BasicProcessing.Gamma(gray, (double)CONST_GAMMA_DEFAULT))
+				using (Mat gamma = BasicProcessing.Gamma(gray, CONST_GAMMA_DEFAULT))
 				{
 					using (Mat binary = BasicProcessing.ConvertToBinaryByOtsu(gamma, out threshold))
 					{
@@ -62,7 +62,7 @@ namespace OBSCURAS.ImageProcessing
 		{
 			using (Mat gray = BasicProcessing.ConvertToGray(source))
 			{
-				using (Mat gamma = BasicProcessing.Gamma(gray, (double)CONST_GAMMA_DEFAULT))
+				using (Mat gamma = BasicProcessing.Gamma(gray, CONST_GAMMA_DEFAULT))
 				{
 					using (Mat binary = BasicProcessing.ConvertToBinary(gamma, Convert.ToInt32(threshold)))
 					{
@@ -110,7 +110,7 @@ namespace OBSCURAS.ImageProcessing
 				}
 				try
 				{
-					double gammaValue = (double)CONST_GAMMA_DEFAULT;
+					double gammaValue = CONST_GAMMA_DEFAULT;
 					Mat gamma = BasicProcessing.Gamma(blurred, gammaValue);
 					try
 					{
@@ -182,7 +182,7 @@ namespace OBSCURAS.ImageProcessing
 				}
 				try
 				{
-					double gammaValue = (double)CONST_GAMMA_DEFAULT;
+					double gammaValue = CONST_GAMMA_DEFAULT;
 					Mat gamma = BasicProcessing.Gamma(blurred, gammaValue);
 					try
 					{
@@ -299,7 +299,7 @@ namespace OBSCURAS.ImageProcessing
 				OpenCvSharp.Rect filledRect;
 				// Clears the connected region of scores within 0.1 below and 1.0 above the peak,
 				// suppressing neighbouring hits from the same mark.
-				Cv2.FloodFill(templateMatchingResult, maxLoc, new Scalar(0.0, 0.0, 0.0), out filledRect, new Scalar?(new Scalar(0.1)), new Scalar?(new Scalar(1.0)), FloodFillFlags.Link4);
+				Cv2.FloodFill(templateMatchingResult, maxLoc, new Scalar(0.0, 0.0, 0.0), out filledRect, new Scalar(0.1), new Scalar(1.0), FloodFillFlags.Link4);
 			}
 			if (candidates.Count == 0)
 			{
