@@ -910,7 +910,6 @@ namespace OBSCURAS.ImageProcessing
         /// </summary>
         private Point GetBasePoint(float angleDigree, Point centerByMicrometer, IDLineDirection idLineDirection)
         {
-            Point retPoint = new Point(0, 0);
             Point positionByMicroMeter = new Point(0, 0);
             // The start-line distance (5000 µm) is subtracted from the radial distance of the
             // camera centre before the angle is resolved into X and Y.
@@ -939,8 +938,7 @@ namespace OBSCURAS.ImageProcessing
 
             positionByMicroMeter.X = baseCoodinateDistancePositionX * xReverceMark;
             positionByMicroMeter.Y = baseCoodinateDistancePositionY * yReverceMark;
-            retPoint = Coordinate.ConvertMicroMeterToCoordinate(positionByMicroMeter);
-            return retPoint;
+            return Coordinate.ConvertMicroMeterToCoordinate(positionByMicroMeter);
         }
 
         /// <summary>

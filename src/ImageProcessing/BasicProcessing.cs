@@ -395,8 +395,7 @@ namespace OBSCURAS.ImageProcessing
 			else
 			{
 				bool isHsv = mode == 2;
-				string text = ((mode == 2) ? "HSV" : "RGB");
-				global::OBSCURAS.Log.Loggg.Info("this image mode is " + text + ".");
+				global::OBSCURAS.Log.Loggg.Info("this image mode is " + ((mode == 2) ? "HSV" : "RGB") + ".");
 				return isHsv;
 			}
 			global::OBSCURAS.Log.Loggg.Info("this image mode is RGB.");

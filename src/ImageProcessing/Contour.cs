@@ -197,8 +197,7 @@ namespace OBSCURAS.ImageProcessing
 
             for (int index = 0; index < coordinate.Length; index++)
             {
-                int value = coordinate[index].X + coordinate[index].Y;
-                list.Add((index, value));
+                list.Add((index, coordinate[index].X + coordinate[index].Y));
             }
 
             // The LINQ sort is stable, so on equal scores the earliest point in the array is
@@ -221,8 +220,7 @@ namespace OBSCURAS.ImageProcessing
 
             for (int index = 0; index < coordinate.Length; index++)
             {
-                int value = coordinate[index].X + coordinate[index].Y;
-                list.Add((index, value));
+                list.Add((index, coordinate[index].X + coordinate[index].Y));
             }
 
             // Smallest X+Y means the point nearest the top-left corner. Ties and empty input
@@ -251,8 +249,7 @@ namespace OBSCURAS.ImageProcessing
             {
                 // Largest X−Y picks the top-right extreme. For (10,2) and (8,1) the scores are 8
                 // and 7, so (10,2) wins.
-                int value = coordinate[index].X - coordinate[index].Y;
-                list.Add((index, value));
+                list.Add((index, coordinate[index].X - coordinate[index].Y));
             }
 
             var result = list.OrderByDescending(value => value.Item2).FirstOrDefault();
@@ -279,8 +276,7 @@ namespace OBSCURAS.ImageProcessing
             for (int index = 0; index < coordinate.Length; index++)
             {
                 // Largest Y−X picks the bottom-left extreme.
-                int value = coordinate[index].Y - coordinate[index].X;
-                list.Add((index, value));
+                list.Add((index, coordinate[index].Y - coordinate[index].X));
             }
 
             var result = list.OrderByDescending(value => value.Item2).FirstOrDefault();

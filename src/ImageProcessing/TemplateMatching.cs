@@ -29,8 +29,7 @@ namespace OBSCURAS.ImageProcessing
 				{
 					using (Mat binary = BasicProcessing.ConvertToBinaryByOtsu(gamma, out threshold))
 					{
-						OpenCvSharp.Size ksize = new OpenCvSharp.Size(5.0, 5.0);
-						Cv2.GetStructuringElement(MorphShapes.Cross, ksize);
+						Cv2.GetStructuringElement(MorphShapes.Cross, new OpenCvSharp.Size(5.0, 5.0));
 						OpenCvSharp.MorphTypes morphType = OpenCvSharp.MorphTypes.Open;
 						int iterations = 3;
 						// Opening with the default kernel, repeated three times, removes small
@@ -66,8 +65,7 @@ namespace OBSCURAS.ImageProcessing
 				{
 					using (Mat binary = BasicProcessing.ConvertToBinary(gamma, Convert.ToInt32(threshold)))
 					{
-						OpenCvSharp.Size ksize = new OpenCvSharp.Size(5.0, 5.0);
-						Cv2.GetStructuringElement(MorphShapes.Cross, ksize);
+						Cv2.GetStructuringElement(MorphShapes.Cross, new OpenCvSharp.Size(5.0, 5.0));
 						OpenCvSharp.MorphTypes morphType = OpenCvSharp.MorphTypes.Open;
 						int iterations = 3;
 						Mat morphology = binary.MorphologyEx(morphType, null, null, iterations, BorderTypes.Constant, null);
@@ -110,8 +108,7 @@ namespace OBSCURAS.ImageProcessing
 				}
 				try
 				{
-					double gammaValue = CONST_GAMMA_DEFAULT;
-					Mat gamma = BasicProcessing.Gamma(blurred, gammaValue);
+					Mat gamma = BasicProcessing.Gamma(blurred, CONST_GAMMA_DEFAULT);
 					try
 					{
 						Mat binary = BasicProcessing.ConvertToBinaryInvByOtsu(gamma, out threshold);
@@ -182,8 +179,7 @@ namespace OBSCURAS.ImageProcessing
 				}
 				try
 				{
-					double gammaValue = CONST_GAMMA_DEFAULT;
-					Mat gamma = BasicProcessing.Gamma(blurred, gammaValue);
+					Mat gamma = BasicProcessing.Gamma(blurred, CONST_GAMMA_DEFAULT);
 					try
 					{
 						// Fixed-threshold counterpart of the Otsu HSV variant, keeping the same
@@ -337,8 +333,7 @@ namespace OBSCURAS.ImageProcessing
 			// The inset is width/margin on every side. For example, width 60 and margin 6 give an
 			// inset of 10, so the inner rect is 40 wide and 20 shorter.
 			int inset = circleRect.Width / margin;
-			int x = circleRect.X + inset;
-			return new global::OpenCvSharp.Rect(x, circleRect.Y + inset, circleRect.Width - inset * 2, circleRect.Height - inset * 2);
+			return new global::OpenCvSharp.Rect(circleRect.X + inset, circleRect.Y + inset, circleRect.Width - inset * 2, circleRect.Height - inset * 2);
 		}
 
 		private static TemplateMathingDto CreateResult(ResultCode resultCode, global::OpenCvSharp.Rect rect, double rate)
