@@ -36,9 +36,7 @@ namespace Equation
 
         internal Complex Monominal()
         {
-            var complex = Complex.Sqrt(MonominalUnit2);
-            var divisor = 2;
-            return complex / divisor;
+            return Complex.Sqrt(MonominalUnit2) / 2;
         }
     }
 
@@ -57,9 +55,7 @@ namespace Equation
 
         internal Complex Monominal()
         {
-            var complex = Complex.Sqrt(Monominal2_1 + Monominal2_2);
-            var divisor = 2;
-            return complex / divisor;
+            return Complex.Sqrt(Monominal2_1 + Monominal2_2) / 2;
         }
     }
 
@@ -84,8 +80,7 @@ namespace Equation
 
         internal Complex Monominal()
         {
-            var divisor = 2;
-            return -(Monominal3_4 / divisor);
+            return -(Monominal3_4 / 2);
         }
     }
 
@@ -119,14 +114,12 @@ namespace Equation
 
         internal Complex Monominal()
         {
-            var divisor = 2;
-            return Monominal4_4 / divisor;
+            return Monominal4_4 / 2;
         }
 
         internal Complex Monominal2()
         {
-            var divisor = 2;
-            return Monominal4_5 / divisor;
+            return Monominal4_5 / 2;
         }
     }
 }

@@ -44,36 +44,31 @@ namespace Equation
         /// </summary>
         internal Complex Solution1For()
         {
-            var result = -_Monominal1.Monominal() - _Monominal2.Monominal() - _TermUnit.Term12;
-            return result;
+            return -_Monominal1.Monominal() - _Monominal2.Monominal() - _TermUnit.Term12;
         }
 
         internal Complex Solution1Otherwise()
         {
-            var result = _Monominal3.Monominal() 
+            return _Monominal3.Monominal() 
                                                 + (-_Monominal4.Monominal() 
                                                     + -_TermUnit.Term12);
-            return result;
         }
 
         internal Complex Solution2Otherwise()
         {
-            var result = _Monominal3.Monominal() + (_Monominal4.Monominal() - _TermUnit.Term12);
-            return result;
+            return _Monominal3.Monominal() + (_Monominal4.Monominal() - _TermUnit.Term12);
         }
 
         internal Complex Solution3Otherwise()
         {
-            var result = -_Monominal3.Monominal() + -_Monominal4.Monominal2() + -_TermUnit.Term12;
-            return result;
+            return -_Monominal3.Monominal() + -_Monominal4.Monominal2() + -_TermUnit.Term12;
         }
 
         internal Complex Solution4Otherwise()
         {
-            var result = -_Monominal3.Monominal() 
+            return -_Monominal3.Monominal() 
                                                 + _Monominal4.Monominal2() 
                                                 + -_TermUnit.Term12;
-            return result;
         }
         
         /// <summary>
