@@ -335,13 +335,13 @@ namespace OBSCURAS.ImageProcessing
 
 		public static Mat ExtractHue(Mat srcHSV)
 		{
-			Mat[] array = new Mat[4];
+			Mat[] channels = new Mat[4];
 			try
 			{
-				Cv2.Split(srcHSV, out array);
-				for (int i = 1; i < array.Length; i++)
+				Cv2.Split(srcHSV, out channels);
+				for (int i = 1; i < channels.Length; i++)
 				{
-					array[i].Dispose();
+					channels[i].Dispose();
 				}
 			}
 			catch (Exception ex)
@@ -349,7 +349,7 @@ namespace OBSCURAS.ImageProcessing
 				global::OBSCURAS.Log.Loggg.ExceptionError(ex.Message, ex);
 			}
 			// Returns the hue plane. It is null if Split threw.
-			return array[0];
+			return channels[0];
 		}
 
 		public static bool IsColorImage(Mat src)

@@ -37,11 +37,11 @@ namespace OBSCURAS.ImageProcessing
         {
             // The initial 128 is overwritten by the out parameter of the Otsu conversion. The
             // threshold argument of this method is not used in the shown code.
-            double threshold2 = 128;
+            double otsuThreshold = 128;
             // The border image and the binary image are disposed when the block ends. The returned
             // contours are managed Point arrays, so they stay valid after disposal.
             using (Mat addBorderSony = BasicProcessing.AddSpace(source, rect, scalar))
-            using (Mat binarization = BasicProcessing.ConvertToBinaryByOtsu(addBorderSony, out threshold2))
+            using (Mat binarization = BasicProcessing.ConvertToBinaryByOtsu(addBorderSony, out otsuThreshold))
             {
                 var contours = FindContours(binarization);
                 (PhotographicResult.ResultCode result, Rect detectRect, RotatedRect retateRect) = BoundingRectangle(contours, areaMin, areaMax);
@@ -70,10 +70,10 @@ namespace OBSCURAS.ImageProcessing
         /// </summary>
         public static (PhotographicResult.ResultCode, Rect, Point[][]) ContourScenarioWithRetrList(Mat source, Rect rect, int threshold, int areaMin, int areaMax, Mat baseSource)
         {
-            double threshold2 = 128;
+            double otsuThreshold = 128;
             // Unlike ContourScenario, the padding colour is always black here.
             using (Mat addBorderSony = BasicProcessing.AddSpace(source, rect, Scalar.Black))
-            using (Mat binarization = BasicProcessing.ConvertToBinaryByOtsu(addBorderSony, out threshold2))
+            using (Mat binarization = BasicProcessing.ConvertToBinaryByOtsu(addBorderSony, out otsuThreshold))
             {
                 // List mode also returns inner contours such as holes, so the area filter can
                 // match more than one contour. isFirst is therefore set so that this is not
@@ -299,15 +299,15 @@ namespace OBSCURAS.ImageProcessing
         public static Point MaxYInMinXCooordinates(List<Point> contourPoints)
         {
             var pointslist = new List<Point>();
-            // The variable is named maxPoint but holds the point with the smallest X. On an empty
-            // list it is the default point (0,0), and the method returns that default point.
-            var maxPoint = contourPoints.OrderBy(coordinate => coordinate.X).FirstOrDefault();
-            Loggg.Debug($"min x({maxPoint.X}) List ");
+            // minPoint holds the point with the smallest X. On an empty list it is the default
+            // point (0,0), and the method returns that default point.
+            var minPoint = contourPoints.OrderBy(coordinate => coordinate.X).FirstOrDefault();
+            Loggg.Debug($"min x({minPoint.X}) List ");
             foreach (var item in contourPoints)
             {
                 // Points within the ±2 tolerance of the minimum X are grouped, so the chosen Y may
                 // come from a column 2 pixels to the right of the true minimum.
-                if (EquasPointAxixs(item.X, maxPoint.X))
+                if (EquasPointAxixs(item.X, minPoint.X))
                 {
                     pointslist.Add(item);
                 }
@@ -332,11 +332,11 @@ namespace OBSCURAS.ImageProcessing
         {
             var pointslist = new List<Point>();
             // This is the same selection as MinYInMinXCoordinates; only the debug log differs.
-            var maxPoint = contourPoints.OrderBy(coordinate => coordinate.X).FirstOrDefault();
-            Loggg.Debug($"min x({maxPoint.X}) List ");
+            var minPoint = contourPoints.OrderBy(coordinate => coordinate.X).FirstOrDefault();
+            Loggg.Debug($"min x({minPoint.X}) List ");
             foreach (var item in contourPoints)
             {
-                if (EquasPointAxixs(item.X, maxPoint.X))
+                if (EquasPointAxixs(item.X, minPoint.X))
                 {
                     pointslist.Add(item);
                 }
@@ -574,17 +574,17 @@ namespace OBSCURAS.ImageProcessing
                     aboveMinusPoints.Add(item);
                 }
             }
-            var temp2 = aboveMinusPoints.OrderBy(coordinate => coordinate.X).FirstOrDefault();
+            var minPoint = aboveMinusPoints.OrderBy(coordinate => coordinate.X).FirstOrDefault();
 
-            var aboveMinusPoints2 = new List<Point>();
+            var pointsList = new List<Point>();
             foreach (var m in aboveMinusPoints)
             {
-                if (EquasPointAxixs(temp2.X, m.X))
+                if (EquasPointAxixs(minPoint.X, m.X))
                 {
-                    aboveMinusPoints2.Add(m);
+                    pointsList.Add(m);
                 }
             }
-            return aboveMinusPoints2.OrderBy(coordinate => coordinate.Y).FirstOrDefault();
+            return pointsList.OrderBy(coordinate => coordinate.Y).FirstOrDefault();
         }
         /// <summary>
         /// 元画像の半分より上の部分から最大X値^最小Y値の座標を返却<br/>
@@ -615,17 +615,17 @@ namespace OBSCURAS.ImageProcessing
                     aboveMinusPoints.Add(item);
                 }
             }
-            var temp2 = aboveMinusPoints.OrderByDescending(coordinate => coordinate.X).FirstOrDefault();
+            var maxPoint = aboveMinusPoints.OrderByDescending(coordinate => coordinate.X).FirstOrDefault();
 
-            var aboveMinusPoints2 = new List<Point>();
+            var pointsList = new List<Point>();
             foreach (var m in aboveMinusPoints)
             {
-                if (EquasPointAxixs(temp2.X, m.X))
+                if (EquasPointAxixs(maxPoint.X, m.X))
                 {
-                    aboveMinusPoints2.Add(m);
+                    pointsList.Add(m);
                 }
             }
-            return aboveMinusPoints2.OrderBy(coordinate => coordinate.Y).FirstOrDefault();
+            return pointsList.OrderBy(coordinate => coordinate.Y).FirstOrDefault();
         }
 
         /// <summary>
@@ -648,26 +648,26 @@ namespace OBSCURAS.ImageProcessing
         public static Point MinXMinYInLeftMidPoint(List<Point> contourPoints, Rect rect)
         {
             var midX = rect.X + rect.Width / 2;
-            var aboveMinusPoints = new List<Point>();
+            var leftPoints = new List<Point>();
 
             foreach (var item in contourPoints)
             {
                 if (item.X < midX)
                 {
-                    aboveMinusPoints.Add(item);
+                    leftPoints.Add(item);
                 }
             }
-            var temp2 = aboveMinusPoints.OrderBy(coordinate => coordinate.Y).FirstOrDefault();
+            var minPoint = leftPoints.OrderBy(coordinate => coordinate.Y).FirstOrDefault();
 
-            var aboveMinusPoints2 = new List<Point>();
-            foreach (var m in aboveMinusPoints)
+            var pointsList = new List<Point>();
+            foreach (var m in leftPoints)
             {
-                if (EquasPointAxixs(temp2.Y, m.Y))
+                if (EquasPointAxixs(minPoint.Y, m.Y))
                 {
-                    aboveMinusPoints2.Add(m);
+                    pointsList.Add(m);
                 }
             }
-            return aboveMinusPoints2.OrderBy(coordinate => coordinate.X).FirstOrDefault();
+            return pointsList.OrderBy(coordinate => coordinate.X).FirstOrDefault();
         }
 
         /// <summary>
@@ -690,7 +690,7 @@ namespace OBSCURAS.ImageProcessing
         {
             var w = rect.X + rect.Width / 2;
             var h = rect.Y + rect.Height / 2;
-            var aboveMinusPoints = new List<Point>();
+            var lowerLeftPoints = new List<Point>();
 
             foreach (var item in contourPoints)
             {
@@ -698,20 +698,20 @@ namespace OBSCURAS.ImageProcessing
                 // excluded. This region is the lower-left quadrant of rect.
                 if (item.X < w && item.Y > h)
                 {
-                    aboveMinusPoints.Add(item);
+                    lowerLeftPoints.Add(item);
                 }
             }
-            var temp2 = aboveMinusPoints.OrderBy(coordinate => coordinate.Y).FirstOrDefault();
+            var minPoint = lowerLeftPoints.OrderBy(coordinate => coordinate.Y).FirstOrDefault();
 
-            var aboveMinusPoints2 = new List<Point>();
-            foreach (var m in aboveMinusPoints)
+            var pointsList = new List<Point>();
+            foreach (var m in lowerLeftPoints)
             {
-                if (EquasPointAxixs(temp2.Y, m.Y))
+                if (EquasPointAxixs(minPoint.Y, m.Y))
                 {
-                    aboveMinusPoints2.Add(m);
+                    pointsList.Add(m);
                 }
             }
-            return aboveMinusPoints2.OrderBy(coordinate => coordinate.X).FirstOrDefault();
+            return pointsList.OrderBy(coordinate => coordinate.X).FirstOrDefault();
         }
 
         /// <summary>
@@ -734,7 +734,7 @@ namespace OBSCURAS.ImageProcessing
         public static Point MinXInMaxYInLeftArea(List<Point> contourPoints, Rect rect)
         {
             var w = rect.X + rect.Width / 2;
-            var aboveMinusPoints = new List<Point>();
+            var leftPoints = new List<Point>();
 
             foreach (var item in contourPoints)
             {
@@ -742,20 +742,20 @@ namespace OBSCURAS.ImageProcessing
                 // left half take part.
                 if (item.X < w)
                 {
-                    aboveMinusPoints.Add(item);
+                    leftPoints.Add(item);
                 }
             }
-            var temp2 = aboveMinusPoints.OrderByDescending(coordinate => coordinate.Y).FirstOrDefault();
+            var maxPoint = leftPoints.OrderByDescending(coordinate => coordinate.Y).FirstOrDefault();
 
-            var aboveMinusPoints2 = new List<Point>();
-            foreach (var m in aboveMinusPoints)
+            var pointsList = new List<Point>();
+            foreach (var m in leftPoints)
             {
-                if (EquasPointAxixs(temp2.Y, m.Y))
+                if (EquasPointAxixs(maxPoint.Y, m.Y))
                 {
-                    aboveMinusPoints2.Add(m);
+                    pointsList.Add(m);
                 }
             }
-            return aboveMinusPoints2.OrderBy(coordinate => coordinate.X).FirstOrDefault();
+            return pointsList.OrderBy(coordinate => coordinate.X).FirstOrDefault();
         }
 
         #endregion
@@ -898,11 +898,11 @@ namespace OBSCURAS.ImageProcessing
         public static Point MaxYInMinXInBelowArea(List<Point> contourList, Rect rect)
         {
             var _contourList = FilterBerrowAreaAndRight(contourList, rect);
-            var maxPoint = _contourList.OrderBy(coordinate => coordinate.X).FirstOrDefault();
+            var minPoint = _contourList.OrderBy(coordinate => coordinate.X).FirstOrDefault();
             var pointslist = new List<Point>();
             foreach (var item in _contourList)
             {
-                if (EquasPointAxixs(maxPoint.X, item.X))
+                if (EquasPointAxixs(minPoint.X, item.X))
                 {
                     pointslist.Add(item);
                 }
@@ -937,17 +937,17 @@ namespace OBSCURAS.ImageProcessing
                     _contourList.Add(item);
                 }
             }
-            var temp4 = _contourList.OrderByDescending(coordinate => coordinate.Y).FirstOrDefault();
+            var maxPoint = _contourList.OrderByDescending(coordinate => coordinate.Y).FirstOrDefault();
 
-            var _contourList2 = new List<Point>();
+            var pointsList = new List<Point>();
             foreach (var m in _contourList)
             {
-                if (EquasPointAxixs(temp4.Y, m.Y))
+                if (EquasPointAxixs(maxPoint.Y, m.Y))
                 {
-                    _contourList2.Add(m);
+                    pointsList.Add(m);
                 }
             }
-            return _contourList2.OrderByDescending(coordinate => coordinate.X).FirstOrDefault();
+            return pointsList.OrderByDescending(coordinate => coordinate.X).FirstOrDefault();
         }
 
         /// <summary>
@@ -969,17 +969,17 @@ namespace OBSCURAS.ImageProcessing
                     _contourList.Add(item);
                 }
             }
-            var temp4 = _contourList.OrderByDescending(coordinate => coordinate.X).FirstOrDefault();
+            var maxPoint = _contourList.OrderByDescending(coordinate => coordinate.X).FirstOrDefault();
 
-            var _contourList2 = new List<Point>();
+            var pointsList = new List<Point>();
             foreach (var m in _contourList)
             {
-                if (EquasPointAxixs(temp4.X, m.X))
+                if (EquasPointAxixs(maxPoint.X, m.X))
                 {
-                    _contourList2.Add(m);
+                    pointsList.Add(m);
                 }
             }
-            return _contourList2.OrderByDescending(coordinate => coordinate.Y).FirstOrDefault();
+            return pointsList.OrderByDescending(coordinate => coordinate.Y).FirstOrDefault();
         }
 
         /// <summary>
@@ -1002,12 +1002,12 @@ namespace OBSCURAS.ImageProcessing
                     contourListTemp.Add(item);
                 }
             }
-            var temp4 = contourListTemp.OrderByDescending(coordinate => coordinate.X).FirstOrDefault();
+            var maxPoint = contourListTemp.OrderByDescending(coordinate => coordinate.X).FirstOrDefault();
 
             var _contourList = new List<Point>();
             foreach (var m in contourListTemp)
             {
-                if (EquasPointAxixs(temp4.X, m.X))
+                if (EquasPointAxixs(maxPoint.X, m.X))
                 {
                     _contourList.Add(m);
                 }
@@ -1032,12 +1032,12 @@ namespace OBSCURAS.ImageProcessing
                     contourListTemp.Add(item);
                 }
             }
-            var temp4 = contourListTemp.OrderBy(coordinate => coordinate.Y).FirstOrDefault();
+            var minPoint = contourListTemp.OrderBy(coordinate => coordinate.Y).FirstOrDefault();
 
             var _contourList = new List<Point>();
             foreach (var m in contourListTemp)
             {
-                if (EquasPointAxixs(temp4.Y, m.Y))
+                if (EquasPointAxixs(minPoint.Y, m.Y))
                 {
                     _contourList.Add(m);
                 }
@@ -1134,13 +1134,13 @@ namespace OBSCURAS.ImageProcessing
             // Contours are ranked by point count, not by area. Because of ApproxSimple, a large
             // rectangle can have fewer points than a small curved outline.
             var contourList = new List<ContourPoints>();
-            var num = 0;
+            var index = 0;
             foreach (var contour in contours)
             {
-                // num advances in step with foreach, so contours[num] is the same array as
+                // index advances in step with foreach, so contours[index] is the same array as
                 // contour.
-                contourList.Add(new ContourPoints { length = contour.Length, points = contours[num] });
-                num = num + 1;
+                contourList.Add(new ContourPoints { length = contour.Length, points = contours[index] });
+                index = index + 1;
             }
 
             // Returns null for an empty contour array. On equal point counts the first contour is
