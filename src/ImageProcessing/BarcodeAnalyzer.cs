@@ -1090,12 +1090,12 @@ namespace OBSCURAS.ImageProcessing
         private static bool JudgeLine(bool isExistIDLine, int blackPointCount, int blackPointCountByFirst)
         {
             // 最初の探索範囲で見つかった画素の割合で判定
-            if (blackPointCountByFirst / (double)16 >= EXISTENCE_RATE)
+            if (blackPointCountByFirst / (double)LINE_WIDTH_PX >= EXISTENCE_RATE)
             {
                 isExistIDLine = true;
             }
             // 後列の調査結果も含めた画素の割合で判定
-            else if (blackPointCount / (double)16 >= EXISTENCE_RATE)
+            else if (blackPointCount / (double)LINE_WIDTH_PX >= EXISTENCE_RATE)
             {
                 isExistIDLine = true;
             }
