@@ -910,7 +910,6 @@ namespace OBSCURAS.ImageProcessing
         /// </summary>
         private Point GetBasePoint(float angleDigree, Point centerByMicrometer, IDLineDirection idLineDirection)
         {
-            Point retPoint = new Point(0, 0);
             Point positionByMicroMeter = new Point(0, 0);
             // The start-line distance (5000 µm) is subtracted from the radial distance of the
             // camera centre before the angle is resolved into X and Y.
@@ -939,8 +938,7 @@ namespace OBSCURAS.ImageProcessing
 
             positionByMicroMeter.X = baseCoodinateDistancePositionX * xReverceMark;
             positionByMicroMeter.Y = baseCoodinateDistancePositionY * yReverceMark;
-            retPoint = Coordinate.ConvertMicroMeterToCoordinate(positionByMicroMeter);
-            return retPoint;
+            return Coordinate.ConvertMicroMeterToCoordinate(positionByMicroMeter);
         }
 
         /// <summary>
@@ -1092,12 +1090,12 @@ namespace OBSCURAS.ImageProcessing
         private static bool JudgeLine(bool isExistIDLine, int blackPointCount, int blackPointCountByFirst)
         {
             // 最初の探索範囲で見つかった画素の割合で判定
-            if (blackPointCountByFirst / (double)16 >= EXISTENCE_RATE)
+            if (blackPointCountByFirst / (double)LINE_WIDTH_PX >= EXISTENCE_RATE)
             {
                 isExistIDLine = true;
             }
             // 後列の調査結果も含めた画素の割合で判定
-            else if (blackPointCount / (double)16 >= EXISTENCE_RATE)
+            else if (blackPointCount / (double)LINE_WIDTH_PX >= EXISTENCE_RATE)
             {
                 isExistIDLine = true;
             }

@@ -25,12 +25,11 @@ namespace OBSCURAS.ImageProcessing
 		{
 			using (Mat gray = BasicProcessing.ConvertToGray(source))
 			{
-				using (Mat gamma = BasicProcessing.Gamma(gray, (double)CONST_GAMMA_DEFAULT))
+				using (Mat gamma = BasicProcessing.Gamma(gray, CONST_GAMMA_DEFAULT))
 				{
 					using (Mat binary = BasicProcessing.ConvertToBinaryByOtsu(gamma, out threshold))
 					{
-						OpenCvSharp.Size ksize = new OpenCvSharp.Size(5.0, 5.0);
-						Cv2.GetStructuringElement(MorphShapes.Cross, ksize);
+						Cv2.GetStructuringElement(MorphShapes.Cross, new OpenCvSharp.Size(5.0, 5.0));
 						OpenCvSharp.MorphTypes morphType = OpenCvSharp.MorphTypes.Open;
 						int iterations = 3;
 						// Opening with the default kernel, repeated three times, removes small
@@ -62,12 +61,11 @@ namespace OBSCURAS.ImageProcessing
 		{
 			using (Mat gray = BasicProcessing.ConvertToGray(source))
 			{
-				using (Mat gamma = BasicProcessing.Gamma(gray, (double)CONST_GAMMA_DEFAULT))
+				using (Mat gamma = BasicProcessing.Gamma(gray, CONST_GAMMA_DEFAULT))
 				{
 					using (Mat binary = BasicProcessing.ConvertToBinary(gamma, Convert.ToInt32(threshold)))
 					{
-						OpenCvSharp.Size ksize = new OpenCvSharp.Size(5.0, 5.0);
-						Cv2.GetStructuringElement(MorphShapes.Cross, ksize);
+						Cv2.GetStructuringElement(MorphShapes.Cross, new OpenCvSharp.Size(5.0, 5.0));
 						OpenCvSharp.MorphTypes morphType = OpenCvSharp.MorphTypes.Open;
 						int iterations = 3;
 						Mat morphology = binary.MorphologyEx(morphType, null, null, iterations, BorderTypes.Constant, null);
@@ -110,8 +108,7 @@ namespace OBSCURAS.ImageProcessing
 				}
 				try
 				{
-					double gammaValue = (double)CONST_GAMMA_DEFAULT;
-					Mat gamma = BasicProcessing.Gamma(blurred, gammaValue);
+					Mat gamma = BasicProcessing.Gamma(blurred, CONST_GAMMA_DEFAULT);
 					try
 					{
 						Mat binary = BasicProcessing.ConvertToBinaryInvByOtsu(gamma, out threshold);
@@ -182,8 +179,7 @@ namespace OBSCURAS.ImageProcessing
 				}
 				try
 				{
-					double gammaValue = (double)CONST_GAMMA_DEFAULT;
-					Mat gamma = BasicProcessing.Gamma(blurred, gammaValue);
+					Mat gamma = BasicProcessing.Gamma(blurred, CONST_GAMMA_DEFAULT);
 					try
 					{
 						// Fixed-threshold counterpart of the Otsu HSV variant, keeping the same
@@ -299,7 +295,7 @@ namespace OBSCURAS.ImageProcessing
 				OpenCvSharp.Rect filledRect;
 				// Clears the connected region of scores within 0.1 below and 1.0 above the peak,
 				// suppressing neighbouring hits from the same mark.
-				Cv2.FloodFill(templateMatchingResult, maxLoc, new Scalar(0.0, 0.0, 0.0), out filledRect, new Scalar?(new Scalar(0.1)), new Scalar?(new Scalar(1.0)), FloodFillFlags.Link4);
+				Cv2.FloodFill(templateMatchingResult, maxLoc, new Scalar(0.0, 0.0, 0.0), out filledRect, new Scalar(0.1), new Scalar(1.0), FloodFillFlags.Link4);
 			}
 			if (candidates.Count == 0)
 			{
@@ -337,8 +333,7 @@ namespace OBSCURAS.ImageProcessing
 			// The inset is width/margin on every side. For example, width 60 and margin 6 give an
 			// inset of 10, so the inner rect is 40 wide and 20 shorter.
 			int inset = circleRect.Width / margin;
-			int x = circleRect.X + inset;
-			return new global::OpenCvSharp.Rect(x, circleRect.Y + inset, circleRect.Width - inset * 2, circleRect.Height - inset * 2);
+			return new global::OpenCvSharp.Rect(circleRect.X + inset, circleRect.Y + inset, circleRect.Width - inset * 2, circleRect.Height - inset * 2);
 		}
 
 		private static TemplateMathingDto CreateResult(ResultCode resultCode, global::OpenCvSharp.Rect rect, double rate)
